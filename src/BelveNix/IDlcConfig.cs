@@ -1,0 +1,6 @@
+using UnityEngine;
+using UnityEngine.Serialization;
+
+namespace BelveNix
+{
+}

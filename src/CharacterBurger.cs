@@ -1,0 +1,6 @@
+/// <summary>
+/// Reuses CharacterBanana unchanged.
+/// </summary>
+public class CharacterBurger : CharacterBanana
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Uses CharacterPlayer behaviour as is.
+/// </summary>
+public class CharacterEggplant : CharacterPlayer
+{
+}
