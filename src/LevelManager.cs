@@ -611,16 +611,17 @@ public class LevelManager : Singleton<LevelManager>
     IEnumerator SuddenDeathShrinkRoutine(Vector3 center)
     {
         Vector2 targetSize = Vector2.Min(suddenDeathMinimumSize, boundaryFullSize);
-        yield return StartCoroutine(ResizeBoundary(ClampedOffset(center, targetSize), targetSize, suddenDeathShrinkDuration));
+        Debug.Log("Sudden death: the level boundary closes in");
+        yield return ResizeBoundary(ClampedOffset(center, targetSize), targetSize, suddenDeathShrinkDuration);
         // stays shrunk (and shrinking, for the out-of-bounds grace) until stopped
     }
 
     IEnumerator PowerupShrinkRoutine(Vector3 center)
     {
         Vector2 targetSize = boundarySize * powerupShrinkScale;
-        yield return StartCoroutine(ResizeBoundary(ClampedOffset(center, targetSize), targetSize, powerupShrinkDuration));
+        yield return ResizeBoundary(ClampedOffset(center, targetSize), targetSize, powerupShrinkDuration);
         yield return new WaitForSeconds(powerupHoldDuration);
-        yield return StartCoroutine(ResizeBoundary(Vector2.zero, boundaryFullSize, powerupShrinkDuration));
+        yield return ResizeBoundary(Vector2.zero, boundaryFullSize, powerupShrinkDuration);
         shrinkRoutine = null;
         isLevelBoundaryShrinking = false;
         levelBoundaryOwner = null;

@@ -48,9 +48,9 @@ public class LevelTests : GameTest
     }
 
     [Fact]
-    public void SuddenDeathShrinksBoundaryInward()
+    public void SuddenDeathShrinksBoundaryInwardUntilStopped()
     {
-        StartMatch(bots: 3, configure: () => Settings.MatchSettings.suddenDeathTime = 1f);
+        StartMatch(bots: 0, humans: 2, configure: () => Settings.MatchSettings.suddenDeathTime = 1f);
         Assert.True(PlayUntil(() => Playing, 30f));
         Vector2 full = Levels.levelBoundary.size;
         Bounds box = Levels.level.box.bounds;
@@ -68,6 +68,10 @@ public class LevelTests : GameTest
         Run(3f);
         Assert.True(Levels.levelBoundary.size.x < shrunk.x);
         Assert.Contains(corners, c => !Levels.IsInBounds(c));
+
+        Levels.StopShrinkingLevelBoundary();
+        Run(3f);
+        Assert.Equal(full, Levels.levelBoundary.size);
     }
 
     [Fact]
