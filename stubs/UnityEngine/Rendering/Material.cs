@@ -117,8 +117,6 @@ namespace UnityEngine
             properties.colors[nameID] = value;
         }
 
-
-
         public void SetFloat(string name, float value)
         {
             SetFloat(Shader.PropertyToID(name), value);
@@ -129,8 +127,6 @@ namespace UnityEngine
             properties.floats[nameID] = value;
         }
 
-
-
         public void SetVector(string name, Vector4 value)
         {
             SetVector(Shader.PropertyToID(name), value);
@@ -140,8 +136,6 @@ namespace UnityEngine
         {
             properties.vectors[nameID] = value;
         }
-
-
     }
 
     public sealed class MaterialPropertyBlock
@@ -163,8 +157,6 @@ namespace UnityEngine
             properties.colors[nameID] = value;
         }
 
-
-
         public void SetFloat(string name, float value)
         {
             SetFloat(Shader.PropertyToID(name), value);
@@ -175,8 +167,6 @@ namespace UnityEngine
             properties.floats[nameID] = value;
         }
 
-
-
         public void SetVector(string name, Vector4 value)
         {
             SetVector(Shader.PropertyToID(name), value);
@@ -186,7 +176,5 @@ namespace UnityEngine
         {
             properties.vectors[nameID] = value;
         }
-
-
     }
 }
