@@ -31,16 +31,6 @@ namespace Steamworks
             });
         }
 
-        /// <summary>The stand-in client is always there; DLC ownership still answers "not owned".</summary>
-        public static bool Init()
-        {
-            return true;
-        }
-
-        public static void Shutdown()
-        {
-        }
-
         /// <summary>Delivers the callbacks posted since the last call, in order.</summary>
         public static void RunCallbacks()
         {
@@ -132,11 +122,6 @@ namespace Steamworks
             callbacks.Add(callback);
         }
 
-        internal static void Remove(object callback)
-        {
-            callbacks.Remove(callback);
-        }
-
         internal static void Dispatch<T>(T data)
         {
             foreach (object callback in callbacks.ToArray())
@@ -170,16 +155,6 @@ namespace Steamworks
             Callback<T> callback = new Callback<T>(func);
             CallbackRegistry.Add(callback);
             return callback;
-        }
-
-        public void Unregister()
-        {
-            CallbackRegistry.Remove(this);
-        }
-
-        public void Dispose()
-        {
-            Unregister();
         }
 
         internal void Invoke(T data)

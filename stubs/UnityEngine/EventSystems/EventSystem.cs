@@ -63,12 +63,6 @@ namespace UnityEngine.EventSystems
             get { return m_SelectionGuard; }
         }
 
-        // There is no pointer in the stand-in.
-        public bool IsPointerOverGameObject()
-        {
-            return false;
-        }
-
         public void SetSelectedGameObject(GameObject selected)
         {
             SetSelectedGameObject(selected, new BaseEventData(this));
