@@ -213,17 +213,5 @@ namespace UnityEngine
         {
             return m_Transform.GetComponentInParent<T>();
         }
-
-        public void SendMessage(string methodName, object value = null)
-        {
-            if (value == null)
-            {
-                Engine.SendToObject(this, methodName);
-            }
-            else
-            {
-                Engine.SendToObject(this, methodName, value);
-            }
-        }
     }
 }
