@@ -68,7 +68,6 @@ namespace UnityEngine
                 {
                     Messages.Hook(() => hook(step));
                 }
-                Time.s_FixedTime += step;
                 Time.s_InFixedStep = false;
             }
 

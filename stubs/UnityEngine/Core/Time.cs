@@ -10,7 +10,6 @@ namespace UnityEngine
 
         internal static double s_Time;
         internal static double s_UnscaledTime;
-        internal static double s_FixedTime;
         internal static float s_DeltaTime = 1f / 60f;
         internal static float s_UnscaledDeltaTime = 1f / 60f;
         internal static bool s_InFixedStep;
@@ -35,11 +34,6 @@ namespace UnityEngine
             set { s_TimeScale = Math.Max(0f, value); }
         }
 
-        public static float time
-        {
-            get { return (float)(s_InFixedStep ? s_FixedTime : s_Time); }
-        }
-
         public static float unscaledTime
         {
             get { return (float)s_UnscaledTime; }
@@ -59,7 +53,6 @@ namespace UnityEngine
         {
             s_Time = 0;
             s_UnscaledTime = 0;
-            s_FixedTime = 0;
             s_DeltaTime = 1f / 60f;
             s_UnscaledDeltaTime = 1f / 60f;
             s_InFixedStep = false;

@@ -57,12 +57,6 @@ namespace UnityEngine.EventSystems
             set { m_sendNavigationEvents = value; }
         }
 
-        // True while a selection change is sending its OnDeselect/OnSelect.
-        public bool alreadySelecting
-        {
-            get { return m_SelectionGuard; }
-        }
-
         public void SetSelectedGameObject(GameObject selected)
         {
             SetSelectedGameObject(selected, new BaseEventData(this));

@@ -18,11 +18,6 @@ namespace UnityEngine
             return held.Contains(key) && !heldLastFrame.Contains(key);
         }
 
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return !held.Contains(key) && heldLastFrame.Contains(key);
-        }
-
         /// <summary>
         /// Stand-in only: true when some key went down this frame (Rewired's keyboard reads it).
         /// </summary>

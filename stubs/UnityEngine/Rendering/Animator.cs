@@ -69,36 +69,14 @@ namespace UnityEngine
             bools[name] = value;
         }
 
-        // Also answers for triggers: true while set.
-        public bool GetBool(string name)
-        {
-            bool value;
-            bools.TryGetValue(name, out value);
-            return value;
-        }
-
         public void SetFloat(string name, float value)
         {
             floats[name] = value;
         }
 
-        public float GetFloat(string name)
-        {
-            float value;
-            floats.TryGetValue(name, out value);
-            return value;
-        }
-
         public void SetInteger(string name, int value)
         {
             ints[name] = value;
-        }
-
-        public int GetInteger(string name)
-        {
-            int value;
-            ints.TryGetValue(name, out value);
-            return value;
         }
     }
 }

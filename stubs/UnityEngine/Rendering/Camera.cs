@@ -9,32 +9,6 @@ namespace UnityEngine
         [SerializeField]
         private int m_CullingMask = -1;
 
-        [System.NonSerialized]
-        private Shader replacementShader;
-        [System.NonSerialized]
-        private string replacementTag;
-
-        // The first enabled camera tagged "MainCamera", else the first enabled camera.
-        public static Camera main
-        {
-            get
-            {
-                Camera first = null;
-                foreach (Camera camera in Engine.ActiveComponents<Camera>())
-                {
-                    if (camera.CompareTag("MainCamera"))
-                    {
-                        return camera;
-                    }
-                    if (first == null)
-                    {
-                        first = camera;
-                    }
-                }
-                return first;
-            }
-        }
-
         // Vertical field of view in degrees.
         public float fieldOfView
         {
@@ -74,27 +48,8 @@ namespace UnityEngine
             get { return Screen.height; }
         }
 
-        // Stand-in: what SetReplacementShader was last given (null after ResetReplacementShader).
-        public Shader currentReplacementShader
-        {
-            get { return replacementShader; }
-        }
-
-        public string currentReplacementTag
-        {
-            get { return replacementTag; }
-        }
-
         public void SetReplacementShader(Shader shader, string replacementTag)
         {
-            replacementShader = shader;
-            this.replacementTag = replacementTag;
-        }
-
-        public void ResetReplacementShader()
-        {
-            replacementShader = null;
-            replacementTag = null;
         }
 
         // Viewport (0,0) is the bottom left and (1,1) the top right; z is the distance in front of the

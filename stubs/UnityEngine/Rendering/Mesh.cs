@@ -13,17 +13,6 @@ namespace UnityEngine
         {
         }
 
-        public Vector3[] vertices
-        {
-            get { return (Vector3[])m_Vertices.Clone(); }
-            set { m_Vertices = (Vector3[])value.Clone(); }
-        }
-
-        public Vector2[] uv
-        {
-            get { return (Vector2[])m_UV.Clone(); }
-        }
-
         public int[] triangles
         {
             get { return (int[])m_Triangles.Clone(); }

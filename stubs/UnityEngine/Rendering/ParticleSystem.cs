@@ -118,21 +118,10 @@ namespace UnityEngine
             get { return playing; }
         }
 
-        public bool isPaused
-        {
-            get { return paused; }
-        }
-
         // Playback position in seconds, 0..main.duration.
         public float time
         {
             get { return m_Time; }
-        }
-
-        // Stand-in: particles emitted (by Emit) since the system was last cleared or restarted.
-        public int particleCount
-        {
-            get { return emitted; }
         }
 
         public void Play(bool withChildren = true)

@@ -82,11 +82,6 @@ namespace UnityEngine
             set { m_FullScreenMode = value; }
         }
 
-        public static bool fullScreen
-        {
-            get { return m_FullScreenMode != FullScreenMode.Windowed; }
-        }
-
         public static Rect safeArea
         {
             get { return new Rect(0f, 0f, m_Width, m_Height); }

@@ -13,9 +13,6 @@ namespace UnityEngine
         [SerializeField]
         private bool m_Interactable = true;
 
-        [SerializeField]
-        private bool m_BlocksRaycasts = true;
-
         public float alpha
         {
             get { return m_Alpha; }
@@ -26,12 +23,6 @@ namespace UnityEngine
         {
             get { return m_Interactable; }
             set { m_Interactable = value; }
-        }
-
-        public bool blocksRaycasts
-        {
-            get { return m_BlocksRaycasts; }
-            set { m_BlocksRaycasts = value; }
         }
     }
 

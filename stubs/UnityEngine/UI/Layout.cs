@@ -12,7 +12,6 @@ namespace UnityEngine.UI
         private RectTransform m_Viewport;
 
         private float m_VerticalNormalizedPosition = 1f;
-        private float m_HorizontalNormalizedPosition;
 
         public RectTransform content
         {
@@ -31,12 +30,6 @@ namespace UnityEngine.UI
         {
             get { return m_VerticalNormalizedPosition; }
             set { m_VerticalNormalizedPosition = Mathf.Clamp01(value); }
-        }
-
-        public float horizontalNormalizedPosition
-        {
-            get { return m_HorizontalNormalizedPosition; }
-            set { m_HorizontalNormalizedPosition = Mathf.Clamp01(value); }
         }
     }
 

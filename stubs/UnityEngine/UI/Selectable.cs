@@ -136,16 +136,6 @@ namespace UnityEngine.UI
             return m_Interactable;
         }
 
-        public virtual void Select()
-        {
-            EventSystem eventSystem = EventSystem.current;
-            if (eventSystem == null || eventSystem.alreadySelecting)
-            {
-                return;
-            }
-            eventSystem.SetSelectedGameObject(gameObject);
-        }
-
         public virtual void OnSelect(BaseEventData eventData)
         {
         }
