@@ -50,15 +50,6 @@ namespace UnityEngine
             return -1;
         }
 
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer > 31 || s_Names[layer] == null)
-            {
-                return "";
-            }
-            return s_Names[layer];
-        }
-
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;

@@ -30,12 +30,6 @@ namespace UnityEngine
             set { m_IsTrigger = value; }
         }
 
-        /// <summary>The Rigidbody2D on this object or the nearest parent.</summary>
-        public Rigidbody2D attachedRigidbody
-        {
-            get { return GetComponentInParent<Rigidbody2D>(); }
-        }
-
         public Bounds bounds
         {
             get

@@ -170,11 +170,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-        {
-            return (PhysicsWorld2D.layerIgnore[layer1] & (1u << layer2)) != 0;
-        }
-
         static Collider2D OverlapFirst(Shape2D probe, int layerMask)
         {
             foreach (Collider2D c in PhysicsWorld2D.Candidates(probe.minX, probe.minY, probe.maxX, probe.maxY, layerMask))

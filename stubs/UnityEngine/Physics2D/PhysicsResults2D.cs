@@ -47,6 +47,5 @@ namespace UnityEngine
     {
         public float distance { get; internal set; }
         public Vector2 normal { get; internal set; }
-        public bool isOverlapped { get { return distance < 0f; } }
     }
 }

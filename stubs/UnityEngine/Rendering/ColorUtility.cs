@@ -9,11 +9,6 @@ namespace UnityEngine
             return Hex(color.r) + Hex(color.g) + Hex(color.b);
         }
 
-        public static string ToHtmlStringRGBA(Color color)
-        {
-            return Hex(color.r) + Hex(color.g) + Hex(color.b) + Hex(color.a);
-        }
-
         private static string Hex(float channel)
         {
             return ((int)Mathf.Round(Mathf.Clamp01(channel) * 255f)).ToString("X2");

@@ -32,11 +32,6 @@ namespace UnityEngine
             m_Positions[index] = position;
         }
 
-        public Vector3 GetPosition(int index)
-        {
-            return m_Positions[index];
-        }
-
         public float startWidth
         {
             get { return m_StartWidth; }

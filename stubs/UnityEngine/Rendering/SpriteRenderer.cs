@@ -1,18 +1,10 @@
-// Stand-in for Unity's SpriteRenderer (UnityEngine): keeps its sprite and colour, nothing drawn.
+// Stand-in for Unity's SpriteRenderer (UnityEngine): keeps its colour, nothing drawn.
 namespace UnityEngine
 {
     public sealed class SpriteRenderer : Renderer
     {
         [SerializeField]
-        private Sprite m_Sprite;
-        [SerializeField]
         private Color m_Color = Color.white;
-
-        public Sprite sprite
-        {
-            get { return m_Sprite; }
-            set { m_Sprite = value; }
-        }
 
         public Color color
         {

@@ -26,10 +26,6 @@ namespace UnityEngine
             this.height = height;
             this.depth = depth;
         }
-
-        public void Release()
-        {
-        }
     }
 
     public sealed class Sprite : Object
