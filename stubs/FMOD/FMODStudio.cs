@@ -61,7 +61,6 @@ namespace FMOD.Studio
 
         internal static readonly Dictionary<int, Instance> instances = new Dictionary<int, Instance>();
         internal static readonly Dictionary<string, float> globalParameters = new Dictionary<string, float>();
-        internal static readonly Dictionary<string, float> busVolumes = new Dictionary<string, float>();
         internal static int nextHandle = 1;
 
         [global::System.Runtime.CompilerServices.ModuleInitializer]
@@ -74,7 +73,6 @@ namespace FMOD.Studio
         {
             instances.Clear();
             globalParameters.Clear();
-            busVolumes.Clear();
             nextHandle = 1;
         }
 
@@ -180,13 +178,6 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
-        public RESULT get3DAttributes(out ATTRIBUTES_3D attributes)
-        {
-            StudioState.Instance data = Data;
-            attributes = data != null ? data.attributes : default(ATTRIBUTES_3D);
-            return data == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
         /// <summary>Stand-in only: the event path the instance was created from (null when invalid).</summary>
         public string path
         {
@@ -194,16 +185,6 @@ namespace FMOD.Studio
             {
                 StudioState.Instance data = Data;
                 return data != null ? data.path : null;
-            }
-        }
-
-        /// <summary>Stand-in only: the transform the instance follows, if attached.</summary>
-        public Transform attachedTransform
-        {
-            get
-            {
-                StudioState.Instance data = Data;
-                return data != null ? data.attachedTo : null;
             }
         }
 
@@ -217,7 +198,7 @@ namespace FMOD.Studio
 
     /// <summary>
     /// A mixer bus by path. The stand-in does not know which events route to which bus, so
-    /// stopAllEvents stops nothing; the volume is kept (default 1) and read back.
+    /// stopAllEvents stops nothing.
     /// </summary>
     public struct Bus
     {
@@ -236,24 +217,6 @@ namespace FMOD.Studio
         public RESULT stopAllEvents(STOP_MODE mode)
         {
             return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
-        public RESULT setVolume(float volume)
-        {
-            if (!isValid())
-                return RESULT.ERR_INVALID_HANDLE;
-            StudioState.busVolumes[busPath] = volume;
-            return RESULT.OK;
-        }
-
-        public RESULT getVolume(out float volume)
-        {
-            volume = 1f;
-            if (!isValid())
-                return RESULT.ERR_INVALID_HANDLE;
-            if (!StudioState.busVolumes.TryGetValue(busPath, out volume))
-                volume = 1f;
-            return RESULT.OK;
         }
     }
 

@@ -52,12 +52,6 @@ namespace I2.Loc
             return FindLanguage(Language, AllowDiscartingRegion) != null;
         }
 
-        public static List<string> GetAllLanguages(bool SkipDisabled = true)
-        {
-            EnsureSource();
-            return new List<string>(languages);
-        }
-
         public static string GetTranslation(string Term, bool FixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true, bool applyParameters = false, UnityEngine.GameObject localParametersRoot = null, string overrideLanguage = null)
         {
             EnsureSource();
