@@ -80,14 +80,6 @@ public static partial class GameScene
             BuildAlert(menus),
         };
         uiManager.menus = list.ToArray();
-        foreach (UIMenuBase menu in uiManager.menus)
-        {
-            // A new menu has nothing remembered; starting from its initial selection does the same.
-            if (menu.initialSelection != null)
-            {
-                menu.lastSelection = menu.initialSelection;
-            }
-        }
         EmptyArrays(ui);
     }
 
