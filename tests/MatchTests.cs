@@ -15,6 +15,8 @@ public class MatchTests : GameTest
 
         Assert.Single(GM.matchWinners);
         Assert.True(GM.matchScores[GM.matchWinners[0]].Total >= 2);
+        // The default deathmatch by kills scores each kill.
+        Assert.All(GM.players, p => Assert.Equal(p.metadata.TotalKills, GM.matchScores[p.playerID].Points));
         Player winner = GM.players.First(p => p.playerID == GM.matchWinners[0]);
         Assert.Contains(I2.Loc.LocalizationManager.GetTranslation(GM.characterNames[winner.character.characterType]), matchEnd.matchEndTitle.text);
         Assert.True(GM.players.All(p => p.awards.Count > 0));

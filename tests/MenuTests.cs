@@ -6,8 +6,6 @@ using Xunit;
 /// <summary>The boot, the splash, the main menu and the menu stack.</summary>
 public class MenuTests : GameTest
 {
-    static UIManager UI => Singleton<UIManager>.Instance;
-
     static GameObject Selected => UI.eventSystem.currentSelectedGameObject;
 
     static UIMenuBase.MenuType Current => UI.GetCurrentMenu().MenuID;

@@ -45,21 +45,6 @@ public class ModeTests : GameTest
     }
 
     [Fact]
-    public void DeathmatchByKillsScoresEachKill()
-    {
-        StartMatch(bots: 3, scoreGoal: 2, configure: () =>
-        {
-            Settings.SelectMatchType(0);
-            Settings.SelectVictoryCondition(0);
-        });
-
-        Assert.True(PlayUntil(() => MatchOver, 300f));
-
-        Assert.True(PointsOf(GM.matchWinners.Single()) >= 2);
-        Assert.All(GM.players, p => Assert.Equal(p.metadata.TotalKills, PointsOf(p.playerID)));
-    }
-
-    [Fact]
     public void DeathmatchBySurvivalScoresOnlyTheLastStanding()
     {
         StartMatch(bots: 3, scoreGoal: 2, configure: () =>

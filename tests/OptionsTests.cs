@@ -92,6 +92,9 @@ public class OptionsTests : GameTest
     {
         OpenOptions();
         Move("UIVertical", -1f);
+        // At its top end the slider stays where it is.
+        Move("UIHorizontal", 1f);
+        Assert.Equal(10, Settings.GameOptions.musicVolume);
         Move("UIHorizontal", -1f, 2);
         Move("UIVertical", -1f);
         Move("UIHorizontal", -1f, 3);

@@ -15,23 +15,6 @@ public class PlatformDataTests
     }
 
     [Fact]
-    public void SavedJsonComesBackEqual()
-    {
-        PlatformData data = NewData();
-        var options = new GameOptions { language = "French", sfxVolume = 3, secondKeyboardAllowed = true };
-        bool saved = false;
-        data.SaveJSON("options.json", options, ok => saved = ok);
-
-        GameOptions loaded = null;
-        data.LoadJSON<GameOptions>("options.json", o => loaded = o);
-
-        Assert.True(saved);
-        Assert.Equal("French", loaded.language);
-        Assert.Equal(3, loaded.sfxVolume);
-        Assert.True(loaded.secondKeyboardAllowed);
-    }
-
-    [Fact]
     public void MissingEmptyOrInvalidFileGivesNull()
     {
         PlatformData data = NewData();

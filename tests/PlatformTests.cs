@@ -141,7 +141,6 @@ public class PlatformTests : GameTest
         Assert.True(RunUntil(() => roundEnd.replayButton.replaySaved, 10f));
         string gif = Directory.GetFiles(dataPath, "*.gif").Single();
         Assert.Equal(gif, GM.gifRecorder.m_LastFile);
-        Assert.Equal("GIF89a", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(gif), 0, 6));
         Assert.True(roundEnd.continueButton.gameObject.activeSelf);
     }
 

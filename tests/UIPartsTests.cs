@@ -93,22 +93,9 @@ public class UIPartsTests : GameTest
     }
 
     [Fact]
-    public void SliderStopsAtItsEndsAndAToggleGoesRound()
+    public void VibrationToggleGoesRound()
     {
         UIMenuBase options = OpenOptions();
-        Move("UIVertical", -1f);
-        var music = Selected.GetComponent<UISliderButton>();
-        Assert.Equal("Music Volume", music.name);
-        Assert.Equal(10, music.value);
-
-        Move("UIHorizontal", 1f);
-        Assert.Equal(10, music.value);
-        Assert.Equal(10, Settings.GameOptions.musicVolume);
-
-        Move("UIHorizontal", -1f);
-        Assert.Equal(9, music.value);
-        Assert.Equal(9, Settings.GameOptions.musicVolume);
-
         var vibration = Part<UISliderButton>(options, "Vibration");
         UI.SetSelectedGameObject(vibration.gameObject);
         Assert.Equal(1, vibration.value);
