@@ -1,4 +1,4 @@
-// Stand-in for Unity's Input (UnityEngine): keyboard keys held, pressed and released this frame, fed by Rewired.InputDevice.
+// Stand-in for Unity's Input (UnityEngine): keyboard keys held and pressed this frame, fed by Rewired.InputDevice.
 using System.Collections.Generic;
 
 namespace UnityEngine

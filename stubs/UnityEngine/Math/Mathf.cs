@@ -1,4 +1,4 @@
-// Stand-in for Unity's Mathf (UnityEngine): float maths helpers, Perlin noise and colour-space curves.
+// Stand-in for Unity's Mathf (UnityEngine): float maths helpers, Perlin noise and the linear-to-gamma curve.
 using System;
 
 namespace UnityEngine
