@@ -287,9 +287,6 @@ namespace UnityEngine
         }
 
         internal Vector2 m_SizeDelta = new Vector2(100f, 100f);
-        internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
-        internal Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
-        internal Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
         protected RectTransform()
         {
@@ -308,32 +305,21 @@ namespace UnityEngine
             set { m_SizeDelta = value; }
         }
 
-        // Size of the parent rectangle that the anchors stretch over (zero without a RectTransform parent).
-        Vector2 ParentSize()
-        {
-            RectTransform p = m_Parent as RectTransform;
-            return (object)p == null ? Vector2.zero : p.rect.size;
-        }
-
+        // Stand-in: anchors and pivot stay at the centre, so the rectangle is the size delta around the pivot.
         public Rect rect
         {
-            get
-            {
-                Vector2 size = Vector2.Scale(ParentSize(), m_AnchorMax - m_AnchorMin) + m_SizeDelta;
-                return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
-            }
+            get { return new Rect(-0.5f * m_SizeDelta.x, -0.5f * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y); }
         }
 
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
-            Vector2 stretch = Vector2.Scale(ParentSize(), m_AnchorMax - m_AnchorMin);
             if (axis == Axis.Horizontal)
             {
-                m_SizeDelta.x = size - stretch.x;
+                m_SizeDelta.x = size;
             }
             else
             {
-                m_SizeDelta.y = size - stretch.y;
+                m_SizeDelta.y = size;
             }
         }
     }
