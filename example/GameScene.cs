@@ -54,13 +54,6 @@ public static partial class GameScene
         }
     }
 
-    static void BuildInput()
-    {
-        var rewired = Obj("Rewired Input Manager", Root.transform);
-        var manager = Add<Rewired.InputManager>(rewired);
-        Rewired.InputManager.FillFromConstants(manager, typeof(RewiredConsts.Action), typeof(RewiredConsts.Category), typeof(RewiredConsts.Player));
-    }
-
     static void BuildManagers()
     {
         var gm = Obj("GameManager", Root.transform, typeof(GameManager), typeof(SettingsManager), typeof(DataManager),

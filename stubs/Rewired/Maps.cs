@@ -32,11 +32,6 @@ namespace Rewired
         public int elementIdentifierId;
         public ControllerElementType elementType = ControllerElementType.Button;
         public ControllerMap controllerMap { get; internal set; }
-
-        internal ActionElementMap Clone()
-        {
-            return (ActionElementMap)MemberwiseClone();
-        }
     }
 
     /// <summary>

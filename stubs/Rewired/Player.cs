@@ -58,11 +58,6 @@ namespace Rewired
             return !buttons.Contains(actionId) && buttonsLastFrame.Contains(actionId);
         }
 
-        public bool GetButtonUp(string actionName)
-        {
-            return GetButtonUp(ReInput.mapping.GetActionId(actionName));
-        }
-
         /// <summary>
         /// True on the frame a press shorter than ShortPressTime is released.
         /// </summary>

@@ -150,11 +150,6 @@ namespace Rewired
                 get { return joysticks.Count; }
             }
 
-            public IList<Joystick> Joysticks
-            {
-                get { return new List<Joystick>(joysticks); }
-            }
-
             /// <summary>
             /// True on a frame where a key or a controller button went down.
             /// </summary>
