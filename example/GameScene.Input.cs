@@ -72,8 +72,11 @@ public static partial class GameScene
     /// <summary>
     /// The input manager, filled from RewiredConsts through its public const int fields: an action's
     /// name is its ActionIdFieldInfo.friendlyName, a player's its PlayerIdFieldInfo.friendlyName. The
-    /// categories KeyboardOne, KeyboardTwo and UI get keyboard maps of the default keys; the lowest
-    /// non-System player starts with the keyboard. The manager reads it when the scene wakes.
+    /// categories KeyboardOne, KeyboardTwo and UI get keyboard maps of the default keys. Every player
+    /// but System holds them all by default; the lowest non-System player starts with the keyboard
+    /// and its maps enabled, the others with only the UI map enabled, as the lobby enables a keyboard
+    /// map for the player that claims it (UILobbyPlayer.AssignInputDevice). The manager reads it when
+    /// the scene wakes.
     /// </summary>
     static void BuildInput()
     {
@@ -99,7 +102,6 @@ public static partial class GameScene
             if (id != InputManager.SystemPlayerId && id < keyboardPlayerId) keyboardPlayerId = id;
         }
         manager.players.Sort((a, b) => a.id.CompareTo(b.id));
-        foreach (InputManager.PlayerData player in manager.players) player.assignKeyboardOnStart = player.id == keyboardPlayerId;
 
         foreach (FieldInfo field in ConstIntFields(typeof(RewiredConsts.Category)))
         {
@@ -112,6 +114,17 @@ public static partial class GameScene
                 map.keys.Add(new InputManager.KeyData { actionId = action.id, keyCode = entry.key, axisContribution = entry.pole });
             }
             if (map.keys.Count > 0) manager.keyboardMaps.Add(map);
+        }
+
+        foreach (InputManager.PlayerData player in manager.players)
+        {
+            player.assignKeyboardOnStart = player.id == keyboardPlayerId;
+            if (player.id == InputManager.SystemPlayerId) continue;
+            foreach (InputManager.KeyboardMapData map in manager.keyboardMaps)
+            {
+                bool enabled = player.assignKeyboardOnStart || map.categoryId == RewiredConsts.Category.UI;
+                player.defaultKeyboardMaps.Add(new InputManager.DefaultMapData { categoryId = map.categoryId, enabled = enabled });
+            }
         }
     }
 

@@ -153,6 +153,10 @@ public class OptionsTests : GameTest
         Settings.ApplySoundOptions();
         Settings.GameOptions.keyboardOneBindings.Dash = KeyCode.E;
         Settings.ApplyKeyBindings();
+        // As at a start with the second keyboard on: the lobby hands keyboard two to the second slot.
+        Settings.GameOptions.secondKeyboardAllowed = true;
+        var lobby = (UIMenuLobby)UI.GetMenu(UIMenuBase.MenuType.Lobby);
+        lobby.ResetAllPlayers();
 
         Move("UIVertical", 1f, 2);
         Assert.Equal("Restore Defaults", Selected.name);
@@ -166,6 +170,14 @@ public class OptionsTests : GameTest
         GameOptions saved = SavedOptions(dataPath);
         Assert.Equal(10, saved.musicVolume);
         Assert.Equal(KeyCode.Space, saved.keyboardOneBindings.Dash);
+
+        // The restored keys stay with the first slot: Back, Play, and keyboard one's Space joins it.
+        Move("UIVertical", -1f);
+        Press("UISubmit", 1f);
+        Move("UIVertical", 1f);
+        Press("UISubmit", 1f);
+        Key(KeyCode.Space);
+        Assert.Equal(UILobbyPlayer.ReadyState.Selecting, lobby.uiPlayers[0].readyState);
     }
 
     [Fact]

@@ -30,6 +30,17 @@ namespace Rewired
             /// The player starts with the keyboard assigned (controllers.hasKeyboard).
             /// </summary>
             public bool assignKeyboardOnStart;
+            /// <summary>
+            /// The keyboard maps the player holds by default, and whether each starts enabled.
+            /// </summary>
+            public List<DefaultMapData> defaultKeyboardMaps = new List<DefaultMapData>();
+        }
+
+        [Serializable]
+        public class DefaultMapData
+        {
+            public int categoryId;
+            public bool enabled;
         }
 
         [Serializable]
@@ -41,7 +52,8 @@ namespace Rewired
         }
 
         /// <summary>
-        /// The default keyboard map of one map category; every player (not System) holds a copy.
+        /// The keyboard map of one map category; a player holds a copy where its defaultKeyboardMaps
+        /// name the category.
         /// </summary>
         [Serializable]
         public class KeyboardMapData

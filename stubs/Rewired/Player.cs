@@ -240,8 +240,8 @@ namespace Rewired
             }
 
             /// <summary>
-            /// Replaces the player's maps of that controller type with fresh copies of the input
-            /// manager's defaults (all enabled).
+            /// Replaces the player's maps of that controller type with fresh copies of the maps the
+            /// input manager gives this player by default, each enabled as configured.
             /// </summary>
             public void LoadDefaultMaps(ControllerType controllerType)
             {
@@ -260,9 +260,13 @@ namespace Rewired
             {
                 InputManager manager = ReInput.manager;
                 if (manager == null || manager.keyboardMaps == null) return;
-                foreach (InputManager.KeyboardMapData data in manager.keyboardMaps)
+                InputManager.PlayerData playerData = manager.players.Find(p => p.id == player.id);
+                if (playerData == null) return;
+                foreach (InputManager.DefaultMapData defaultMap in playerData.defaultKeyboardMaps)
                 {
-                    ControllerMap map = new ControllerMap(ControllerType.Keyboard, 0, data.categoryId, true);
+                    InputManager.KeyboardMapData data = manager.keyboardMaps.Find(m => m.categoryId == defaultMap.categoryId);
+                    if (data == null) continue;
+                    ControllerMap map = new ControllerMap(ControllerType.Keyboard, 0, data.categoryId, defaultMap.enabled);
                     if (data.keys != null)
                     {
                         foreach (InputManager.KeyData key in data.keys)
