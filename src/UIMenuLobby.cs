@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using DG.Tweening;
+using Rewired;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -114,6 +115,31 @@ public class UIMenuLobby : UIMenuBase
         base.Init();
         ShowPlayers();
         ZoomInWrapper();
+    }
+
+    void OnEnable()
+    {
+        ReInput.ControllerConnectedEvent += OnControllerConnected;
+    }
+
+    void OnDisable()
+    {
+        ReInput.ControllerConnectedEvent -= OnControllerConnected;
+    }
+
+    /// <summary>
+    /// A controller plugged in while the lobby shows goes to the slot of the player it was given
+    /// to: that slot, left without a device, turns back on.
+    /// </summary>
+    private void OnControllerConnected(ControllerStatusChangedEventArgs args)
+    {
+        foreach (UILobbyPlayer uiPlayer in uiPlayers)
+        {
+            if (uiPlayer != null && uiPlayer.readyState == UILobbyPlayer.ReadyState.Disabled && uiPlayer.rewiredPlayer.controllers.joystickCount > 0)
+            {
+                uiPlayer.AssignInputDevice();
+            }
+        }
     }
 
     public override void Resume()

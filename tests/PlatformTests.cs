@@ -7,8 +7,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Pause, controllers coming and going in a round, replays saved as GIFs, achievements from match
-/// awards, and the DLC packs gated by Steam ownership.
+/// Pause, controllers coming and going in a round and in the lobby, replays saved as GIFs,
+/// achievements from match awards, and the DLC packs gated by Steam ownership.
 /// </summary>
 public class PlatformTests : GameTest
 {
@@ -123,6 +123,25 @@ public class PlatformTests : GameTest
         Assert.Equal(GameManager.GameState.Paused, GM.gameState);
         Assert.True(UI.IsOverlayMenu(alert));
         Assert.Equal("Controller Disconnected", alert.header.text);
+    }
+
+    [Fact]
+    public void ControllerPluggedInWhileTheLobbyIsOpenJoinsItsSlot()
+    {
+        Run(2f);
+        Press("UISubmit", 1.5f);
+        Press("UISubmit", 1f);
+        var lobby = (UIMenuLobby)UI.GetMenu(UIMenuBase.MenuType.Lobby);
+        Assert.Equal(UIMenuBase.MenuType.Lobby, Current);
+        Assert.Equal(UILobbyPlayer.ReadyState.Disabled, lobby.uiPlayers[1].readyState);
+
+        // The alert closes by itself; then the gamepad's join press reaches its slot.
+        InputDevice.ConnectJoystick(1, Now + 0.05f);
+        Run(3f);
+        InputDevice.Press(1, "Dash", Now + 0.05f);
+        Run(0.5f);
+
+        Assert.Equal(UILobbyPlayer.ReadyState.Selecting, lobby.uiPlayers[1].readyState);
     }
 
     [Fact]
