@@ -71,12 +71,11 @@ public static partial class GameScene
 
     /// <summary>
     /// The input manager, filled from RewiredConsts through its public const int fields: an action's
-    /// name is its ActionIdFieldInfo.friendlyName, a player's its PlayerIdFieldInfo.friendlyName. The
-    /// categories KeyboardOne, KeyboardTwo and UI get keyboard maps of the default keys. Every player
-    /// but System holds them all by default; the lowest non-System player starts with the keyboard
-    /// and its maps enabled, the others with only the UI map enabled, as the lobby enables a keyboard
-    /// map for the player that claims it (UILobbyPlayer.AssignInputDevice). The manager reads it when
-    /// the scene wakes.
+    /// name is its ActionIdFieldInfo.friendlyName. The categories KeyboardOne, KeyboardTwo and UI get
+    /// keyboard maps of the default keys. Every player but System holds them all by default; the
+    /// lowest non-System player starts with the keyboard and its maps enabled, the others with only
+    /// the UI map enabled, as the lobby enables a keyboard map for the player that claims it
+    /// (UILobbyPlayer.AssignInputDevice). The manager reads it when the scene wakes.
     /// </summary>
     static void BuildInput()
     {
@@ -96,9 +95,8 @@ public static partial class GameScene
         int keyboardPlayerId = int.MaxValue;
         foreach (FieldInfo field in ConstIntFields(typeof(RewiredConsts.Player)))
         {
-            PlayerIdFieldInfo info = field.GetCustomAttribute<PlayerIdFieldInfo>();
             int id = (int)field.GetRawConstantValue();
-            manager.players.Add(new InputManager.PlayerData { id = id, name = info != null && info.friendlyName != null ? info.friendlyName : field.Name });
+            manager.players.Add(new InputManager.PlayerData { id = id });
             if (id != InputManager.SystemPlayerId && id < keyboardPlayerId) keyboardPlayerId = id;
         }
         manager.players.Sort((a, b) => a.id.CompareTo(b.id));

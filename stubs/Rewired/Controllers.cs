@@ -1,4 +1,4 @@
-// Stand-in for Rewired's controllers (Rewired): Controller, Keyboard, Joystick with vibration, controller templates, connection event args.
+// Stand-in for Rewired's controllers (Rewired): Controller, Joystick with vibration, controller templates, connection event args.
 using System;
 using System.Collections.Generic;
 
@@ -14,11 +14,9 @@ namespace Rewired
     public abstract class Controller
     {
         public int id { get; internal set; }
-        public string name { get; internal set; }
         public string hardwareName { get; internal set; }
         public ControllerType type { get; internal set; }
         public Guid hardwareTypeGuid { get; internal set; }
-        public bool isConnected { get; internal set; }
 
         internal readonly List<IControllerTemplate> templates = new List<IControllerTemplate>();
 
@@ -33,31 +31,11 @@ namespace Rewired
         }
     }
 
-    public abstract class ControllerWithMap : Controller
-    {
-    }
-
-    /// <summary>
-    /// The one system keyboard (id 0). Every player that has the keyboard reads it through its
-    /// enabled keyboard maps.
-    /// </summary>
-    public sealed class Keyboard : ControllerWithMap
-    {
-        internal Keyboard()
-        {
-            id = 0;
-            name = "Keyboard";
-            hardwareName = "Keyboard";
-            type = ControllerType.Keyboard;
-            isConnected = true;
-        }
-    }
-
     /// <summary>
     /// A gamepad connected through Rewired.InputDevice. Its elements are numbered by action: the
     /// element bound to an action has elementIdentifierId equal to the action id.
     /// </summary>
-    public sealed class Joystick : ControllerWithMap
+    public sealed class Joystick : Controller
     {
         /// <summary>
         /// Stand-in only: the hardware GUID of every stand-in gamepad (a glyph table lists it to
@@ -72,12 +50,10 @@ namespace Rewired
         internal Joystick(int id)
         {
             this.id = id;
-            name = "Stand-in Gamepad";
             hardwareName = "Stand-in Gamepad";
             type = ControllerType.Joystick;
             hardwareTypeGuid = StandInHardwareGuid;
             supportsVibration = true;
-            isConnected = true;
             templates.Add(new GamepadTemplate());
         }
 
@@ -145,16 +121,10 @@ namespace Rewired
     public class ControllerStatusChangedEventArgs : EventArgs
     {
         public Controller controller { get; private set; }
-        public int controllerId { get; private set; }
-        public ControllerType controllerType { get; private set; }
-        public string name { get; private set; }
 
         internal ControllerStatusChangedEventArgs(Controller controller)
         {
             this.controller = controller;
-            controllerId = controller.id;
-            controllerType = controller.type;
-            name = controller.name;
         }
     }
 }

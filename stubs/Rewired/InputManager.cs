@@ -25,7 +25,6 @@ namespace Rewired
         public class PlayerData
         {
             public int id;
-            public string name;
             /// <summary>
             /// The player starts with the keyboard assigned (controllers.hasKeyboard).
             /// </summary>

@@ -17,7 +17,6 @@ namespace Rewired
         public const float ButtonDeadZone = 0.5f;
 
         public int id { get; private set; }
-        public string name { get; private set; }
         public ControllerHelper controllers { get; private set; }
 
         private Dictionary<int, float> values = new Dictionary<int, float>();
@@ -26,10 +25,9 @@ namespace Rewired
         private readonly HashSet<int> shortPresses = new HashSet<int>();
         private readonly Dictionary<int, float> downTimes = new Dictionary<int, float>();
 
-        internal Player(int id, string name)
+        internal Player(int id)
         {
             this.id = id;
-            this.name = name;
             controllers = new ControllerHelper(this);
         }
 

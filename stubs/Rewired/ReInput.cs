@@ -16,7 +16,6 @@ namespace Rewired
         public static readonly ConfigHelper configuration = new ConfigHelper();
 
         public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
-        public static event Action<ControllerStatusChangedEventArgs> ControllerPreDisconnectEvent;
         public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
 
         internal static InputManager manager;
@@ -42,7 +41,7 @@ namespace Rewired
             {
                 foreach (InputManager.PlayerData data in inputManager.players)
                 {
-                    Player player = new Player(data.id, data.name);
+                    Player player = new Player(data.id);
                     player.controllers.hasKeyboard = data.assignKeyboardOnStart;
                     if (data.id != InputManager.SystemPlayerId) player.controllers.maps.AddDefaultKeyboardMaps();
                     players.all.Add(player);
@@ -71,7 +70,6 @@ namespace Rewired
             controllers.anyButtonDown = false;
             configuration.useXInput = true;
             ControllerConnectedEvent = null;
-            ControllerPreDisconnectEvent = null;
             ControllerDisconnectedEvent = null;
         }
 
@@ -85,10 +83,8 @@ namespace Rewired
         internal static void DisconnectJoystick(Joystick joystick)
         {
             ControllerStatusChangedEventArgs args = new ControllerStatusChangedEventArgs(joystick);
-            ControllerPreDisconnectEvent?.Invoke(args);
             foreach (Player player in players.all) player.controllers.RemoveJoystick(joystick);
             controllers.joysticks.Remove(joystick);
-            joystick.isConnected = false;
             ControllerDisconnectedEvent?.Invoke(args);
         }
 
@@ -138,12 +134,6 @@ namespace Rewired
         {
             internal readonly List<Joystick> joysticks = new List<Joystick>();
             internal bool anyButtonDown;
-            private readonly Keyboard keyboard = new Keyboard();
-
-            public Keyboard Keyboard
-            {
-                get { return keyboard; }
-            }
 
             public int joystickCount
             {
