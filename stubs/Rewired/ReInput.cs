@@ -21,7 +21,7 @@ namespace Rewired
         internal static InputManager manager;
 
         /// <summary>
-        /// Builds the players and the action table from the manager's data; players get the default
+        /// Builds the players and the action table from the manager's data; players get their default
         /// keyboard maps, and those marked so get the keyboard.
         /// </summary>
         internal static void Initialize(InputManager inputManager)
