@@ -17,7 +17,6 @@ namespace Rewired
         public const float ButtonDeadZone = 0.5f;
 
         public int id { get; private set; }
-        public string name { get; private set; }
         public ControllerHelper controllers { get; private set; }
 
         private Dictionary<int, float> values = new Dictionary<int, float>();
@@ -26,10 +25,9 @@ namespace Rewired
         private readonly HashSet<int> shortPresses = new HashSet<int>();
         private readonly Dictionary<int, float> downTimes = new Dictionary<int, float>();
 
-        internal Player(int id, string name)
+        internal Player(int id)
         {
             this.id = id;
-            this.name = name;
             controllers = new ControllerHelper(this);
         }
 
@@ -56,11 +54,6 @@ namespace Rewired
         public bool GetButtonUp(int actionId)
         {
             return !buttons.Contains(actionId) && buttonsLastFrame.Contains(actionId);
-        }
-
-        public bool GetButtonUp(string actionName)
-        {
-            return GetButtonUp(ReInput.mapping.GetActionId(actionName));
         }
 
         /// <summary>
@@ -245,8 +238,8 @@ namespace Rewired
             }
 
             /// <summary>
-            /// Replaces the player's maps of that controller type with fresh copies of the input
-            /// manager's defaults (all enabled).
+            /// Replaces the player's maps of that controller type with fresh copies of the maps the
+            /// input manager gives this player by default, each enabled as configured.
             /// </summary>
             public void LoadDefaultMaps(ControllerType controllerType)
             {
@@ -265,9 +258,13 @@ namespace Rewired
             {
                 InputManager manager = ReInput.manager;
                 if (manager == null || manager.keyboardMaps == null) return;
-                foreach (InputManager.KeyboardMapData data in manager.keyboardMaps)
+                InputManager.PlayerData playerData = manager.players.Find(p => p.id == player.id);
+                if (playerData == null) return;
+                foreach (InputManager.DefaultMapData defaultMap in playerData.defaultKeyboardMaps)
                 {
-                    ControllerMap map = new ControllerMap(ControllerType.Keyboard, 0, data.categoryId, true);
+                    InputManager.KeyboardMapData data = manager.keyboardMaps.Find(m => m.categoryId == defaultMap.categoryId);
+                    if (data == null) continue;
+                    ControllerMap map = new ControllerMap(ControllerType.Keyboard, 0, data.categoryId, defaultMap.enabled);
                     if (data.keys != null)
                     {
                         foreach (InputManager.KeyData key in data.keys)
