@@ -32,6 +32,8 @@ public static partial class GameScene
         uiManager.eventSystem = eventSystemObject.GetComponent<EventSystem>();
         uiManager.eventSystemPlayerSwapper = eventSystemObject.GetComponent<UIEventSystemPlayerSwapper>();
 
+        BuildControllerGlyphs(ui.transform);
+
         uiManager.mainMenuBGCamera = Child<Camera>(ui.transform, "Main Menu BG Camera");
         Transform uiCamera = Root.transform.Find("Main Camera/UI Camera");
         uiManager.cameraShakeTarget = uiCamera;
@@ -907,6 +909,38 @@ public static partial class GameScene
         prompt.key = UIObj("Key", prompt.transform, typeof(Image));
         prompt.keyText = Label(prompt.key.transform, "Key Text", "");
         return prompt;
+    }
+
+    /// <summary>
+    /// The glyph table that button prompts look a gamepad's buttons up in: one entry, the stand-in
+    /// gamepad (whose element ids are the action ids), with a blank glyph for each action.
+    /// </summary>
+    static void BuildControllerGlyphs(Transform parent)
+    {
+        var glyphs = Obj("Controller Glyphs", parent, typeof(ControllerGlyphs)).GetComponent<ControllerGlyphs>();
+        const System.Reflection.BindingFlags nested = System.Reflection.BindingFlags.NonPublic;
+        Type entryType = typeof(ControllerGlyphs).GetNestedType("ControllerEntry", nested);
+        Type glyphType = typeof(ControllerGlyphs).GetNestedType("GlyphEntry", nested);
+
+        var actions = typeof(RewiredConsts.Action).GetFields();
+        Array entryGlyphs = Array.CreateInstance(glyphType, actions.Length);
+        for (int i = 0; i < actions.Length; i++)
+        {
+            object glyph = Activator.CreateInstance(glyphType);
+            Set(glyph, "elementIdentifierId", actions[i].GetValue(null));
+            Set(glyph, "glyph", BlankSprite("Glyph " + actions[i].Name));
+            entryGlyphs.SetValue(glyph, i);
+        }
+
+        var gamepad = ScriptableObject.CreateInstance<Rewired.Data.Mapping.HardwareJoystickMap>();
+        gamepad.Guid = Rewired.Joystick.StandInHardwareGuid;
+        object entry = Activator.CreateInstance(entryType);
+        Set(entry, "name", "Stand-in Gamepad");
+        Set(entry, "joystick", gamepad);
+        Set(entry, "glyphs", entryGlyphs);
+        Array controllers = Array.CreateInstance(entryType, 1);
+        controllers.SetValue(entry, 0);
+        Set(glyphs, "controllers", controllers);
     }
 
     static void Nav(Selectable s, Selectable up, Selectable down, Selectable left, Selectable right)
