@@ -120,7 +120,7 @@ public static class ScreenText
         }
         foreach (Component c in changed)
         {
-            if (c == null || !c.gameObject.activeInHierarchy)
+            if (c == null || !c.gameObject.activeInHierarchy || Destroyed(c))
             {
                 continue;
             }
@@ -137,6 +137,23 @@ public static class ScreenText
         changed.Clear();
         ShowScoreRows();
         ShowProgressBar();
+    }
+
+    // Destroyed this frame, with its object or one above it: Unity removes it before the frame is drawn.
+    static bool Destroyed(Component c)
+    {
+        if (Engine.DestroyPending(c))
+        {
+            return true;
+        }
+        for (Transform t = c.transform; t != null; t = t.parent)
+        {
+            if (Engine.DestroyPending(t.gameObject))
+            {
+                return true;
+            }
+        }
+        return false;
     }
 
     // The bar's fill (progress towards the next unlock) when it shows and each time it stops moving.

@@ -337,6 +337,14 @@ namespace UnityEngine
             s_Destroys.Add(new KeyValuePair<Object, double>(obj, Time.s_Time + delay));
         }
 
+        // Stand-in only: whether Destroy was called on the object for the end of this frame (Unity
+        // removes it before the frame is drawn).
+        public static bool DestroyPending(Object obj)
+        {
+            double now = Time.s_Time + Time.Epsilon;
+            return s_Destroys.Exists(d => ReferenceEquals(d.Key, obj) && d.Value <= now);
+        }
+
         static void ProcessDestroys()
         {
             double now = Time.s_Time + Time.Epsilon;
