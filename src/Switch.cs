@@ -19,7 +19,6 @@ public class Switch : MonoBehaviour
     // can be flipped now (bots only go for active switches)
     public bool isActive = true;
     public bool isOn;
-    public Actor lastFlippedBy;
 
     private float cooldownTimer;
     private Quaternion leverRestRotation = Quaternion.identity;
@@ -37,7 +36,6 @@ public class Switch : MonoBehaviour
         isOn = false;
         isActive = true;
         cooldownTimer = 0f;
-        lastFlippedBy = null;
         UpdateLever();
     }
 
@@ -81,7 +79,6 @@ public class Switch : MonoBehaviour
         isOn = !isOn;
         isActive = false;
         cooldownTimer = cooldown;
-        lastFlippedBy = hitter;
         UpdateLever();
 
         foreach (MovingObstacle obstacle in movingObstacles)
@@ -101,6 +98,10 @@ public class Switch : MonoBehaviour
 
         Level level = Singleton<LevelManager>.Instance.level;
         Player player = hitter as Player;
+        if (player != null)
+        {
+            player.metadata.FlippedSwitches++;
+        }
         if (player != null && level != null && level.isTutorialLevel && !player.hasCompletedTutorial)
         {
             player.hasCompletedTutorial = true;

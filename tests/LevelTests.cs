@@ -85,7 +85,7 @@ public class LevelTests : GameTest
         Switch lever = level.allSwitches.Single();
 
         Assert.True(PlayUntil(() => GM.gameState != GameManager.GameState.Playing, 90f));
-        Assert.NotNull(lever.lastFlippedBy);
+        Assert.Contains(GM.players, p => p.metadata.FlippedSwitches > 0);
         Assert.All(GM.players, p => Assert.True(p.hasCompletedTutorial));
 
         Assert.True(PlayUntil(() => Playing && Levels.level != level, 30f));
