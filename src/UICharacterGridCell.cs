@@ -99,9 +99,10 @@ public class UICharacterGridCell : MonoBehaviour
 
 	public void CheckLockedState()
 	{
-		// This only ever moves a cell to Locked and never back to Unlocked.
 		if(!GameManager.Instance.IsCharacterUnlocked(character.characterType))
 			lockState = LockState.Locked;
+		else
+			lockState = LockState.Unlocked;
 
 		if(lockState == LockState.Locked)
 		{

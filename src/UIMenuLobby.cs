@@ -112,6 +112,11 @@ public class UIMenuLobby : UIMenuBase
     public override void Init()
     {
         base.Init();
+        // Characters unlocked since the grid was set up (at a match end) lose their padlock.
+        foreach (UICharacterGridCell cell in cellsByIndex.Values)
+        {
+            cell.CheckLockedState();
+        }
         ShowPlayers();
         ZoomInWrapper();
     }

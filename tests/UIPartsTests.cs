@@ -145,5 +145,16 @@ public class UIPartsTests : GameTest
             Assert.Equal(System.Math.Min(3, GM.players[i].awards.Count), shown);
         }
         Assert.Contains(GM.players, p => p.awards.Count > 0);
+
+        // Back in the lobby, the character just unlocked has lost its padlock.
+        CharacterType unlockedCharacter = GM.nextCharactersToUnlock[0];
+        matchEnd.UIResponse_Quit();
+        Run(1f);
+        ((UIMenuMain)UI.GetMenu(UIMenuBase.MenuType.Main)).UIResponse_Start();
+        Run(1f);
+        var lobby = (UIMenuLobby)UI.GetCurrentMenu();
+        UICharacterGridCell cell = lobby.gridCells.Single(c => c.currentCharacter != null && c.currentCharacter.characterType == unlockedCharacter);
+        Assert.Equal(UICharacterGridCell.LockState.Unlocked, cell.lockState);
+        Assert.False(cell.padlock.activeSelf);
     }
 }
