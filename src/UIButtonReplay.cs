@@ -78,7 +78,7 @@ public class UIButtonReplay : MonoBehaviour
 
     /// <summary>
     /// Ignored until the frames were processed (see processingDone). Then the save is over: the
-    /// button shows it is done and no longer takes presses.
+    /// button shows it is done and no longer takes presses; if it was selected, Continue is.
     /// </summary>
     public void OnReplaySaved()
     {
@@ -91,6 +91,10 @@ public class UIButtonReplay : MonoBehaviour
         SetProgressBar(1f);
         SetProgressBarVisible(false);
         SetIcons(true);
+        if (Singleton<UIManager>.Instance.eventSystem.currentSelectedGameObject == gameObject)
+        {
+            Singleton<UIManager>.Instance.SetSelectedGameObject(GetComponentInParent<UIMenuRoundEnd>().continueButton.gameObject);
+        }
         SetInteractable(false);
         Debug.Log("Replay saved: " + Singleton<GameManager>.Instance.gifRecorder.m_LastFile);
     }

@@ -136,9 +136,15 @@ public class PlatformTests : GameTest
 
         Axis("UIHorizontal", 1f);
         Assert.Equal("Save Replay", Selected);
-        Press("UISubmit");
+        Press("UISubmit", 0.2f);
 
+        // Back on Save GIF while the file is written: when the save ends, Continue is selected.
+        Assert.Equal("Continue", Selected);
+        InputDevice.Axis(0, "UIHorizontal", 1f, Now + 0.05f, 0.1f);
+        Run(0.2f);
+        Assert.Equal("Save Replay", Selected);
         Assert.True(RunUntil(() => roundEnd.replayButton.replaySaved, 10f));
+        Assert.Equal("Continue", Selected);
         string gif = Directory.GetFiles(dataPath, "*.gif").Single();
         Assert.Equal(gif, GM.gifRecorder.m_LastFile);
         Assert.Equal("GIF89a", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(gif), 0, 6));
