@@ -63,7 +63,8 @@ public class UIMatchSettingRulesModule : UIMatchSettingModule
             return false;
         }
 
-        // Free-for-all DeathMatch adds its victory condition and sudden death time.
+        // Free-for-all Elimination Royale adds its deathmatch victory condition and sudden death
+        // time.
         if(!Singleton<SettingsManager>.Instance.teamMatch && Singleton<SettingsManager>.Instance.matchType == SettingsManager.MatchType.DeathMatch) {
             if(currentSettings.includeTutorial != defaultSettings.includeTutorial ||
                     currentSettings.suddenDeathTime != defaultSettings.suddenDeathTime ||
