@@ -77,14 +77,16 @@ public class LevelManager : Singleton<LevelManager>
 
     /// <summary>
     /// A fresh playlist for a match: the tutorial first when the match settings include it (not on
-    /// a rematch), then every enabled level in random order.
+    /// a rematch; deathmatch only, free for all or teams, the modes whose rule it is), then every
+    /// enabled level in random order.
     /// </summary>
     public void BuildMatchPlaylist(bool rematch)
     {
         playlist.Clear();
         matchIndex = 0;
 
-        if (!rematch && Singleton<SettingsManager>.Instance.MatchSettings.includeTutorial)
+        if (!rematch && Singleton<SettingsManager>.Instance.MatchSettings.includeTutorial
+            && Singleton<SettingsManager>.Instance.matchType == SettingsManager.MatchType.DeathMatch)
         {
             LevelAsset tutorial = levels.Find(x => x != null && x.IsTutorial);
             if (tutorial != null)

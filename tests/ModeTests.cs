@@ -104,9 +104,15 @@ public class ModeTests : GameTest
     [Fact]
     public void GoldenDiscHeldToTheGoalWinsEachRound()
     {
-        StartMatch(bots: 3, scoreGoal: 2, configure: () => Settings.SelectMatchType(2));
+        StartMatch(bots: 3, scoreGoal: 2, configure: () =>
+        {
+            Settings.SelectMatchType(2);
+            Settings.MatchSettings.includeTutorial = true;
+        });
 
+        // The tutorial level is a deathmatch rule: a golden disc match opens on a real level.
         Assert.True(PlayUntil(() => GM.gameState == GameManager.GameState.Playing, 30f));
+        Assert.False(Singleton<LevelManager>.Instance.level.isTutorialLevel);
         Assert.Equal(12f, GM.goldenGoalScore);
         // A short hold time from here on keeps the test short.
         Settings.goalTimeStart = GM.goldenGoalScore = 4f;
