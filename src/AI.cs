@@ -654,7 +654,7 @@ public class AI : MonoBehaviour
 
     /// <summary>
     /// Steers along the path. At its end moveDir eases to rest, reachedEndOfPath is set and
-    /// pathEnd (if any) is called, each frame while the bot stays there.
+    /// pathEnd (if any) is called, once: not again while the bot stays there.
     /// </summary>
     protected void MoveOnPath(PathEndDelegate pathEnd = null)
     {
@@ -683,10 +683,11 @@ public class AI : MonoBehaviour
             }
         }
 
+        bool arrived = !reachedEndOfPath;
         reachedEndOfPath = true;
         moveDir = Vector2.Lerp(moveDir, Vector2.zero, Mathf.Clamp01(moveInputSpeed * Time.deltaTime));
 
-        if (pathEnd != null)
+        if (pathEnd != null && arrived)
         {
             pathEnd();
         }

@@ -2466,7 +2466,7 @@ public class PlayerAI : AI {
 	{
 		this.LocateTarget();
 
-		if (this.reachedEndOfPath && this.targetObject != null)
+		if (this.reachedEndOfPath)
 		{
 			// At path end the bot faces the target directly so the forward-cone checks below can
 			// pass.
