@@ -1852,10 +1852,6 @@ public class Actor : CollisionBehaviour
         }
     }
 
-    public override void CollisionEnter2D(Vector2 normal, Collider2D collider)
-    {
-    }
-
     #endregion
 
     #region DEATH

@@ -10,22 +10,7 @@ public class InteractiveObstacle : MonoBehaviour
     public enum DisguiseType
     {
         None = 0,
-        Rock = 1,
-        StoneLantern = 2,
         Crate = 4,
-        Pottery = 8,
-        PotPlant = 16,
-        Bamboo = 32,
-        FlagMast = 64,
-        PlinthBoomerang = 128,
-        OnsenBucket = 256,
-        OnsenStool = 512,
-        TikiTorch = 1024,
-        RockJungle = 4096,
-        ShrubGreen = 8192,
-        ShrubOrange = 16384,
-        ShrubRed = 32768,
-        TemplePillar = 65536,
     }
 
     public DisguiseType disguiseType;

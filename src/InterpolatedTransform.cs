@@ -10,16 +10,6 @@ public class InterpolatedTransform : MonoBehaviour
     // [0] the newer fixed step, [1] the one before it; local to the parent at the time
     private Vector3[] previousPositions = new Vector3[2];
 
-    public Vector3 NewestPosition
-    {
-        get { return previousPositions[0]; }
-    }
-
-    public Vector3 OlderPosition
-    {
-        get { return previousPositions[1]; }
-    }
-
     void OnEnable()
     {
         ForgetPreviousTransforms();

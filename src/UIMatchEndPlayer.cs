@@ -38,9 +38,6 @@ public class UIMatchEndPlayer : MonoBehaviour
     /// </summary>
     public float awardDelay = 0.3f;
 
-    public int playerID;
-    public int team;
-    public PlayerType playerType;
     public bool isWinner;
 
     private Character characterModel;
@@ -49,10 +46,6 @@ public class UIMatchEndPlayer : MonoBehaviour
 
     public void SetupUIPlayer(int playerID, Character characterPrefab, int team, PlayerType playerType, HatType hat)
     {
-        this.playerID = playerID;
-        this.team = team;
-        this.playerType = playerType;
-
         ClearAwards();
         if (characterModel != null)
         {

@@ -20,7 +20,6 @@ public class UIPlayerIcon : MonoBehaviour
     public float bouncesPerSecond = 2f;
 
     public int playerID;
-    public PlayerType playerType;
     public bool isActive;
 
     private bool isBouncing;
@@ -30,7 +29,6 @@ public class UIPlayerIcon : MonoBehaviour
     public void SetPlayer(int playerID, PlayerType playerType)
     {
         this.playerID = playerID;
-        this.playerType = playerType;
         if (label != null)
         {
             // Player numbers are shown one-based.

@@ -28,16 +28,6 @@ public class UISliderButton : Selectable, ISubmitHandler
             m_Calls.Add(call);
         }
 
-        public void RemoveListener(Action<int> call)
-        {
-            m_Calls.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            m_Calls.Clear();
-        }
-
         public void Invoke(int value)
         {
             // A copy, so a call may change the listeners.
