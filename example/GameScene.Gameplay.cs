@@ -72,6 +72,7 @@ public static partial class GameScene
         var levels = Obj("Levels", holder.transform);
         levelManager.levels.Add(new LevelAsset { levelName = "Tutorial", levelPrefab = BuildTutorialLevel(levels.transform) });
         levelManager.levels.Add(new LevelAsset { levelName = "Arena", levelPrefab = BuildArenaLevel(levels.transform) });
+        levelManager.levels.Add(new LevelAsset { levelName = "Workshop", levelPrefab = BuildWorkshopLevel(levels.transform) });
         EmptyArrays(holder);
     }
 
@@ -872,6 +873,80 @@ public static partial class GameScene
         Crate(level.transform, "CrateRight", new Vector2(7f, -4f));
         SpawnPoints(level, 14f, 7f);
         return level;
+    }
+
+    /// <summary>
+    /// The workshop: the arena's walled box with a pool across the middle, crossed by a fixed bridge
+    /// at the top and a moving floor that ferries between the banks lower down. On the left a press
+    /// (a moving obstacle) rises against the top wall when its switch is hit; on the right a wobbly
+    /// lantern stands; a pair of teleportals joins the bottom left corner and the top right.
+    /// </summary>
+    static Level BuildWorkshopLevel(Transform parent)
+    {
+        Level level = LevelRoot("Workshop", parent, ArenaWidth, ArenaHeight);
+        float poolWidth = 8f;
+        float sideWidth = (ArenaWidth - poolWidth) * 0.5f;
+        Floor(level.transform, "FloorLeft", new Vector2(-(poolWidth + sideWidth) * 0.5f, 0f), new Vector2(sideWidth, ArenaHeight));
+        Floor(level.transform, "FloorRight", new Vector2((poolWidth + sideWidth) * 0.5f, 0f), new Vector2(sideWidth, ArenaHeight));
+        Floor(level.transform, "Bridge", new Vector2(0f, 6f), new Vector2(poolWidth, 3f));
+        Hazard(level.transform, "PoolTop", new Vector2(0f, 9.25f), new Vector2(poolWidth, 3.5f));
+        Hazard(level.transform, "PoolBottom", new Vector2(0f, -3.25f), new Vector2(poolWidth, 15.5f));
+        Walls(level.transform, ArenaWidth, ArenaHeight);
+
+        // The ferry: a raft that waits at each bank, its waypoints beside it on the level.
+        var ferry = Part("MovingFloor", level.transform, "MovingFloor", "MovingFloor");
+        ferry.transform.localPosition = new Vector2(-2f, -4f);
+        var raft = ferry.AddComponent<MovingFloor>();
+        raft.collider = Box(ferry, new Vector2(4f, 4f), true);
+        Visual("Model", ferry.transform, "m_raft");
+        var path = Obj("FerryPath", level.transform);
+        foreach (float x in new[] { 2f, -2f })
+        {
+            var point = Obj("Waypoint", path.transform).transform;
+            point.localPosition = new Vector2(x, -4f);
+            raft.waypoints.Add(point);
+        }
+
+        // The press slides up against the top wall and back, each time its switch is hit.
+        var block = Part("Press", level.transform, "Obstacle", "MovingObstacle");
+        block.transform.localPosition = new Vector2(-10f, 7f);
+        Box(block, new Vector2(4f, 2f), false);
+        Visual("Model", block.transform, "m_press");
+        var press = block.AddComponent<MovingObstacle>();
+        press.moveOffset = new Vector3(0f, 2f, 0f);
+        press.moveDuration = 0.5f;
+        press.moveOnStart = false;
+        var lever = Part("Switch", level.transform, null, "Switch");
+        lever.transform.localPosition = new Vector2(-10f, 2f);
+        Box(lever, new Vector2(1.2f, 1.2f), true);
+        var pressSwitch = lever.AddComponent<Switch>();
+        pressSwitch.lever = Visual("Lever", lever.transform, "m_switch").transform;
+        pressSwitch.movingObstacles = new[] { press };
+
+        var lantern = Part("Lantern", level.transform, "Obstacle");
+        lantern.transform.localPosition = new Vector2(10f, -4f);
+        Box(lantern, new Vector2(1.5f, 1.5f), false);
+        var wobbly = lantern.AddComponent<WobblyObstacle>();
+        wobbly.wobbleTarget = Visual("Model", lantern.transform, "m_lantern").transform;
+        wobbly.animator = Anim(lantern);
+
+        // The pair faces into the level: walking left into the left one comes out of the right
+        // one walking left.
+        Teleportal(level.transform, "TeleportalLeft", new Vector2(-10f, -7f), -90f);
+        Teleportal(level.transform, "TeleportalRight", new Vector2(10f, 7f), 90f);
+        SpawnPoints(level, 14f, 7f);
+        return level;
+    }
+
+    /// <summary>A teleportal whose front (its up axis) is turned by angle degrees from +y.</summary>
+    static void Teleportal(Transform level, string name, Vector2 center, float angle)
+    {
+        var go = Part(name, level, "Teleportal", "Teleportal");
+        go.transform.localPosition = center;
+        go.transform.localRotation = Quaternion.Euler(0f, 0f, angle);
+        Circle(go, 1f, true);
+        Visual("Model", go.transform, "m_teleportal");
+        go.AddComponent<Teleportal>();
     }
 
     static Level LevelRoot(string name, Transform parent, float width, float height)
