@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Rewired;
 using UnityEngine;
@@ -20,7 +21,8 @@ public class AITests : GameTest
     [Fact]
     public void BotMovesTowardOpponentAndThrowsAtIt()
     {
-        StartMatch(bots: 1, humans: 1);
+        // On the arena: the workshop (level 2) left out.
+        StartMatch(bots: 1, humans: 1, configure: () => Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 });
         Assert.True(PlayUntil(() => Playing, 30f));
         Player bot = Bot, human = Human;
         PlayerAI ai = bot.GetComponent<PlayerAI>();
@@ -39,7 +41,8 @@ public class AITests : GameTest
     [Fact]
     public void BotFleesAnExplosiveDisc()
     {
-        StartMatch(bots: 1, humans: 1);
+        // On the arena: the workshop (level 2) left out.
+        StartMatch(bots: 1, humans: 1, configure: () => Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 });
         Assert.True(PlayUntil(() => Playing, 30f));
         Player bot = Bot, human = Human;
         PlayerAI ai = bot.GetComponent<PlayerAI>();

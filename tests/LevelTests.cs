@@ -1,9 +1,14 @@
+using System.Collections.Generic;
 using System.Linq;
+using Rewired;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The levels: a round's level and spawn points, the bounds, the shrinking boundary, the tutorial.</summary>
-public class LevelTests : GameTest
+/// <summary>
+/// The levels: a round's level and spawn points, the bounds, the shrinking boundary, the tutorial,
+/// the workshop's props.
+/// </summary>
+public class LevelTests : StandStillRoundTest
 {
     static LevelManager Levels => Singleton<LevelManager>.Instance;
 
@@ -26,7 +31,8 @@ public class LevelTests : GameTest
     [Fact]
     public void ShrinkingBoundsPowerupLeavesOthersOutOfBoundsAndCreditsItsOwner()
     {
-        StartMatch(bots: 1, humans: 1);
+        // On the arena: the workshop (level 2) left out.
+        StartMatch(bots: 1, humans: 1, configure: () => Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 });
         Assert.True(PlayUntil(() => Playing, 30f));
         Player owner = GM.players.First(p => p.playerType == PlayerType.Bot);
         Player idle = GM.players.First(p => p.playerType == PlayerType.Human);
@@ -77,7 +83,12 @@ public class LevelTests : GameTest
     [Fact]
     public void TutorialRoundEndsOnceItsSwitchIsFlipped()
     {
-        StartMatch(bots: 2, configure: () => Settings.MatchSettings.includeTutorial = true);
+        // The arena next: the workshop (level 2) left out.
+        StartMatch(bots: 2, configure: () =>
+        {
+            Settings.MatchSettings.includeTutorial = true;
+            Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 };
+        });
         Assert.True(PlayUntil(() => Playing, 30f));
         Level level = Levels.level;
         Assert.True(level.isTutorialLevel);
@@ -90,5 +101,60 @@ public class LevelTests : GameTest
 
         Assert.True(PlayUntil(() => Playing && Levels.level != level, 30f));
         Assert.False(Levels.level.isTutorialLevel);
+    }
+
+    [Fact]
+    public void WorkshopFloorCarriesTeleportalsSendAndSwitchedPressCrushesDecoy()
+    {
+        // Arena (level 1) left out: every round is on the workshop.
+        Player bot = StartRound(bots: 1, configure: () => Settings.MatchSettings.disabledLevelIndecies = new List<int> { 1 }).Single();
+        Level level = Levels.level;
+        Assert.Equal("Workshop", level.name);
+
+        // Set down on the ferry, the player rides it across the pool.
+        MovingFloor ferry = level.allMovingFloors.Single();
+        Vector2 leftBank = ferry.waypoints[1].position;
+        Assert.True(RunUntil(() => Vector2.Distance(ferry.transform.position, leftBank) < 0.01f, 8f));
+        Place(human, ferry.transform.position.x, ferry.transform.position.y);
+        Vector2 offset = human.transform.position - ferry.transform.position;
+        Assert.True(RunUntil(() => ferry.transform.position.x > 1.9f, 5f));
+        Assert.Same(ferry.transform, human.transform.parent);
+        Assert.Equal(Actor.ActorState.Alive, human.actorState);
+        Assert.True(Vector2.Distance(human.transform.position, (Vector2)ferry.transform.position + offset) < 0.05f);
+
+        // Walking left into the left teleportal, the player comes out of the right one.
+        Teleportal entry = level.allTeleportals[0];
+        Teleportal exit = level.allTeleportals[1];
+        Place(human, entry.transform.position.x + 2f, entry.transform.position.y);
+        InputDevice.Axis(0, "Move Horizontal", -1f, Now + 0.05f, 0.5f);
+        Assert.True(RunUntil(() => Vector2.Distance(human.transform.position, exit.transform.position) < 1f, 1f));
+        Assert.Null(human.transform.parent);
+        Assert.Equal(Actor.ActorState.Alive, human.actorState);
+
+        // A still decoy of the bot waits between the press and the top wall; the player's disc
+        // hits the switch, the press rises and the decoy dies under it, the kill the player's.
+        MovingObstacle press = level.allMovingObstacles.Single();
+        Switch lever = level.allSwitches.Single();
+        GM.CreateDecoy(bot);
+        Decoy decoy = GM.activeDecoys.Single();
+        Object.Destroy(decoy.GetComponent<DecoyAI>());
+        Run(0.5f);
+        decoy.decoyInput.enabled = false;
+        decoy.decoyInput.inputMove = Vector2.zero;
+        decoy.transform.position = new Vector3(press.transform.position.x, 9f, decoy.transform.position.z);
+        Run(0.2f);
+        Assert.Equal(Actor.ActorState.Alive, decoy.actorState);
+        Place(human, lever.transform.position.x, lever.transform.position.y - 2f);
+        Run(0.1f);
+        MovingObstacle.MovementState stateAtDeath = MovingObstacle.MovementState.Stopped;
+        ThrowUp();
+        Assert.True(RunUntil(() =>
+        {
+            stateAtDeath = press.movementState;
+            return decoy.actorState == Actor.ActorState.Dead;
+        }, 2f));
+        Assert.Equal(MovingObstacle.MovementState.Moving, stateAtDeath);
+        Assert.Same(human, decoy.killer);
+        Assert.Equal(Actor.KillerType.MovingObstacle, decoy.killerType);
     }
 }
