@@ -27,7 +27,6 @@ public class MovingFloor : MonoBehaviour
     /// <summary>Indexed [y][x], centred on the floor's origin, cells of CellManager.cellSize.</summary>
     public CellManager.Cell[][] cellGrid;
 
-    public Vector2 velocity;
     public bool isMoving;
 
     private Vector3[] points = new Vector3[0];
@@ -102,7 +101,6 @@ public class MovingFloor : MonoBehaviour
         Setup();
         transform.localPosition = startPosition;
         transform.localRotation = startRotation;
-        velocity = Vector2.zero;
         isMoving = false;
         stopAtNextWaypoint = false;
         waitTimer = 0f;
@@ -132,7 +130,6 @@ public class MovingFloor : MonoBehaviour
     public void StopMoving()
     {
         isMoving = false;
-        velocity = Vector2.zero;
     }
 
     void FixedUpdate()
@@ -143,7 +140,6 @@ public class MovingFloor : MonoBehaviour
         }
 
         float dt = Time.fixedDeltaTime;
-        Vector3 before = transform.position;
 
         if (rotationSpeed != 0f)
         {
@@ -172,7 +168,5 @@ public class MovingFloor : MonoBehaviour
                 }
             }
         }
-
-        velocity = (transform.position - before) / dt;
     }
 }
