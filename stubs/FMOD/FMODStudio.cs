@@ -7,8 +7,7 @@ namespace FMOD
     public enum RESULT
     {
         OK,
-        ERR_INVALID_HANDLE,
-        ERR_EVENT_NOTFOUND
+        ERR_INVALID_HANDLE
     }
 
     public struct VECTOR
@@ -21,7 +20,7 @@ namespace FMOD
     public struct ATTRIBUTES_3D
     {
         public VECTOR position;
-        public VECTOR velocity;
+
         public VECTOR forward;
         public VECTOR up;
     }
@@ -32,10 +31,7 @@ namespace FMOD.Studio
     public enum PLAYBACK_STATE
     {
         PLAYING,
-        SUSTAINING,
-        STOPPED,
-        STARTING,
-        STOPPING
+        STOPPED
     }
 
     public enum STOP_MODE
@@ -54,13 +50,12 @@ namespace FMOD.Studio
             public string path;
             public bool playing;
             public bool released;
-            public ATTRIBUTES_3D attributes;
-            public Transform attachedTo;
+
             public Dictionary<string, float> parameters = new Dictionary<string, float>();
         }
 
         internal static readonly Dictionary<int, Instance> instances = new Dictionary<int, Instance>();
-        internal static readonly Dictionary<string, float> globalParameters = new Dictionary<string, float>();
+
         internal static int nextHandle = 1;
 
         [global::System.Runtime.CompilerServices.ModuleInitializer]
@@ -72,7 +67,7 @@ namespace FMOD.Studio
         internal static void Clear()
         {
             instances.Clear();
-            globalParameters.Clear();
+
             nextHandle = 1;
         }
 
@@ -174,26 +169,9 @@ namespace FMOD.Studio
             StudioState.Instance data = Data;
             if (data == null)
                 return RESULT.ERR_INVALID_HANDLE;
-            data.attributes = attributes;
             return RESULT.OK;
         }
 
-        /// <summary>Stand-in only: the event path the instance was created from (null when invalid).</summary>
-        public string path
-        {
-            get
-            {
-                StudioState.Instance data = Data;
-                return data != null ? data.path : null;
-            }
-        }
-
-        internal void Attach(Transform transform)
-        {
-            StudioState.Instance data = Data;
-            if (data != null)
-                data.attachedTo = transform;
-        }
     }
 
     /// <summary>
@@ -221,20 +199,14 @@ namespace FMOD.Studio
     }
 
     /// <summary>
-    /// The Studio system: only the global parameters are kept.
+    /// The Studio system: global parameters are taken and not kept (nothing reads them back).
     /// </summary>
     public struct System
     {
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
         {
-            StudioState.globalParameters[name] = value;
-            return RESULT.OK;
-        }
-
-        public RESULT getParameterByName(string name, out float value)
-        {
-            StudioState.globalParameters.TryGetValue(name, out value);
             return RESULT.OK;
         }
     }
+
 }

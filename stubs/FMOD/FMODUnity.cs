@@ -42,7 +42,7 @@ namespace FMODUnity
 
         public static void AttachInstanceToGameObject(EventInstance instance, Transform transform)
         {
-            instance.Attach(transform);
+
             if (transform != null)
                 instance.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
         }
@@ -96,11 +96,6 @@ namespace FMODUnity
             attributes.forward = transform.forward.ToFMODVector();
             attributes.up = transform.up.ToFMODVector();
             return attributes;
-        }
-
-        public static ATTRIBUTES_3D To3DAttributes(this GameObject gameObject)
-        {
-            return gameObject.transform.To3DAttributes();
         }
     }
 }
