@@ -78,13 +78,6 @@ namespace MonsterLove.StateMachine
             return fsm;
         }
 
-        public static StateMachine<T> Initialize(MonoBehaviour component, T startState)
-        {
-            StateMachine<T> fsm = Initialize(component);
-            fsm.ChangeState(startState);
-            return fsm;
-        }
-
         /// <summary>The current state; the enum's default before the first change.</summary>
         public T State
         {
