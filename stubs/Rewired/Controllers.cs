@@ -7,7 +7,7 @@ namespace Rewired
     public enum ControllerType
     {
         Keyboard = 0,
-        Mouse = 1,
+
         Joystick = 2
     }
 

@@ -16,8 +16,8 @@ namespace Rewired
 
     public enum ControllerElementType
     {
-        Axis = 0,
         Button = 1
+
     }
 
     /// <summary>
