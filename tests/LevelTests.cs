@@ -56,8 +56,9 @@ public class LevelTests : GameTest
         Bounds box = Levels.level.box.bounds;
         Vector3[] corners =
         {
-            new Vector3(box.min.x + 1.5f, box.min.y + 1.5f), new Vector3(box.min.x + 1.5f, box.max.y - 1.5f),
-            new Vector3(box.max.x - 1.5f, box.min.y + 1.5f), new Vector3(box.max.x - 1.5f, box.max.y - 1.5f),
+            new Vector3(box.min.x + 1.5f, box.min.y + 1.5f, 0f), new Vector3(box.min.x + 1.5f, box.max.y - 1.5f, 0f),
+            new Vector3(box.max.x - 1.5f, box.min.y + 1.5f, 0f), new Vector3(box.max.x - 1.5f, box.max.y - 1.5f, 0f),
+
         };
         Assert.All(corners, c => Assert.True(Levels.IsInBounds(c)));
 

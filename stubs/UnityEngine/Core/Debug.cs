@@ -30,10 +30,6 @@ namespace UnityEngine
             Console.Out.WriteLine("Error: " + Text(message));
         }
 
-        public static void LogError(object message, Object context)
-        {
-            Console.Out.WriteLine("Error: " + Text(message));
-        }
 
         public static void LogErrorFormat(string format, params object[] args)
         {
@@ -52,11 +48,6 @@ namespace UnityEngine
                     Console.Out.WriteLine(trimmed);
                 }
             }
-        }
-
-        public static void LogException(Exception exception, Object context)
-        {
-            LogException(exception);
         }
 
         public static void DrawLine(Vector3 start, Vector3 end, Color color)

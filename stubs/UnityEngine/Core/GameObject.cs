@@ -142,13 +142,11 @@ namespace UnityEngine
             foreach (object a in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
                 RequireComponent r = (RequireComponent)a;
-                foreach (Type req in new Type[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                if (r.m_Type0 != null && GetComponent(r.m_Type0) == null)
                 {
-                    if (req != null && GetComponent(req) == null)
-                    {
-                        AddComponent(req);
-                    }
+                    AddComponent(r.m_Type0);
                 }
+
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
             Attach(c);
@@ -181,18 +179,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponents<T>()
-        {
-            List<T> list = new List<T>();
-            foreach (Component c in m_Components)
-            {
-                if (c is T)
-                {
-                    list.Add((T)(object)c);
-                }
-            }
-            return list.ToArray();
-        }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
@@ -202,16 +188,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             return m_Transform.GetComponentsInChildren<T>(includeInactive);
-        }
-
-        public void GetComponentsInChildren<T>(List<T> results)
-        {
-            m_Transform.GetComponentsInChildren<T>(results);
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            return m_Transform.GetComponentInParent<T>();
         }
     }
 }

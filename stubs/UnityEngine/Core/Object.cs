@@ -100,21 +100,12 @@ namespace UnityEngine
             return (T)Cloner.Clone(original, null, false, position, rotation);
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, false, position, rotation);
-        }
 
         // ---- Destroy ----
 
         public static void Destroy(Object obj)
         {
             Engine.ScheduleDestroy(obj, 0f);
-        }
-
-        public static void Destroy(Object obj, float t)
-        {
-            Engine.ScheduleDestroy(obj, t);
         }
 
         public static void DontDestroyOnLoad(Object target)

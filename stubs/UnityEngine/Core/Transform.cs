@@ -282,8 +282,8 @@ namespace UnityEngine
     {
         public enum Axis
         {
-            Horizontal = 0,
-            Vertical = 1
+            Horizontal = 0
+
         }
 
         internal Vector2 m_SizeDelta = new Vector2(100f, 100f);

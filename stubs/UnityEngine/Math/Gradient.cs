@@ -33,32 +33,6 @@ namespace UnityEngine
         private GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         private GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-        public GradientColorKey[] colorKeys
-        {
-            get { return (GradientColorKey[])m_ColorKeys.Clone(); }
-            set
-            {
-                m_ColorKeys = (GradientColorKey[])value.Clone();
-                Array.Sort(m_ColorKeys, (a, b) => a.time.CompareTo(b.time));
-            }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-            set
-            {
-                m_AlphaKeys = (GradientAlphaKey[])value.Clone();
-                Array.Sort(m_AlphaKeys, (a, b) => a.time.CompareTo(b.time));
-            }
-        }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
-
         // Linear blend between neighbouring keys; colour and alpha are read separately.
         public Color Evaluate(float time)
         {

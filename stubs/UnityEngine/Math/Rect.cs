@@ -19,13 +19,6 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public Rect(Vector2 position, Vector2 size)
-        {
-            x = position.x;
-            y = position.y;
-            width = size.x;
-            height = size.y;
-        }
 
         public Vector2 size
         {
@@ -39,15 +32,6 @@ namespace UnityEngine
             set { x = value.x - width / 2f; y = value.y - height / 2f; }
         }
 
-        public static bool operator ==(Rect a, Rect b)
-        {
-            return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height;
-        }
-
-        public static bool operator !=(Rect a, Rect b)
-        {
-            return !(a == b);
-        }
 
         public bool Equals(Rect other)
         {
@@ -75,7 +59,6 @@ namespace UnityEngine
     {
         public int left;
         public int right;
-        public int top;
-        public int bottom;
+
     }
 }

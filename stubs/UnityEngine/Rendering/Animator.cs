@@ -8,7 +8,7 @@ namespace UnityEngine
     public enum AnimatorUpdateMode
     {
         Normal = 0,
-        AnimatePhysics = 1,
+
         UnscaledTime = 2
     }
 

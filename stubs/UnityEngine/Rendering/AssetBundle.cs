@@ -27,9 +27,5 @@ namespace UnityEngine
             isDone = true;
         }
 
-        public AssetBundle assetBundle
-        {
-            get { return null; }
-        }
     }
 }

@@ -117,11 +117,6 @@ namespace UnityEngine
             properties.colors[nameID] = value;
         }
 
-        public void SetFloat(string name, float value)
-        {
-            SetFloat(Shader.PropertyToID(name), value);
-        }
-
         public void SetFloat(int nameID, float value)
         {
             properties.floats[nameID] = value;
@@ -155,11 +150,6 @@ namespace UnityEngine
         public void SetColor(int nameID, Color value)
         {
             properties.colors[nameID] = value;
-        }
-
-        public void SetFloat(string name, float value)
-        {
-            SetFloat(Shader.PropertyToID(name), value);
         }
 
         public void SetFloat(int nameID, float value)

@@ -5,9 +5,7 @@ namespace UnityEngine
 {
     public enum FullScreenMode
     {
-        ExclusiveFullScreen = 0,
         FullScreenWindow = 1,
-        MaximizedWindow = 2,
         Windowed = 3
     }
 
@@ -97,25 +95,13 @@ namespace UnityEngine
 
     public sealed class QualitySettings
     {
-        private static int level = DefaultLevel;
-
         // The highest of the six default levels (Very Low .. Ultra), as on a desktop build.
         private const int DefaultLevel = 5;
 
-        [ModuleInitializer]
-        internal static void RegisterHooks()
-        {
-            Engine.resetHooks.Add(() => level = DefaultLevel);
-        }
-
         public static int GetQualityLevel()
         {
-            return level;
+            return DefaultLevel;
         }
 
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true)
-        {
-            level = index;
-        }
     }
 }

@@ -108,12 +108,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public int fontSize
-        {
-            get { return m_FontSize; }
-            set { m_FontSize = value; }
-        }
-
         // An estimate, as no font is measured: half the font size for each character.
         public virtual float preferredWidth
         {
