@@ -114,7 +114,6 @@ namespace Rewired
 
         public sealed class ControllerHelper
         {
-            private readonly Player player;
             private readonly List<Joystick> joysticks = new List<Joystick>();
 
             /// <summary>
@@ -127,8 +126,8 @@ namespace Rewired
 
             internal ControllerHelper(Player player)
             {
-                this.player = player;
                 maps = new MapHelper(player);
+
             }
 
             public int joystickCount
