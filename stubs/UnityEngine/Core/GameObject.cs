@@ -9,7 +9,6 @@ namespace UnityEngine
         [NonSerialized] internal List<Component> m_Components = new List<Component>();
         [NonSerialized] internal Transform m_Transform;
         [NonSerialized] internal bool m_ActiveSelf = true;
-        [NonSerialized] internal string m_SceneName = SceneManagement.SceneManager.ActiveSceneName;
 
         public int layer;
         public string tag = "Untagged";

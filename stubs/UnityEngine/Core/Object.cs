@@ -108,18 +108,11 @@ namespace UnityEngine
             Engine.ScheduleDestroy(obj, 0f);
         }
 
+        // No scene is ever unloaded, so there is nothing to keep an object from.
         public static void DontDestroyOnLoad(Object target)
         {
-            GameObject go = target as GameObject;
-            if ((object)go == null && target is Component)
-            {
-                go = ((Component)target).m_GameObject;
-            }
-            if (go != null)
-            {
-                go.transform.root.gameObject.m_SceneName = SceneManagement.SceneManager.DontDestroyOnLoadName;
-            }
         }
+
 
         // ---- Find ----
 

@@ -38,9 +38,10 @@ namespace UnityEngine.SceneManagement
             return new Scene(name);
         }
 
+        // Scenes only differ by name here: nothing is kept of which scene an object is in.
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
         {
-            go.transform.root.gameObject.m_SceneName = scene.name;
         }
+
     }
 }

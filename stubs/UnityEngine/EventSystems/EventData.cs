@@ -32,7 +32,6 @@ namespace UnityEngine.EventSystems
 
     public class AxisEventData : BaseEventData
     {
-        public Vector2 moveVector;
         public MoveDirection moveDir;
 
         public AxisEventData(EventSystem eventSystem) : base(eventSystem)

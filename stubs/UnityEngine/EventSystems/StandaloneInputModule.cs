@@ -70,7 +70,6 @@ namespace UnityEngine.EventSystems
             if (sendMove)
             {
                 AxisEventData axisData = new AxisEventData(eventSystem);
-                axisData.moveVector = move;
                 axisData.moveDir = m_HeldDirection;
                 ExecuteEvents.Execute<IMoveHandler>(eventSystem.currentSelectedGameObject, h => h.OnMove(axisData));
             }

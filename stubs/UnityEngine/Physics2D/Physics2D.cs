@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     /// <summary>
     /// Queries over the enabled colliders of active objects, filtered by layer mask; triggers count
-    /// while queriesHitTriggers is on. A query that starts inside a collider hits it at fraction 0.
+    /// while queriesHitTriggers is on. A query that starts inside a collider hits it at distance 0.
     /// </summary>
     public class Physics2D
     {
@@ -46,7 +46,6 @@ namespace UnityEngine
                     best = new RaycastHit2D();
                     best.collider = c;
                     best.distance = t;
-                    best.fraction = Fraction(t, distance);
                     best.point = new Vector2(origin.x + dx * t, origin.y + dy * t);
                     best.centroid = best.point;
                     best.normal = new Vector2(nx, ny);
@@ -80,7 +79,6 @@ namespace UnityEngine
                     best = new RaycastHit2D();
                     best.collider = c;
                     best.distance = t;
-                    best.fraction = Fraction(t, distance);
                     best.point = new Vector2(px, py);
                     best.centroid = new Vector2(origin.x + dx * t, origin.y + dy * t);
                     best.normal = new Vector2(nx, ny);
@@ -213,15 +211,6 @@ namespace UnityEngine
             float ey = o.y + dy * reach;
             return PhysicsWorld2D.Candidates(Math.Min(o.x, ex) - radius, Math.Min(o.y, ey) - radius,
                 Math.Max(o.x, ex) + radius, Math.Max(o.y, ey) + radius, layerMask);
-        }
-
-        static float Fraction(float t, float distance)
-        {
-            if (float.IsInfinity(distance) || distance <= 0f)
-            {
-                return 0f;
-            }
-            return t / distance;
         }
     }
 }

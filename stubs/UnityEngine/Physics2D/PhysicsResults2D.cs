@@ -12,7 +12,7 @@ namespace UnityEngine
         public Vector2 normal { get; internal set; }
         public Vector2 centroid { get; internal set; }
         public float distance { get; internal set; }
-        public float fraction { get; internal set; }
+
 
         public static implicit operator bool(RaycastHit2D hit)
         {
@@ -21,12 +21,11 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A point where two colliders touch, with the normal pointing toward the collider that receives it.
+    /// A point where two colliders touch.
     /// </summary>
     public struct ContactPoint2D
     {
         public Vector2 point { get; internal set; }
-        public Vector2 normal { get; internal set; }
     }
 
     /// <summary>

@@ -33,14 +33,13 @@ namespace UnityEngine
         static Dictionary<long, Pair> triggerPairs = new Dictionary<long, Pair>();
         static Dictionary<long, Pair> collisionPairs = new Dictionary<long, Pair>();
 
-        /// <summary>Two colliders that touch: b's side is the normal's origin (normal points from b to a).</summary>
+        /// <summary>Two colliders that touch, and where.</summary>
         class Pair
         {
             public long key;
             public Collider2D a;
             public Collider2D b;
             public Vector2 point;
-            public Vector2 normal;
         }
 
         [ModuleInitializer]
@@ -437,7 +436,7 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    Shape2D.Distance(a.shape, b.shape, out float dist, out float nx, out float ny,
+                    Shape2D.Distance(a.shape, b.shape, out float dist, out _, out _,
                         out _, out _, out _, out _);
                     if (dist > (trigger ? 0f : ContactOffset))
                     {
@@ -448,7 +447,7 @@ namespace UnityEngine
                     pair.key = key;
                     pair.a = a;
                     pair.b = b;
-                    pair.normal = new Vector2(nx, ny);
+
                     Shape2D.ContactPoint(a.shape, b.shape, out float px, out float py);
                     pair.point = new Vector2(px, py);
                     (trigger ? triggers : collisions).Add(pair);
@@ -514,18 +513,18 @@ namespace UnityEngine
 
         static void SendCollision(string message, Pair p)
         {
-            SendToSide(p.a, message, MakeCollision(p.a, p.b, p.point, p.normal));
-            SendToSide(p.b, message, MakeCollision(p.b, p.a, p.point, -p.normal));
+            SendToSide(p.a, message, MakeCollision(p.b, p.point));
+            SendToSide(p.b, message, MakeCollision(p.a, p.point));
         }
 
-        // What self receives about touching other; the normal points toward self.
-        static Collision2D MakeCollision(Collider2D self, Collider2D other, Vector2 point, Vector2 normal)
+        // What a collider receives about touching other.
+        static Collision2D MakeCollision(Collider2D other, Vector2 point)
         {
             Collision2D col = new Collision2D();
             col.collider = other;
             ContactPoint2D contact = new ContactPoint2D();
             contact.point = point;
-            contact.normal = normal;
+
             col.contacts = new ContactPoint2D[] { contact };
             return col;
         }
