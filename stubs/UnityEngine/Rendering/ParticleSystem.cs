@@ -105,7 +105,7 @@ namespace UnityEngine
 
         public EmissionModule emission
         {
-            get { return new EmissionModule(this); }
+            get { return new EmissionModule(); }
         }
 
         public ShapeModule shape
@@ -253,13 +253,8 @@ namespace UnityEngine
 
         public struct EmissionModule
         {
-            private readonly ParticleSystem system;
-
-            internal EmissionModule(ParticleSystem system)
-            {
-                this.system = system;
-            }
         }
+
 
         public struct ShapeModule
         {
