@@ -17,7 +17,7 @@ namespace UnityEngine
         public int value
         {
             get { return m_Mask; }
-            set { m_Mask = value; }
+
         }
 
         public static implicit operator int(LayerMask mask)

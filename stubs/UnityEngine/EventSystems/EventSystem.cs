@@ -30,19 +30,12 @@ namespace UnityEngine.EventSystems
         public static EventSystem current
         {
             get { return s_EventSystems.Count > 0 ? s_EventSystems[0] : null; }
-            set
-            {
-                if (s_EventSystems.Remove(value))
-                {
-                    s_EventSystems.Insert(0, value);
-                }
-            }
         }
 
         public GameObject firstSelectedGameObject
         {
             get { return m_FirstSelected; }
-            set { m_FirstSelected = value; }
+
         }
 
         public GameObject currentSelectedGameObject

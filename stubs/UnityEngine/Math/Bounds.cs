@@ -24,7 +24,6 @@ namespace UnityEngine
         public Vector3 extents
         {
             get { return m_Extents; }
-            set { m_Extents = value; }
         }
 
         public Vector3 size
@@ -36,13 +35,12 @@ namespace UnityEngine
         public Vector3 min
         {
             get { return m_Center - m_Extents; }
-            set { SetMinMax(value, max); }
         }
 
         public Vector3 max
         {
             get { return m_Center + m_Extents; }
-            set { SetMinMax(min, value); }
+
         }
 
         public void SetMinMax(Vector3 min, Vector3 max)

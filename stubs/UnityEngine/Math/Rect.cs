@@ -23,13 +23,12 @@ namespace UnityEngine
         public Vector2 size
         {
             get { return new Vector2(width, height); }
-            set { width = value.x; height = value.y; }
         }
 
         public Vector2 center
         {
             get { return new Vector2(x + width / 2f, y + height / 2f); }
-            set { x = value.x - width / 2f; y = value.y - height / 2f; }
+
         }
 
 

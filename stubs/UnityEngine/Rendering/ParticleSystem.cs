@@ -298,7 +298,6 @@ namespace UnityEngine
             public float constant
             {
                 get { return m_Constant; }
-                set { m_Constant = value; }
             }
 
             public static implicit operator MinMaxCurve(float constant)
@@ -321,7 +320,7 @@ namespace UnityEngine
             public Color color
             {
                 get { return m_Color; }
-                set { m_Color = value; }
+
             }
 
             public static implicit operator MinMaxGradient(Color color)

@@ -102,18 +102,8 @@ namespace UnityEngine
                 InstanceMaterials();
                 return (Material[])m_Materials.Clone();
             }
-            set
-            {
-                m_Materials = value == null ? new Material[0] : (Material[])value.Clone();
-                foreach (Material m in m_Materials)
-                {
-                    if (m != null)
-                    {
-                        OwnMaterials().Add(m);
-                    }
-                }
-            }
         }
+
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {

@@ -77,7 +77,7 @@ namespace UnityEngine
         public static FullScreenMode fullScreenMode
         {
             get { return m_FullScreenMode; }
-            set { m_FullScreenMode = value; }
+
         }
 
         public static Rect safeArea

@@ -128,7 +128,6 @@ namespace UnityEngine.UI
         public Image image
         {
             get { return targetGraphic as Image; }
-            set { m_TargetGraphic = value; }
         }
 
         public virtual bool IsInteractable()
@@ -270,7 +269,7 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick
         {
             get { return m_OnClick; }
-            set { m_OnClick = value; }
+
         }
 
         public virtual void OnSubmit(BaseEventData eventData)
