@@ -58,7 +58,6 @@ public class LevelTests : GameTest
         {
             new Vector3(box.min.x + 1.5f, box.min.y + 1.5f, 0f), new Vector3(box.min.x + 1.5f, box.max.y - 1.5f, 0f),
             new Vector3(box.max.x - 1.5f, box.min.y + 1.5f, 0f), new Vector3(box.max.x - 1.5f, box.max.y - 1.5f, 0f),
-
         };
         Assert.All(corners, c => Assert.True(Levels.IsInBounds(c)));
 

@@ -20,7 +20,6 @@ namespace FMOD
     public struct ATTRIBUTES_3D
     {
         public VECTOR position;
-
         public VECTOR forward;
         public VECTOR up;
     }
@@ -50,12 +49,10 @@ namespace FMOD.Studio
             public string path;
             public bool playing;
             public bool released;
-
             public Dictionary<string, float> parameters = new Dictionary<string, float>();
         }
 
         internal static readonly Dictionary<int, Instance> instances = new Dictionary<int, Instance>();
-
         internal static int nextHandle = 1;
 
         [global::System.Runtime.CompilerServices.ModuleInitializer]
@@ -67,7 +64,6 @@ namespace FMOD.Studio
         internal static void Clear()
         {
             instances.Clear();
-
             nextHandle = 1;
         }
 
@@ -171,7 +167,6 @@ namespace FMOD.Studio
                 return RESULT.ERR_INVALID_HANDLE;
             return RESULT.OK;
         }
-
     }
 
     /// <summary>
@@ -208,5 +203,4 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
     }
-
 }

@@ -42,7 +42,6 @@ namespace FMODUnity
 
         public static void AttachInstanceToGameObject(EventInstance instance, Transform transform)
         {
-
             if (transform != null)
                 instance.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
         }

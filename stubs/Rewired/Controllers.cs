@@ -7,7 +7,6 @@ namespace Rewired
     public enum ControllerType
     {
         Keyboard = 0,
-
         Joystick = 2
     }
 

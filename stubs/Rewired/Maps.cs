@@ -17,7 +17,6 @@ namespace Rewired
     public enum ControllerElementType
     {
         Button = 1
-
     }
 
     /// <summary>

@@ -127,7 +127,6 @@ namespace Rewired
             internal ControllerHelper(Player player)
             {
                 maps = new MapHelper(player);
-
             }
 
             public int joystickCount

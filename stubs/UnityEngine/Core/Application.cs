@@ -31,7 +31,6 @@ namespace UnityEngine
 
         public static SystemLanguage systemLanguage { get; } = SystemLanguage.English;
 
-
         public static void Quit()
         {
             Engine.quitRequested = true;

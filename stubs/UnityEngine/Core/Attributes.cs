@@ -68,7 +68,6 @@ namespace UnityEngine
         public string menuName { get; set; }
         public string fileName { get; set; }
     }
-
 }
 
 namespace UnityEngine.Serialization

@@ -20,7 +20,6 @@ namespace UnityEngine
             get { return m_GameObject.m_Transform; }
         }
 
-
         public bool CompareTag(string tag)
         {
             return m_GameObject.tag == tag;

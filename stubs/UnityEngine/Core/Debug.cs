@@ -30,7 +30,6 @@ namespace UnityEngine
             Console.Out.WriteLine("Error: " + Text(message));
         }
 
-
         public static void LogErrorFormat(string format, params object[] args)
         {
             Console.Out.WriteLine("Error: " + string.Format(format, args));

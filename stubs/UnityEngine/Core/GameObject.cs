@@ -145,7 +145,6 @@ namespace UnityEngine
                 {
                     AddComponent(r.m_Type0);
                 }
-
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
             Attach(c);
@@ -177,7 +176,6 @@ namespace UnityEngine
             }
             return null;
         }
-
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {

@@ -17,7 +17,6 @@ namespace UnityEngine
         public int value
         {
             get { return m_Mask; }
-
         }
 
         public static implicit operator int(LayerMask mask)

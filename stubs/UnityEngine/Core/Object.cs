@@ -100,7 +100,6 @@ namespace UnityEngine
             return (T)Cloner.Clone(original, null, false, position, rotation);
         }
 
-
         // ---- Destroy ----
 
         public static void Destroy(Object obj)
@@ -112,7 +111,6 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target)
         {
         }
-
 
         // ---- Find ----
 

@@ -42,6 +42,5 @@ namespace UnityEngine.SceneManagement
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
         {
         }
-
     }
 }

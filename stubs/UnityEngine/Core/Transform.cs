@@ -141,7 +141,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return m_Parent; }
-
         }
 
         public void SetParent(Transform p)
@@ -282,7 +281,6 @@ namespace UnityEngine
         public enum Axis
         {
             Horizontal = 0
-
         }
 
         internal Vector2 m_SizeDelta = new Vector2(100f, 100f);

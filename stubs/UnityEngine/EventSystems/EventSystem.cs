@@ -35,7 +35,6 @@ namespace UnityEngine.EventSystems
         public GameObject firstSelectedGameObject
         {
             get { return m_FirstSelected; }
-
         }
 
         public GameObject currentSelectedGameObject

@@ -40,7 +40,6 @@ namespace UnityEngine
         public Vector3 max
         {
             get { return m_Center + m_Extents; }
-
         }
 
         public void SetMinMax(Vector3 min, Vector3 max)

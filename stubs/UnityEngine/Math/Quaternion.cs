@@ -65,7 +65,6 @@ namespace UnityEngine
                 }
                 return new Vector3(Wrap360(ex), Wrap360(ey), Wrap360(ez));
             }
-
         }
 
         private static float Wrap360(double radians)

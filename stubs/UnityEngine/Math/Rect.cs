@@ -19,7 +19,6 @@ namespace UnityEngine
             this.height = height;
         }
 
-
         public Vector2 size
         {
             get { return new Vector2(width, height); }
@@ -28,9 +27,7 @@ namespace UnityEngine
         public Vector2 center
         {
             get { return new Vector2(x + width / 2f, y + height / 2f); }
-
         }
-
 
         public bool Equals(Rect other)
         {
@@ -58,6 +55,5 @@ namespace UnityEngine
     {
         public int left;
         public int right;
-
     }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine
             this.z = z;
         }
 
-
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
         public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
@@ -62,7 +61,6 @@ namespace UnityEngine
         {
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         }
-
 
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
         {

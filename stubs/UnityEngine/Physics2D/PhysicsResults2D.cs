@@ -13,7 +13,6 @@ namespace UnityEngine
         public Vector2 centroid { get; internal set; }
         public float distance { get; internal set; }
 
-
         public static implicit operator bool(RaycastHit2D hit)
         {
             return hit.collider != null;

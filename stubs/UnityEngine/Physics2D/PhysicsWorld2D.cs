@@ -447,7 +447,6 @@ namespace UnityEngine
                     pair.key = key;
                     pair.a = a;
                     pair.b = b;
-
                     Shape2D.ContactPoint(a.shape, b.shape, out float px, out float py);
                     pair.point = new Vector2(px, py);
                     (trigger ? triggers : collisions).Add(pair);
@@ -524,7 +523,6 @@ namespace UnityEngine
             col.collider = other;
             ContactPoint2D contact = new ContactPoint2D();
             contact.point = point;
-
             col.contacts = new ContactPoint2D[] { contact };
             return col;
         }

@@ -26,6 +26,5 @@ namespace UnityEngine
         {
             isDone = true;
         }
-
     }
 }

@@ -255,7 +255,6 @@ namespace UnityEngine
         {
         }
 
-
         public struct ShapeModule
         {
             private readonly ParticleSystem system;
@@ -320,7 +319,6 @@ namespace UnityEngine
             public Color color
             {
                 get { return m_Color; }
-
             }
 
             public static implicit operator MinMaxGradient(Color color)

@@ -7,7 +7,6 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode
     {
         On = 1
-
     }
 }
 
@@ -103,7 +102,6 @@ namespace UnityEngine
                 return (Material[])m_Materials.Clone();
             }
         }
-
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {

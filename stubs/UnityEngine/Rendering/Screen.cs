@@ -77,7 +77,6 @@ namespace UnityEngine
         public static FullScreenMode fullScreenMode
         {
             get { return m_FullScreenMode; }
-
         }
 
         public static Rect safeArea
@@ -102,6 +101,5 @@ namespace UnityEngine
         {
             return DefaultLevel;
         }
-
     }
 }

@@ -29,6 +29,5 @@ namespace UnityEngine
         {
             return new Sprite();
         }
-
     }
 }

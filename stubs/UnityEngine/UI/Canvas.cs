@@ -10,7 +10,6 @@ namespace UnityEngine
         [SerializeField]
         private float m_Alpha = 1f;
 
-
         public float alpha
         {
             get { return m_Alpha; }

@@ -41,7 +41,6 @@ namespace UnityEngine.UI
         public RectOffset padding
         {
             get { return m_Padding; }
-
         }
     }
 

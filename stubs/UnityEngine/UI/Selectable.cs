@@ -269,7 +269,6 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick
         {
             get { return m_OnClick; }
-
         }
 
         public virtual void OnSubmit(BaseEventData eventData)
