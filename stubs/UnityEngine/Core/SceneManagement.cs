@@ -12,11 +12,6 @@ namespace UnityEngine.SceneManagement
             m_Name = name;
         }
 
-        public string name
-        {
-            get { return m_Name; }
-        }
-
         public bool isLoaded
         {
             get { return m_Name == SceneManager.ActiveSceneName || m_Name == SceneManager.DontDestroyOnLoadName; }
