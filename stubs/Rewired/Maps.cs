@@ -16,7 +16,6 @@ namespace Rewired
 
     public enum ControllerElementType
     {
-        Axis = 0,
         Button = 1
     }
 

@@ -100,11 +100,6 @@ namespace UnityEngine
             return (T)Cloner.Clone(original, null, false, position, rotation);
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, false, position, rotation);
-        }
-
         // ---- Destroy ----
 
         public static void Destroy(Object obj)
@@ -112,22 +107,9 @@ namespace UnityEngine
             Engine.ScheduleDestroy(obj, 0f);
         }
 
-        public static void Destroy(Object obj, float t)
-        {
-            Engine.ScheduleDestroy(obj, t);
-        }
-
+        // No scene is ever unloaded, so there is nothing to keep an object from.
         public static void DontDestroyOnLoad(Object target)
         {
-            GameObject go = target as GameObject;
-            if ((object)go == null && target is Component)
-            {
-                go = ((Component)target).m_GameObject;
-            }
-            if (go != null)
-            {
-                go.transform.root.gameObject.m_SceneName = SceneManagement.SceneManager.DontDestroyOnLoadName;
-            }
         }
 
         // ---- Find ----

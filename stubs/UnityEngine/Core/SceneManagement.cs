@@ -12,11 +12,6 @@ namespace UnityEngine.SceneManagement
             m_Name = name;
         }
 
-        public string name
-        {
-            get { return m_Name; }
-        }
-
         public bool isLoaded
         {
             get { return m_Name == SceneManager.ActiveSceneName || m_Name == SceneManager.DontDestroyOnLoadName; }
@@ -38,9 +33,9 @@ namespace UnityEngine.SceneManagement
             return new Scene(name);
         }
 
+        // Scenes only differ by name here: nothing is kept of which scene an object is in.
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
         {
-            go.transform.root.gameObject.m_SceneName = scene.name;
         }
     }
 }

@@ -26,10 +26,5 @@ namespace UnityEngine
         {
             isDone = true;
         }
-
-        public AssetBundle assetBundle
-        {
-            get { return null; }
-        }
     }
 }

@@ -105,7 +105,7 @@ namespace UnityEngine
 
         public EmissionModule emission
         {
-            get { return new EmissionModule(this); }
+            get { return new EmissionModule(); }
         }
 
         public ShapeModule shape
@@ -253,12 +253,6 @@ namespace UnityEngine
 
         public struct EmissionModule
         {
-            private readonly ParticleSystem system;
-
-            internal EmissionModule(ParticleSystem system)
-            {
-                this.system = system;
-            }
         }
 
         public struct ShapeModule
@@ -303,7 +297,6 @@ namespace UnityEngine
             public float constant
             {
                 get { return m_Constant; }
-                set { m_Constant = value; }
             }
 
             public static implicit operator MinMaxCurve(float constant)
@@ -326,7 +319,6 @@ namespace UnityEngine
             public Color color
             {
                 get { return m_Color; }
-                set { m_Color = value; }
             }
 
             public static implicit operator MinMaxGradient(Color color)

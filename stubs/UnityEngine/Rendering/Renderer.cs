@@ -6,10 +6,7 @@ namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode
     {
-        Off = 0,
-        On = 1,
-        TwoSided = 2,
-        ShadowsOnly = 3
+        On = 1
     }
 }
 
@@ -103,17 +100,6 @@ namespace UnityEngine
             {
                 InstanceMaterials();
                 return (Material[])m_Materials.Clone();
-            }
-            set
-            {
-                m_Materials = value == null ? new Material[0] : (Material[])value.Clone();
-                foreach (Material m in m_Materials)
-                {
-                    if (m != null)
-                    {
-                        OwnMaterials().Add(m);
-                    }
-                }
             }
         }
 

@@ -5,9 +5,7 @@ namespace UnityEngine
 {
     public enum FullScreenMode
     {
-        ExclusiveFullScreen = 0,
         FullScreenWindow = 1,
-        MaximizedWindow = 2,
         Windowed = 3
     }
 
@@ -79,7 +77,6 @@ namespace UnityEngine
         public static FullScreenMode fullScreenMode
         {
             get { return m_FullScreenMode; }
-            set { m_FullScreenMode = value; }
         }
 
         public static Rect safeArea
@@ -97,25 +94,12 @@ namespace UnityEngine
 
     public sealed class QualitySettings
     {
-        private static int level = DefaultLevel;
-
         // The highest of the six default levels (Very Low .. Ultra), as on a desktop build.
         private const int DefaultLevel = 5;
 
-        [ModuleInitializer]
-        internal static void RegisterHooks()
-        {
-            Engine.resetHooks.Add(() => level = DefaultLevel);
-        }
-
         public static int GetQualityLevel()
         {
-            return level;
-        }
-
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true)
-        {
-            level = index;
+            return DefaultLevel;
         }
     }
 }
