@@ -9,6 +9,8 @@
 //   <time> key <KeyCode> [seconds]                    keyboard key (KeyCode name) held (default 0.1)
 //   <time> <player> connect                           a new joystick, assigned to that player
 //   <time> disconnect <joystickId>                    that joystick unplugged
+// Any event line may end in "every <interval> until <time>": the event again each interval, up to
+// that time.
 // Example:
 //   1.0 0 press Dash
 //   2.0 0 axis "Move Horizontal" 1 0.5
@@ -115,6 +117,24 @@ namespace Rewired
         {
             List<string> t = Tokenize(line);
             if (t.Count == 0) return;
+            int every = t.IndexOf("every");
+            if (every < 0)
+            {
+                ParseEvent(t);
+                return;
+            }
+            decimal step = decimal.Parse(t[every + 1], CultureInfo.InvariantCulture);
+            decimal until = decimal.Parse(t[every + 3], CultureInfo.InvariantCulture);
+            List<string> e = t.GetRange(0, every);
+            for (decimal at = decimal.Parse(t[0], CultureInfo.InvariantCulture); at <= until; at += step)
+            {
+                e[0] = at.ToString(CultureInfo.InvariantCulture);
+                ParseEvent(e);
+            }
+        }
+
+        private static void ParseEvent(List<string> t)
+        {
             if (t.Count < 2) throw new FormatException("too few fields");
 
             float at = ParseFloat(t[0]);
