@@ -856,9 +856,7 @@ public static partial class GameScene
     {
         Level level = LevelRoot("Arena", parent, ArenaWidth, ArenaHeight);
         float poolWidth = 6f;
-        float sideWidth = (ArenaWidth - poolWidth) * 0.5f;
-        Floor(level.transform, "FloorLeft", new Vector2(-(poolWidth + sideWidth) * 0.5f, 0f), new Vector2(sideWidth, ArenaHeight));
-        Floor(level.transform, "FloorRight", new Vector2((poolWidth + sideWidth) * 0.5f, 0f), new Vector2(sideWidth, ArenaHeight));
+        Banks(level.transform, poolWidth);
         Floor(level.transform, "BridgeTop", new Vector2(0f, 6f), new Vector2(poolWidth, 3f));
         Floor(level.transform, "BridgeBottom", new Vector2(0f, -6f), new Vector2(poolWidth, 3f));
         Hazard(level.transform, "PoolMiddle", Vector2.zero, new Vector2(poolWidth, 9f));
@@ -885,9 +883,7 @@ public static partial class GameScene
     {
         Level level = LevelRoot("Workshop", parent, ArenaWidth, ArenaHeight);
         float poolWidth = 8f;
-        float sideWidth = (ArenaWidth - poolWidth) * 0.5f;
-        Floor(level.transform, "FloorLeft", new Vector2(-(poolWidth + sideWidth) * 0.5f, 0f), new Vector2(sideWidth, ArenaHeight));
-        Floor(level.transform, "FloorRight", new Vector2((poolWidth + sideWidth) * 0.5f, 0f), new Vector2(sideWidth, ArenaHeight));
+        Banks(level.transform, poolWidth);
         Floor(level.transform, "Bridge", new Vector2(0f, 6f), new Vector2(poolWidth, 3f));
         Hazard(level.transform, "PoolTop", new Vector2(0f, 9.25f), new Vector2(poolWidth, 3.5f));
         Hazard(level.transform, "PoolBottom", new Vector2(0f, -3.25f), new Vector2(poolWidth, 15.5f));
@@ -936,6 +932,16 @@ public static partial class GameScene
         Teleportal(level.transform, "TeleportalRight", new Vector2(10f, 7f), 90f);
         SpawnPoints(level, 14f, 7f);
         return level;
+    }
+
+    /// <summary>
+    /// The floor on both sides of a pool of that width across the middle of the arena.
+    /// </summary>
+    static void Banks(Transform level, float poolWidth)
+    {
+        float sideWidth = (ArenaWidth - poolWidth) * 0.5f;
+        Floor(level, "FloorLeft", new Vector2(-(poolWidth + sideWidth) * 0.5f, 0f), new Vector2(sideWidth, ArenaHeight));
+        Floor(level, "FloorRight", new Vector2((poolWidth + sideWidth) * 0.5f, 0f), new Vector2(sideWidth, ArenaHeight));
     }
 
     /// <summary>A teleportal whose front (its up axis) is turned by angle degrees from +y.</summary>
