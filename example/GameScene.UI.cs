@@ -914,12 +914,12 @@ public static partial class GameScene
         Type entryType = typeof(ControllerGlyphs).GetNestedType("ControllerEntry", nested);
         Type glyphType = typeof(ControllerGlyphs).GetNestedType("GlyphEntry", nested);
 
-        var actions = typeof(RewiredConsts.Action).GetFields();
-        Array entryGlyphs = Array.CreateInstance(glyphType, actions.Length);
-        for (int i = 0; i < actions.Length; i++)
+        var actions = new List<System.Reflection.FieldInfo>(ConstIntFields(typeof(RewiredConsts.Action)));
+        Array entryGlyphs = Array.CreateInstance(glyphType, actions.Count);
+        for (int i = 0; i < actions.Count; i++)
         {
             object glyph = Activator.CreateInstance(glyphType);
-            Set(glyph, "elementIdentifierId", actions[i].GetValue(null));
+            Set(glyph, "elementIdentifierId", actions[i].GetRawConstantValue());
             Set(glyph, "glyph", BlankSprite("Glyph " + actions[i].Name));
             entryGlyphs.SetValue(glyph, i);
         }
