@@ -1,12 +1,51 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 
 public class SaveDataEventArgs : System.EventArgs
 {
     public string saveData { get; set; }
+}
+/// <summary>
+/// Lets LoadBinary build only the save's own types: the loaded type and the types its fields hold.
+/// A file naming any other type fails to load.
+/// </summary>
+class SaveTypesBinder : SerializationBinder
+{
+    readonly List<Type> types = new List<Type>();
+
+    public SaveTypesBinder(Type type) {
+        Add(type);
+    }
+
+    void Add(Type type) {
+        if (types.Contains(type))
+            return;
+        types.Add(type);
+        if (type.IsArray)
+            Add(type.GetElementType());
+        foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
+            if (!field.IsNotSerialized)
+                Add(field.FieldType);
+        }
+    }
+
+    // Names are compared without their assemblies (", mscorlib, Version=..."), which differ between
+    // the runtime that wrote the file and this one.
+    const string assemblyPart = @", [^\[\]]*";
+
+    public override Type BindToType(string assemblyName, string typeName) {
+        Type type = types.Find(t => Regex.Replace(t.FullName, assemblyPart, "") == Regex.Replace(typeName, assemblyPart, ""));
+        if (type == null)
+            throw new SerializationException(typeName + " is not a type of the save");
+        return type;
+    }
 }
 public class PlatformData {
 
@@ -117,7 +156,7 @@ public class PlatformData {
         if (File.Exists(path)) {
             try {
                 using (Stream stream = File.OpenRead(path)) {
-                    var d = new BinaryFormatter().Deserialize(stream) as T;
+                    var d = new BinaryFormatter { Binder = new SaveTypesBinder(typeof(T)) }.Deserialize(stream) as T;
                     return d;
                 }
             }
