@@ -295,15 +295,13 @@ public class SettingsManager : Singleton<SettingsManager>
         if (GameOptions.keyboardOneBindings.useCustomBindings)
         {
             // A UIRestore of None marks bindings saved before the UI keys existed. Restore is
-            // seeded from Throw and TabRight from Swipe, then the result is written back from
-            // Rewired.
+            // seeded from Throw and TabRight from Swipe; once the custom keys are in Rewired, the
+            // result is written back from Rewired.
             if (GameOptions.keyboardOneBindings.UIRestore == KeyCode.None)
             {
                 GameOptions.keyboardOneBindings.UIRestore = GameOptions.keyboardOneBindings.Throw;
                 GameOptions.keyboardOneBindings.UITabRight = GameOptions.keyboardOneBindings.Swipe;
                 GameOptions.keyboardOneBindings.UITabLeft = KeyCode.None;
-
-                SaveRewiredKeyBindingsToSettingsManager(Rewired_MapID_Keyboard_One, GameOptions.keyboardOneBindings);
             }
 
             // The custom keys are written into every player that owns this keyboard map, not only
@@ -312,6 +310,7 @@ public class SettingsManager : Singleton<SettingsManager>
             {
                 ReplaceKeyboardMapWithCustomBindings(rwPlayer, Rewired_MapID_Keyboard_One, GameOptions.keyboardOneBindings);
             }
+            SaveRewiredKeyBindingsToSettingsManager(Rewired_MapID_Keyboard_One, GameOptions.keyboardOneBindings);
         }
         else
         {
@@ -328,14 +327,13 @@ public class SettingsManager : Singleton<SettingsManager>
                 GameOptions.keyboardTwoBindings.UIRestore = GameOptions.keyboardTwoBindings.Throw;
                 GameOptions.keyboardTwoBindings.UITabRight = GameOptions.keyboardTwoBindings.Swipe;
                 GameOptions.keyboardTwoBindings.UITabLeft = KeyCode.None;
-
-                SaveRewiredKeyBindingsToSettingsManager(Rewired_MapID_Keyboard_Two, GameOptions.keyboardTwoBindings);
             }
 
             foreach (Rewired.Player rwPlayer in ReInput.players.Players)
             {
                 ReplaceKeyboardMapWithCustomBindings(rwPlayer, Rewired_MapID_Keyboard_Two, GameOptions.keyboardTwoBindings);
             }
+            SaveRewiredKeyBindingsToSettingsManager(Rewired_MapID_Keyboard_Two, GameOptions.keyboardTwoBindings);
         }
         else
         {

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 /// keyboard maps and saved. A key taken from another gameplay action leaves that action unbound,
 /// which its button shows as Missing. Menu keys may share keys with gameplay and with each other
 /// (the defaults do), and are never emptied here: ApplyKeyBindings reads an empty UIRestore as an
-/// old save and copies the Rewired maps back over the stored keys.
+/// old save and seeds the menu keys from Throw and Swipe.
 /// </summary>
 public class UIButtonBinding : Selectable, ISubmitHandler
 {

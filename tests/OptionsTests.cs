@@ -184,6 +184,26 @@ public class OptionsTests : GameTest
     }
 
     [Fact]
+    public void CustomKeysSavedWithoutMenuKeysStayAtNextStart()
+    {
+        Run(2f);
+        // Keyboard one's keys as saved before the menu keys existed: custom, with no UIRestore.
+        KeyBindings saved = Settings.GameOptions.keyboardOneBindings;
+        saved.Dash = KeyCode.E;
+        saved.UITabLeft = saved.UITabRight = saved.UIRestore = KeyCode.None;
+        Settings.SaveOptions(null);
+
+        Restart();
+
+        KeyBindings keys = Settings.GameOptions.keyboardOneBindings;
+        Assert.Equal(KeyCode.E, keys.Dash);
+        Assert.Equal(KeyCode.G, keys.UIRestore);
+        Assert.Equal(KeyCode.None, keys.UITabLeft);
+        ControllerMap map = Settings.GetKeyboardMap(ReInput.players.GetPlayer(0), SettingsManager.Rewired_MapID_Keyboard_One);
+        Assert.Contains(map.AllMaps, m => m.actionId == RewiredConsts.Action.Dash && m.keyCode == KeyCode.E);
+    }
+
+    [Fact]
     public void SavedUnlocksAndLastHatsLoadAtNextStart()
     {
         Run(2f);
