@@ -51,10 +51,9 @@ public class GIFRecorder : MonoBehaviour
     }
     void OnFileSaved(int id, string filepath)
     {
-        m_LastFile = filepath;
-
         if (id == m_lastID)
         {
+            m_LastFile = filepath;
             m_IsSaving = false;
             isCreatingPalette = false;
         }
