@@ -89,8 +89,10 @@ public class RewiredController : MonoBehaviour
         if(!SettingsManager.Instance.GameOptions.vibrationEnabled) 
             return;
 
-        // Storing the routine lets StopVibration cancel it. A new call replaces the stored one, so
-        // an older routine can no longer be stopped through this field.
+        // Storing the routine lets StopVibration cancel it. A new call stops the older routine
+        // first, so its end cannot cut the new vibration short.
+        if(vibrationRoutine != null)
+            StopCoroutine(vibrationRoutine);
         vibrationRoutine = Vibrate(intensity, duration);
         StartCoroutine(vibrationRoutine);
     }

@@ -1116,8 +1116,9 @@ public class UILobbyPlayer : UIPlayer
     {
         if (!Singleton<SettingsManager>.Instance.GameOptions.vibrationEnabled) return;
 
-        // Only the newest routine is kept in this field. Starting a new one does not stop the
-        // earlier coroutine.
+        // Only the newest routine is kept in this field. Starting a new one stops the earlier
+        // coroutine, so its end cannot cut the new vibration short.
+        if (vibrationRoutine != null) StopCoroutine(vibrationRoutine);
         vibrationRoutine = Vibrate(intensity, duration);
         StartCoroutine(vibrationRoutine);
     }
