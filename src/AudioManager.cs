@@ -48,10 +48,8 @@ public class AudioManager : Singleton<AudioManager>
 
 		public SoundCounter( float cooldown )
 		{
-			// This starts from the scaled CurrentTime, while later updates store
-			// CurrentTimeUnscaled and compare with TimeSinceUnscaled, so the first comparison
-			// mixes the two clocks.
-			this.timeLastPlayed = Singleton<TimeKeeper>.Instance.CurrentTime;
+			// Unscaled, as the later updates store it and TimeSinceUnscaled reads it.
+			this.timeLastPlayed = Singleton<TimeKeeper>.Instance.CurrentTimeUnscaled;
 			this.cooldown = cooldown;
 		}
 
@@ -318,13 +316,16 @@ public class AudioManager : Singleton<AudioManager>
 	public void StopMenuMusic()
 	{
 		if( menuMusic.isValid() )
+		{
 			menuMusic.stop(STOP_MODE.ALLOWFADEOUT);
+			menuMusic.release();
+		}
 	}
 
 	public void PlayGameplayMusic()
 	{
 		// Both tracks are stopped before a new gameplay track is created so at most one match
-		// track is playing; stop does not release, so the old handle is simply overwritten.
+		// track is playing; stop also releases, so the old handle is simply overwritten.
 		StopMenuMusic();
 		StopGameplayMusic();
 		someoneHasWonThisMatch = false;
@@ -373,7 +374,10 @@ public class AudioManager : Singleton<AudioManager>
 	public void StopGameplayMusic()
 	{
 		if( gameplayMusic.isValid() )
+		{
 			gameplayMusic.stop( STOP_MODE.ALLOWFADEOUT );
+			gameplayMusic.release();
+		}
 	}
 
 	/// <summary>
