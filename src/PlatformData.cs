@@ -87,7 +87,7 @@ public class PlatformData {
                 OnDataLoaded(null);
                 return;
             }
-            string jsonData = Encoding.ASCII.GetString(bytes);
+            string jsonData = Encoding.UTF8.GetString(bytes);
             if (string.IsNullOrEmpty(jsonData)) {
                 Debug.Log("Load failed: json data could not be read from bytes");
                 OnDataLoaded(null);
@@ -133,7 +133,7 @@ public class PlatformData {
                 OnDataSaved(false);
             return;
         }
-        byte[] bytes = Encoding.ASCII.GetBytes(jsonData);
+        byte[] bytes = Encoding.UTF8.GetBytes(jsonData);
         if (bytes == null || bytes.Length == 0) {
             Debug.Log("Save failed: bytes could not be read from json data");
             if (OnDataSaved != null)
