@@ -19,7 +19,7 @@ public class ButtonPromptHold : MonoBehaviour
 
     public Animator anim;
 
-    void Start()
+    void Awake()
     {
         fill = transform.Find("Fill").GetComponent<Image>();
     }

@@ -144,4 +144,20 @@ public class UIPartsTests : GameTest
         Assert.Equal(UICharacterGridCell.LockState.Unlocked, cell.lockState);
         Assert.False(cell.padlock.activeSelf);
     }
+
+    [Fact]
+    public void HoldToStartPromptIsStyledWhenInitRightAfterItShows()
+    {
+        Run(2f);
+        Press("UISubmit", 1.5f);
+        Press("UISubmit", 1f);
+        var lobby = (UIMenuLobby)UI.GetCurrentMenu();
+        ButtonPromptHold prompt = lobby.holdToStartPrompt;
+
+        prompt.gameObject.SetActive(true);
+        prompt.Init(false);
+
+        Assert.Same(prompt.borderKey, prompt.GetComponent<UnityEngine.UI.Image>().sprite);
+        Assert.Same(prompt.fillKey, prompt.transform.Find("Fill").GetComponent<UnityEngine.UI.Image>().sprite);
+    }
 }
