@@ -19,7 +19,7 @@ public class SeekAttemptBar : MonoBehaviour
 
     private RectTransform parentRect;
 
-    private void Start()
+    private void Awake()
     {
         parentRect = transform.parent.GetComponent<RectTransform>();
     }

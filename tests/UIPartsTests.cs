@@ -160,4 +160,19 @@ public class UIPartsTests : GameTest
         Assert.Same(prompt.borderKey, prompt.GetComponent<UnityEngine.UI.Image>().sprite);
         Assert.Same(prompt.fillKey, prompt.transform.Find("Fill").GetComponent<UnityEngine.UI.Image>().sprite);
     }
+
+    [Fact]
+    public void NewSeekAttemptBarFollowsItsPlayerAsSoonAsItShows()
+    {
+        StartMatch(bots: 2);
+        Assert.True(RunUntil(() => GM.players.Count == 2, 10f));
+        Player player = GM.players[0];
+
+        SeekAttemptBar bar = Object.Instantiate(GM.seekAttemptBar, GM.seekAttemptBar.transform.parent);
+        bar.Init(player);
+        bar.ShowSeekAttemptBar();
+
+        Assert.True(bar.gameObject.activeSelf);
+        Assert.Equal(player.seekAttemptsRemaining.ToString(), bar.text.text);
+    }
 }
