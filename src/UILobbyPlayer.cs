@@ -450,7 +450,7 @@ public class UILobbyPlayer : UIPlayer
             }
         }
 
-        if (Singleton<SettingsManager>.Instance.GameOptions.botsWearHats)
+        if (Singleton<SettingsManager>.Instance.GameOptions.botsWearHats && character != null)
         {
             character.equippedHat = Singleton<GameManager>.Instance.GetRandomUnlockedHatForCharacter(character.characterType);
             int numUnlockedHats = Singleton<GameManager>.Instance.GetNumUnlockedHatsForCharacter(character.characterType);

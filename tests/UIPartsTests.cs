@@ -175,4 +175,24 @@ public class UIPartsTests : GameTest
         Assert.True(bar.gameObject.activeSelf);
         Assert.Equal(player.seekAttemptsRemaining.ToString(), bar.text.text);
     }
+
+    [Fact]
+    public void BotAddedWithNoCharacterFreeIsReadyEvenWhenBotsWearHats()
+    {
+        Run(2f);
+        Press("UISubmit", 1.5f);
+        // A save with three characters unlocked: three bots take them all.
+        Settings.UnlockedItems.unlockedCharacters.RemoveRange(3, Settings.UnlockedItems.unlockedCharacters.Count - 3);
+        Settings.GameOptions.botsWearHats = true;
+        Press("UISubmit", 1f);
+        var lobby = (UIMenuLobby)UI.GetCurrentMenu();
+        lobby.SetNumBots(5);
+        Assert.Equal(3, lobby.GetNumBotUIPlayers());
+
+        UILobbyPlayer slot = lobby.uiPlayers.First(p => p.playerType == PlayerType.Human && p.readyState != UILobbyPlayer.ReadyState.Ready);
+        slot.SetBot(null);
+
+        Assert.Equal(PlayerType.Bot, slot.playerType);
+        Assert.Equal(UILobbyPlayer.ReadyState.Ready, slot.readyState);
+    }
 }
