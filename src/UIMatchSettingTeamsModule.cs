@@ -208,11 +208,11 @@ public class UIMatchSettingTeamsModule : UIMatchSettingModule
 
         UpdateTeamGridCells(lobbyPlayer.team, animatedCell);
 
-        // Only humans joining a real team trigger bot rebalancing; bots moved by the coroutine end
-        // up here too but skip this block.
-        if(lobbyPlayer.playerType == PlayerType.Human && lobbyPlayer.team != 0) {
+        // Only humans joining a real team trigger bot rebalancing; a human leaving for team 0 only
+        // rechecks the teams. Bots moved by the coroutine end up here too but skip this block.
+        if(lobbyPlayer.playerType == PlayerType.Human) {
             // Distribute the Bots among the teams, as well!
-            if(uiMenuLobby != null && uiMenuLobby.GetNumBotUIPlayers() > 0 && updateBotTeams) {
+            if(lobbyPlayer.team != 0 && uiMenuLobby != null && uiMenuLobby.GetNumBotUIPlayers() > 0 && updateBotTeams) {
                 // The continue button stays hidden while bots are being placed; AssignBotsToTeams
                 // checks again when it finishes.
                 continueButton.SetActive(false);

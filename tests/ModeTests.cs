@@ -87,6 +87,22 @@ public class ModeTests : GameTest
     }
 
     [Fact]
+    public void TeamsPageHidesContinueWhenAPlayerLeavesTheirTeam()
+    {
+        ToMatchSettings(bots: 1);
+        Input("0 axis UIVertical -1 0.1", "0.5 press UISubmit", "1.5 axis \"Move Horizontal\" -1 0.2");
+        Run(3.5f);
+        var teams = (UIMatchSettingTeamsModule)((UIMenuMatchSettings)UI.GetCurrentMenu()).GetCurrentMatchSettingModule();
+        Assert.True(teams.continueButton.activeSelf);
+
+        var lobby = (UIMenuLobby)UI.GetMenu(UIMenuBase.MenuType.Lobby);
+        lobby.uiPlayers.Single(p => p.readyState == UILobbyPlayer.ReadyState.Ready && p.playerType == PlayerType.Human).SetTeam(0);
+        Run(0.5f);
+
+        Assert.False(teams.continueButton.activeSelf);
+    }
+
+    [Fact]
     public void GoldenDiscHeldToTheGoalWinsEachRound()
     {
         StartMatch(bots: 3, scoreGoal: 2, configure: () =>
