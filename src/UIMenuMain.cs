@@ -118,9 +118,10 @@ public class UIMenuMain : UIMenuBase
 		}
 		Singleton<UIManager>.Instance.AssignAllPlayersToEventSystem();
 		Singleton<UIManager>.Instance.mainMenuBGCamera.enabled = true;
-		// Navigation stays off while the buttons scale in. The coroutine for the last entry turns
-		// it back on.
-		if (this.delayedTransforms.Length != 0)
+		// Navigation stays off while the buttons scale in. The coroutine for the last active entry
+		// turns it back on.
+		int last = Array.FindLastIndex(this.delayedTransforms, (RectTransform tf) => tf.gameObject.activeInHierarchy);
+		if (last >= 0)
 		{
 			Singleton<UIManager>.Instance.eventSystem.sendNavigationEvents = false;
 		}
@@ -134,11 +135,10 @@ public class UIMenuMain : UIMenuBase
 		float num = 0.3f;
 		for (int k = 0; k < this.delayedTransforms.Length; k++)
 		{
-			// Inactive entries get no coroutine and add no delay. If the last entry is inactive,
-			// nothing re-enables navigation here.
+			// Inactive entries get no coroutine and add no delay.
 			if (this.delayedTransforms[k].gameObject.activeInHierarchy)
 			{
-				base.StartCoroutine(this.ShowTransformAfterDelay(this.delayedTransforms[k], num, k == this.delayedTransforms.Length - 1));
+				base.StartCoroutine(this.ShowTransformAfterDelay(this.delayedTransforms[k], num, k == last));
 				num += UIMenuMain.delayDelta;
 			}
 		}

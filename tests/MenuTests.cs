@@ -80,6 +80,23 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void MainMenuNavigatesWithItsLastButtonHidden()
+    {
+        Run(2f);
+        Press("UISubmit", 1.5f);
+        var main = (UIMenuMain)UI.GetCurrentMenu();
+
+        // A build without Quit: the last of the buttons that scale in is hidden.
+        main.delayedTransforms[main.delayedTransforms.Length - 1].gameObject.SetActive(false);
+        main.Init();
+        Run(1.5f);
+
+        Assert.True(UI.eventSystem.sendNavigationEvents);
+        Down();
+        Assert.Equal("Options", Selected.name);
+    }
+
+    [Fact]
     public void QuitEndsTheRun()
     {
         Run(2f);
