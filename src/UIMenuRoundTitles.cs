@@ -414,13 +414,15 @@ public class UIMenuRoundTitles : UIMenuBase
             case RoundTitleType.CharacterIsSeeker:
             case RoundTitleType.CharacterOpenYourEyes:
                 {
-                    // The instance is kept so a later Go can stop it; each new ready cue replaces
-                    // the handle without stopping the old one.
+                    // The instance is kept so a later Go can stop it; a cue still held is stopped
+                    // before its handle is replaced.
+                    readySoundEvent.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
                     readySoundEvent = AudioManager.Instance.PlayOneShot("event:/ui/roundtitle_ready");
                 }
                 break;
             case RoundTitleType.CharacterCloseYourEyes:
                 {
+                    readySoundEvent.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
                     readySoundEvent = AudioManager.Instance.PlayOneShot("event:/ui/roundtitle_closeyoureyes");
                 }
                 break;

@@ -195,4 +195,22 @@ public class UIPartsTests : GameTest
         Assert.Equal(PlayerType.Bot, slot.playerType);
         Assert.Equal(UILobbyPlayer.ReadyState.Ready, slot.readyState);
     }
+
+    [Fact]
+    public void SeekersReadyCuesStopOnceTheSeekBegins()
+    {
+        StartMatch(bots: 3, configure: () =>
+        {
+            Settings.debugMode = true;
+            Settings.SelectMatchType(2);
+            Settings.debugMode = false;
+        });
+        Assert.True(PlayUntil(() => GM.gameState == GameManager.GameState.Playing, 30f));
+        Assert.True(PlayUntil(() => !GM.IsInHidingPhase, 15f));
+        var titles = (UIMenuRoundTitles)UI.GetMenu(UIMenuBase.MenuType.RoundTitles);
+        Assert.True(RunUntil(() => titles.titleText.text == "Go!", 5f));
+
+        Assert.Empty(FMODUnity.RuntimeManager.GetInstances("event:/ui/roundtitle_ready"));
+        Assert.Empty(FMODUnity.RuntimeManager.GetInstances("event:/ui/roundtitle_closeyoureyes"));
+    }
 }
