@@ -282,4 +282,9 @@ public class UIButtonStyle : MonoBehaviour, ISelectHandler, IDeselectHandler, IS
 	private void OnSubmitTweenComplete () {
 		UpdateButtonColors();
 	}
+
+	// The three tweens built in Awake are never auto-killed, so they are killed with the button.
+	private void OnDestroy () {
+		transform.DOKill();
+	}
 }
