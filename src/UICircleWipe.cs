@@ -82,7 +82,11 @@ public class UICircleWipe : BaseMeshEffect
             return;
         }
 
-        // clear material
+        // clear material; OnEnable makes a new one each time, so this one is destroyed
+        if (Shader != null)
+        {
+            Destroy(graphic.material);
+        }
         graphic.material = null;
     }
 
@@ -105,9 +109,9 @@ public class UICircleWipe : BaseMeshEffect
             return;
         }
 
-        // Focus starts at the safe area centre in raw screen pixels; SetFocusPosition later stores
-        // positions relative to the camera centre.
-        screenPosition = Screen.safeArea.center;
+        // Focus starts at the safe area centre, stored relative to the camera centre as
+        // SetFocusPosition does.
+        SetFocusPosition(Screen.safeArea.center);
 
         // get and set material shader
         graphic.material = new Material(Shader);
