@@ -48,7 +48,6 @@ public class UIMatchSettingRulesModule : UIMatchSettingModule
         if(currentSettings.autoBalance != defaultSettings.autoBalance ||
                 currentSettings.availablePowerups != defaultSettings.availablePowerups ||
                 currentSettings.powerupSpawnFrequency != defaultSettings.powerupSpawnFrequency ||
-                currentSettings.hideAndSeekAttempts != defaultSettings.hideAndSeekAttempts ||
                 currentSettings.canCatchTeammatesDiscs != defaultSettings.canCatchTeammatesDiscs ||
                 currentSettings.canRetrieveDiscs != defaultSettings.canRetrieveDiscs ||
                 currentSettings.canStealOpponentDiscs != defaultSettings.canStealOpponentDiscs ||
