@@ -10,8 +10,9 @@ public class BillboardUI : MonoBehaviour
     {
         if (lookAtCamera)
         {
-            // Up is passed as negative so the element is not mirrored when facing the camera.
-            transform.LookAt(Singleton<Camera3D>.Instance.transform.position, -Vector3.up);
+            // Forward points away from the camera, as the camera's own does, so the element's
+            // front faces the camera and is not mirrored.
+            transform.rotation = Quaternion.LookRotation(transform.position - Singleton<Camera3D>.Instance.transform.position, Vector3.up);
         }
         else
         {
