@@ -144,4 +144,73 @@ public class UIPartsTests : GameTest
         Assert.Equal(UICharacterGridCell.LockState.Unlocked, cell.lockState);
         Assert.False(cell.padlock.activeSelf);
     }
+
+    [Fact]
+    public void HoldToStartPromptIsStyledWhenInitRightAfterItShows()
+    {
+        Run(2f);
+        Press("UISubmit", 1.5f);
+        Press("UISubmit", 1f);
+        var lobby = (UIMenuLobby)UI.GetCurrentMenu();
+        ButtonPromptHold prompt = lobby.holdToStartPrompt;
+
+        prompt.gameObject.SetActive(true);
+        prompt.Init(false);
+
+        Assert.Same(prompt.borderKey, prompt.GetComponent<UnityEngine.UI.Image>().sprite);
+        Assert.Same(prompt.fillKey, prompt.transform.Find("Fill").GetComponent<UnityEngine.UI.Image>().sprite);
+    }
+
+    [Fact]
+    public void NewSeekAttemptBarFollowsItsPlayerAsSoonAsItShows()
+    {
+        StartMatch(bots: 2);
+        Assert.True(RunUntil(() => GM.players.Count == 2, 10f));
+        Player player = GM.players[0];
+
+        SeekAttemptBar bar = Object.Instantiate(GM.seekAttemptBar, GM.seekAttemptBar.transform.parent);
+        bar.Init(player);
+        bar.ShowSeekAttemptBar();
+
+        Assert.True(bar.gameObject.activeSelf);
+        Assert.Equal(player.seekAttemptsRemaining.ToString(), bar.text.text);
+    }
+
+    [Fact]
+    public void BotAddedWithNoCharacterFreeIsReadyEvenWhenBotsWearHats()
+    {
+        Run(2f);
+        Press("UISubmit", 1.5f);
+        // A save with three characters unlocked: three bots take them all.
+        Settings.UnlockedItems.unlockedCharacters.RemoveRange(3, Settings.UnlockedItems.unlockedCharacters.Count - 3);
+        Settings.GameOptions.botsWearHats = true;
+        Press("UISubmit", 1f);
+        var lobby = (UIMenuLobby)UI.GetCurrentMenu();
+        lobby.SetNumBots(5);
+        Assert.Equal(3, lobby.GetNumBotUIPlayers());
+
+        UILobbyPlayer slot = lobby.uiPlayers.First(p => p.playerType == PlayerType.Human && p.readyState != UILobbyPlayer.ReadyState.Ready);
+        slot.SetBot(null);
+
+        Assert.Equal(PlayerType.Bot, slot.playerType);
+        Assert.Equal(UILobbyPlayer.ReadyState.Ready, slot.readyState);
+    }
+
+    [Fact]
+    public void SeekersReadyCuesStopOnceTheSeekBegins()
+    {
+        StartMatch(bots: 3, configure: () =>
+        {
+            Settings.debugMode = true;
+            Settings.SelectMatchType(2);
+            Settings.debugMode = false;
+        });
+        Assert.True(PlayUntil(() => GM.gameState == GameManager.GameState.Playing, 30f));
+        Assert.True(PlayUntil(() => !GM.IsInHidingPhase, 15f));
+        var titles = (UIMenuRoundTitles)UI.GetMenu(UIMenuBase.MenuType.RoundTitles);
+        Assert.True(RunUntil(() => titles.titleText.text == "Go!", 5f));
+
+        Assert.Empty(FMODUnity.RuntimeManager.GetInstances("event:/ui/roundtitle_ready"));
+        Assert.Empty(FMODUnity.RuntimeManager.GetInstances("event:/ui/roundtitle_closeyoureyes"));
+    }
 }
