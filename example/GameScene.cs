@@ -79,8 +79,8 @@ public static partial class GameScene
         cam.transform.position = new Vector3(0, 0, -30);
         var camera3D = cam.GetComponent<Camera3D>();
         camera3D.gameCamera = cam.GetComponent<Camera>();
-        // The field of view the game frames its rounds with (Camera3D.ResetFOV): the first round's
-        // zoom range is worked out from it before ResetFOV sets it.
+        // The field of view the game frames its rounds with (Camera3D.ResetFOV sets it at each
+        // round's start).
         camera3D.gameCamera.fieldOfView = 16f;
         camera3D.uiCamera = Child<Camera>(cam.transform, "UI Camera");
         camera3D.xrayCamera = Child<Camera>(cam.transform, "XRay Camera");

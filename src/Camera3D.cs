@@ -86,6 +86,9 @@ public class Camera3D : Singleton<Camera3D>
 
         cameraTargets.Clear();
 
+        // The field of view is reset first, as the zoom ceiling below is worked out from it.
+        ResetFOV();
+
         if (LevelManager.Instance.level != null)
         {
             float bufferRadius = 15f;
@@ -121,8 +124,6 @@ public class Camera3D : Singleton<Camera3D>
         {
             AddCameraTarget(GameManager.Instance.players[i].transform, 1.0f, 1.0f);
         }
-
-        ResetFOV();
 
         if (QualitySettings.GetQualityLevel() == 0 || SettingsManager.Instance.currentPlatform == SettingsManager.Platform.Switch)
         {

@@ -157,4 +157,25 @@ public class LevelTests : StandStillRoundTest
         Assert.Same(human, decoy.killer);
         Assert.Equal(Actor.KillerType.MovingObstacle, decoy.killerType);
     }
+
+    [Fact]
+    public void RoundAfterAControllerAlertIsFramedAsTheFirst()
+    {
+        Player bot = StartRound(bots: 1, configure: () => Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 }).Single();
+        Camera3D camera = Camera3D.Instance;
+        float firstCeiling = camera.maximumZoom;
+
+        // A gamepad plugged in shows the alert, which widens the field of view; play resumes.
+        InputDevice.ConnectJoystick(1, Now + 0.05f);
+        Run(3f);
+        InputDevice.Press(0, "UISubmit", Now + 0.05f);
+        Assert.True(RunUntil(() => camera.gameCamera.fieldOfView == 17.5f, 1.5f));
+
+        // The bot is shot and the round ends; the next, on the arena again, is framed as the first was.
+        Place(human, -14f, -6f);
+        Place(bot, -14f, 0f);
+        ThrowUp();
+        Assert.True(PlayUntil(() => GM.roundNumber == 2 && Playing, 30f));
+        Assert.Equal(firstCeiling, camera.maximumZoom, 3);
+    }
 }
