@@ -258,7 +258,7 @@ public class Explosion : MonoBehaviour
             }
 
             vertexIndex += 1;
-            lastIndexInArray = i;
+            lastIndexInArray = i + 2;
         }
 
         // zero out the rest of triangles array, this is necessary for rendering

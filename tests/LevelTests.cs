@@ -178,4 +178,21 @@ public class LevelTests : StandStillRoundTest
         Assert.True(PlayUntil(() => GM.roundNumber == 2 && Playing, 30f));
         Assert.Equal(firstCeiling, camera.maximumZoom, 3);
     }
+
+    [Fact]
+    public void ExplosionMeshClosesItsFan()
+    {
+        StartRound(bots: 1, configure: () =>
+        {
+            Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 };
+            Settings.MatchSettings.homingEnabled = false;
+        });
+        human.StartPowerup(PowerupType.ExplosiveDisc);
+        ThrowUp();
+        Assert.True(RunUntil(() => GM.activeExplosives.Count > 0, 3f));
+        int[] triangles = GM.activeExplosives[0].GetComponent<Explosion>().meshFilter.mesh.triangles;
+
+        // A fan about the centre, vertex 0: its last wedge runs from the last outline vertex back to the first.
+        Assert.Contains(Enumerable.Range(0, triangles.Length / 3), t => triangles[3 * t] == 0 && triangles[3 * t + 1] > 1 && triangles[3 * t + 2] == 1);
+    }
 }

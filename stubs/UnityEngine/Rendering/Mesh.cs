@@ -1,4 +1,4 @@
-// Stand-in for Unity's Mesh and MeshFilter (UnityEngine): a mesh keeps nothing (nothing reads one back); nothing drawn.
+// Stand-in for Unity's Mesh and MeshFilter (UnityEngine): a mesh keeps only its triangles (the tests read them back); nothing drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,10 +9,7 @@ namespace UnityEngine
         {
         }
 
-        public int[] triangles
-        {
-            set { }
-        }
+        public int[] triangles { get; set; }
 
         public void Clear()
         {
