@@ -345,12 +345,17 @@ public class CellManager : Singleton<CellManager> {
         if(checkMovingFloors && AreMovingFloorsInLevel()) {
             for(int k = 0; k < LevelManager.Instance.level.allMovingFloors.Length; ++k) {
                 grid = LevelManager.Instance.level.allMovingFloors[k].cellGrid;
-                pointA = GetCoordinatesOnGrid(col.bounds.min, ref grid, true);
-                pointB = GetCoordinatesOnGrid(col.bounds.max, ref grid, true);
+                Transform floor = LevelManager.Instance.level.allMovingFloors[k].transform;
+                // The floor's grid lies in its local space: the collider's box is taken there by its
+                // four corners, and each cell back to the world for the overlap test.
+                Vector2 a = floor.InverseTransformPoint(col.bounds.min), b = floor.InverseTransformPoint(col.bounds.max);
+                Vector2 c = floor.InverseTransformPoint(new Vector2(col.bounds.min.x, col.bounds.max.y)), d = floor.InverseTransformPoint(new Vector2(col.bounds.max.x, col.bounds.min.y));
+                pointA = GetCoordinatesOnGrid(Vector2.Min(Vector2.Min(a, b), Vector2.Min(c, d)), ref grid, true);
+                pointB = GetCoordinatesOnGrid(Vector2.Max(Vector2.Max(a, b), Vector2.Max(c, d)), ref grid, true);
                 for(int i = pointA.y; i <= pointB.y; ++i) {
                     for(int j = pointA.x; j <= pointB.x; ++j) {
                         if(grid[i][j].cellType == CellType.None) continue;
-                        if(col.OverlapPoint(GetWorldPositionOnStaticGrid(j, i, ref grid))) {
+                        if(col.OverlapPoint(GetWorldPositionOnRelativeGrid(j, i, ref grid, floor))) {
                             if(grid[i][j].cellType == CellType.Ice) {
                                 iceTouched = true;
                             }

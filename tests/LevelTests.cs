@@ -195,4 +195,18 @@ public class LevelTests : StandStillRoundTest
         // A fan about the centre, vertex 0: its last wedge runs from the last outline vertex back to the first.
         Assert.Contains(Enumerable.Range(0, triangles.Length / 3), t => triangles[3 * t] == 0 && triangles[3 * t + 1] > 1 && triangles[3 * t + 2] == 1);
     }
+
+    [Fact]
+    public void ColliderPutsOutFireOnTheFerryWhereItHasMoved()
+    {
+        StartRound(bots: 1, configure: () => Settings.MatchSettings.disabledLevelIndecies = new List<int> { 1 });
+        MovingFloor ferry = Levels.level.allMovingFloors.Single();
+        Vector2 rightBank = ferry.waypoints[0].position;
+        Assert.True(RunUntil(() => Vector2.Distance(ferry.transform.position, rightBank) < 0.01f, 8f));
+
+        CellManager.Instance.RegisterCellsWithinRadius(CellManager.CellType.Fire, ferry.transform.position, 10f, null, 1);
+        Assert.True(CellManager.Instance.IsPositionTouchingCellType(ferry.transform.position, CellManager.CellType.Fire));
+        CellManager.Instance.ExtinguishCellsTouchingCollider2D(ferry.collider, true);
+        Assert.False(CellManager.Instance.IsPositionTouchingCellType(ferry.transform.position, CellManager.CellType.Fire));
+    }
 }
