@@ -113,10 +113,9 @@ public class ParticleManager : Singleton<ParticleManager>
 			PFXColor pfxColor = effectAsset.pfxColor;
 			if (pfxColor != PFXColor.Dust)
 			{
-				if (pfxColor == PFXColor.Water)
+				// As in SpawnPFX, the level's tint is skipped while no level is loaded.
+				if (pfxColor == PFXColor.Water && Singleton<LevelManager>.Instance.level != null)
 				{
-					// Unlike SpawnPFX, there is no null check on the level here, so a Water effect
-					// spawned with no level loaded throws.
 					startColor = Singleton<LevelManager>.Instance.level.waterColor;
 				}
 			}

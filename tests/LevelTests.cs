@@ -209,4 +209,16 @@ public class LevelTests : StandStillRoundTest
         CellManager.Instance.ExtinguishCellsTouchingCollider2D(ferry.collider, true);
         Assert.False(CellManager.Instance.IsPositionTouchingCellType(ferry.transform.position, CellManager.CellType.Fire));
     }
+
+    [Fact]
+    public void WaterEffectRecolouringItsChildrenPlaysWithNoLevelLoaded()
+    {
+        Run(2f);
+        Assert.Null(Levels.level);
+        ParticleManager.ParticleEffect splash = ParticleManager.Instance.particleEffectList.Single(e => e.type == PFXType.Splash);
+        splash.recolorChildren = true;
+
+        ParticleSystem played = ParticleManager.Instance.PlayPFX(PFXType.Splash, Vector3.zero, Color.red);
+        Assert.All(played.GetComponentsInChildren<ParticleSystem>(), p => Assert.Equal(Color.red, p.main.startColor.color));
+    }
 }
