@@ -49,9 +49,8 @@ public class VFXRico : MonoBehaviour
         }
 
         main = particles[0].main;
-        // This overrides the blast colour set above: it subtracts one from every channel, so the
-        // blast keeps only the alpha scaled by strength.
-        main.startColor = color - new Color(1, 1, 1, 1f - Mathf.Clamp01(strength / 90f));
+        // This overrides the blast colour set above with the colour's alpha scaled by strength.
+        main.startColor = color - new Color(0, 0, 0, 1f - Mathf.Clamp01(strength / 90f));
         particles[0].Play();
     }
 

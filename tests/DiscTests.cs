@@ -134,4 +134,20 @@ public class DiscTests : StandStillRoundTest
         Assert.Equal(0, human.HasDiscs);
         Assert.True(RunUntil(() => human.HasDiscs == 1, 4f));
     }
+
+    [Fact]
+    public void RicochetBlastTakesTheDiscsColour()
+    {
+        Player bot = StartRound(bots: 1)[0];
+        Place(bot, 14f, -6f);
+        Place(human, -14f, 9.4f);
+        human.RotateSnapTo(Vector2.up);
+
+        InputDevice.Press(0, "Throw", Now + 0.05f, 0.05f);
+        Assert.True(RunUntil(() => human.thrownDiscs.Count > 0, 0.5f));
+        Disc disc = human.thrownDiscs.Single();
+        Assert.True(RunUntil(() => disc.velocity.y < 0f, 1f));
+        Color blast = GM.newVFXRico.particles[0].main.startColor.color, own = disc.projectileColor;
+        Assert.Equal(new[] { own.r, own.g, own.b }, new[] { blast.r, blast.g, blast.b });
+    }
 }
