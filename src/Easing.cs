@@ -88,9 +88,9 @@ public static class Easing
     public static float QuartInOut(float t)
     {
         if ((t = t * 2) < 1)
-            return 0.5f * t * t * t;
+            return 0.5f * t * t * t * t;
 
-        return 0.5f * ((t -= 2) * t * t + 2);
+        return -0.5f * ((t -= 2) * t * t * t - 2);
     }
 
     //ExponentialEaseIn
