@@ -549,7 +549,8 @@ public class Camera3D : Singleton<Camera3D>
             }
         }
 
-        for (int i = 0; i < cameraTargets.Count; i++)
+        // Looping backward, so that removing an entry skips none of a transform listed twice.
+        for (int i = cameraTargets.Count - 1; i >= 0; i--)
         {
             // Each target's Transform is used without a null check, so a destroyed target still in
             // the list throws here.
@@ -565,8 +566,6 @@ public class Camera3D : Singleton<Camera3D>
                 }
                 else
                 {
-                    // Removing while looping forward skips the next entry; a transform listed
-                    // twice may keep one entry.
                     cameraTargets.Remove(cameraTargets[i]);
                 }
             }
