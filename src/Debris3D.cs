@@ -99,7 +99,7 @@ public class Debris3D : CollisionBehaviour {
 		if (!isLanded){
 			// A piece must first be seen above floorThreshold before a bounce counts, so one that
 			// starts on the floor does not bounce at once.
-			if (!readyToBounce && debris.position.z > floorThreshold){
+			if (!readyToBounce && debris.position.z <= floorThreshold){
 				readyToBounce = true;
 			}
 
@@ -287,8 +287,8 @@ public class Debris3D : CollisionBehaviour {
 		
 		while (t < vanishDuration){
 			t += Time.deltaTime;
-			// The scale input is vanishDuration minus the elapsed fraction, clamped to 0..1.
-			debris.transform.localScale = Vector3.one * Easing.CubicOut(Mathf.Clamp01(vanishDuration - (t / vanishDuration)));
+			// The scale input is one minus the elapsed fraction, clamped to 0..1.
+			debris.transform.localScale = Vector3.one * Easing.CubicOut(Mathf.Clamp01(1 - (t / vanishDuration)));
 			yield return null;
 		}
 		
