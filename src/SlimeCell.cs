@@ -185,7 +185,7 @@ public class SlimeCell : MonoBehaviour
         int wetFloor = 0;
 
         // iterate through all points
-        for (int i = 0; i < 1; i++) {
+        for (int i = 0; i < hazardCollisionPoints.Length; i++) {
             int numColliders = Physics2D.OverlapPointNonAlloc(hazardCollisionPoints[i], floorColliders, Singleton<LevelManager>.Instance.floorLayers);
             // update flags
             int numWetHits = 0; // number of hits on current point
