@@ -684,8 +684,8 @@ public class CellManager : Singleton<CellManager> {
         emitCellPFX = fireSystem != null && TimeKeeper.Instance.TimeSince(cellPFXTimeStamp) >= timeBetweenCellPFX;
         if(emitCellPFX) {
             cellPFXTimeStamp = currentTime;
-            firePositions.Clear();
             UpdateFireSFXPosition();
+            firePositions.Clear();
         }
         if(numFireCells > 0) {
             UpdateFireSFXIntensity();   
@@ -789,6 +789,7 @@ public class CellManager : Singleton<CellManager> {
 
         // Midpoint of the bounding box of the fire positions.
         fireSFXPosition = minPosition + 0.5f * (maxPosition - minPosition);
+        fireSFXInstance.set3DAttributes(FMODUnity.RuntimeUtils.To3DAttributes(fireSFXPosition));
     }
     
     void UpdateFireSFXIntensity() {
