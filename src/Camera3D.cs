@@ -86,6 +86,9 @@ public class Camera3D : Singleton<Camera3D>
 
         cameraTargets.Clear();
 
+        // The field of view is reset first, as the zoom ceiling below is worked out from it.
+        ResetFOV();
+
         if (LevelManager.Instance.level != null)
         {
             float bufferRadius = 15f;
@@ -121,8 +124,6 @@ public class Camera3D : Singleton<Camera3D>
         {
             AddCameraTarget(GameManager.Instance.players[i].transform, 1.0f, 1.0f);
         }
-
-        ResetFOV();
 
         if (QualitySettings.GetQualityLevel() == 0 || SettingsManager.Instance.currentPlatform == SettingsManager.Platform.Switch)
         {
@@ -548,7 +549,8 @@ public class Camera3D : Singleton<Camera3D>
             }
         }
 
-        for (int i = 0; i < cameraTargets.Count; i++)
+        // Looping backward, so that removing an entry skips none of a transform listed twice.
+        for (int i = cameraTargets.Count - 1; i >= 0; i--)
         {
             // Each target's Transform is used without a null check, so a destroyed target still in
             // the list throws here.
@@ -564,8 +566,6 @@ public class Camera3D : Singleton<Camera3D>
                 }
                 else
                 {
-                    // Removing while looping forward skips the next entry; a transform listed
-                    // twice may keep one entry.
                     cameraTargets.Remove(cameraTargets[i]);
                 }
             }

@@ -157,4 +157,68 @@ public class LevelTests : StandStillRoundTest
         Assert.Same(human, decoy.killer);
         Assert.Equal(Actor.KillerType.MovingObstacle, decoy.killerType);
     }
+
+    [Fact]
+    public void RoundAfterAControllerAlertIsFramedAsTheFirst()
+    {
+        Player bot = StartRound(bots: 1, configure: () => Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 }).Single();
+        Camera3D camera = Camera3D.Instance;
+        float firstCeiling = camera.maximumZoom;
+
+        // A gamepad plugged in shows the alert, which widens the field of view; play resumes.
+        InputDevice.ConnectJoystick(1, Now + 0.05f);
+        Run(3f);
+        InputDevice.Press(0, "UISubmit", Now + 0.05f);
+        Assert.True(RunUntil(() => camera.gameCamera.fieldOfView == 17.5f, 1.5f));
+
+        // The bot is shot and the round ends; the next, on the arena again, is framed as the first was.
+        Place(human, -14f, -6f);
+        Place(bot, -14f, 0f);
+        ThrowUp();
+        Assert.True(PlayUntil(() => GM.roundNumber == 2 && Playing, 30f));
+        Assert.Equal(firstCeiling, camera.maximumZoom, 3);
+    }
+
+    [Fact]
+    public void ExplosionMeshClosesItsFan()
+    {
+        StartRound(bots: 1, configure: () =>
+        {
+            Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 };
+            Settings.MatchSettings.homingEnabled = false;
+        });
+        human.StartPowerup(PowerupType.ExplosiveDisc);
+        ThrowUp();
+        Assert.True(RunUntil(() => GM.activeExplosives.Count > 0, 3f));
+        int[] triangles = GM.activeExplosives[0].GetComponent<Explosion>().meshFilter.mesh.triangles;
+
+        // A fan about the centre, vertex 0: its last wedge runs from the last outline vertex back to the first.
+        Assert.Contains(Enumerable.Range(0, triangles.Length / 3), t => triangles[3 * t] == 0 && triangles[3 * t + 1] > 1 && triangles[3 * t + 2] == 1);
+    }
+
+    [Fact]
+    public void ColliderPutsOutFireOnTheFerryWhereItHasMoved()
+    {
+        StartRound(bots: 1, configure: () => Settings.MatchSettings.disabledLevelIndecies = new List<int> { 1 });
+        MovingFloor ferry = Levels.level.allMovingFloors.Single();
+        Vector2 rightBank = ferry.waypoints[0].position;
+        Assert.True(RunUntil(() => Vector2.Distance(ferry.transform.position, rightBank) < 0.01f, 8f));
+
+        CellManager.Instance.RegisterCellsWithinRadius(CellManager.CellType.Fire, ferry.transform.position, 10f, null, 1);
+        Assert.True(CellManager.Instance.IsPositionTouchingCellType(ferry.transform.position, CellManager.CellType.Fire));
+        CellManager.Instance.ExtinguishCellsTouchingCollider2D(ferry.collider, true);
+        Assert.False(CellManager.Instance.IsPositionTouchingCellType(ferry.transform.position, CellManager.CellType.Fire));
+    }
+
+    [Fact]
+    public void WaterEffectRecolouringItsChildrenPlaysWithNoLevelLoaded()
+    {
+        Run(2f);
+        Assert.Null(Levels.level);
+        ParticleManager.ParticleEffect splash = ParticleManager.Instance.particleEffectList.Single(e => e.type == PFXType.Splash);
+        splash.recolorChildren = true;
+
+        ParticleSystem played = ParticleManager.Instance.PlayPFX(PFXType.Splash, Vector3.zero, Color.red);
+        Assert.All(played.GetComponentsInChildren<ParticleSystem>(), p => Assert.Equal(Color.red, p.main.startColor.color));
+    }
 }
