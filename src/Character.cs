@@ -110,7 +110,7 @@ public class Character : MonoBehaviour
 	public GameObject leftDisc;
 	public GameObject rightDisc;
 
-	protected Renderer[] meleeDiscRenderers;
+	protected Renderer[] meleeDiscRenderers = new Renderer[0];
 
 	[Header("State")]
 	[SerializeField]
@@ -141,8 +141,8 @@ public class Character : MonoBehaviour
                 {
                     visibleBits[i].enabled = true;
                 }
-                // meleeDiscRenderers is only built when both discs are assigned, so a character
-                // with no discs throws here.
+                // meleeDiscRenderers is only built when both discs are assigned; otherwise it is
+                // empty.
                 for (int i = 0; i < meleeDiscRenderers.Length; i++)
                 {
                     meleeDiscRenderers[i].enabled = true;
@@ -807,24 +807,24 @@ public class Character : MonoBehaviour
 		if (_currentHat != null
 			&& _currentHat.hatType == targetHatType)
 		{
-			// This also re-shows a matching hat that had been hidden. If the hat has no prefab,
-			// currentHatInstance may be null here.
-			currentHatInstance.SetActive(true);
+			// This also re-shows a matching hat that had been hidden. A hat with no prefab has no
+			// instance to show.
+			ShowCurrentHat();
 		}
 	}
 
 	public virtual void RemoveCurrentHat()
 	{
-		if (_currentHat != null
-			&& currentHatInstance != null)
+		if (_currentHat != null)
 		{
 			currentHatInstance.Recycle();
+			currentHatInstance = null;
 			if (currentHatDebrisInstance != null)
 			{
 				currentHatDebrisInstance.Reset();
 				currentHatDebrisInstance.Recycle();
+				currentHatDebrisInstance = null;
 			}
-			// currentHatDebrisInstance keeps its reference after it is recycled.
 			_currentHat = null;
 		}
 	}

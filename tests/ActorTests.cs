@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Actor: what a thrown disc, a swing and a disarm do to a player, and who is credited. The players
-/// stand in the arena's left column x = -14, open floor from wall to wall.
+/// Actor: what a thrown disc, a swing and a disarm do to a player, and who is credited; the character's
+/// hat and melee discs. The players stand in the arena's left column x = -14, open floor from wall to wall.
 /// </summary>
 public class ActorTests : StandStillRoundTest
 {
@@ -106,5 +106,51 @@ public class ActorTests : StandStillRoundTest
         Assert.Equal(Actor.ActorState.Alive, bots[1].actorState);
         Disc dropped = GM.activeDiscs.Single(d => d.DiscOwner == bots[1]);
         Assert.Equal(Projectile.Movement.Dropped, dropped.movement);
+    }
+
+    [Fact]
+    public void CharacterWithOneMeleeDiscIsShownAndHidden()
+    {
+        StartRound(bots: 1);
+        Character character = Object.Instantiate(GM.characters[0]);
+        character.rightDisc = null;
+        character.InitCharacter(Character.CharacterMode.Gameplay);
+
+        character.Reset();
+        Assert.True(character.IsVisible);
+        character.FallInHazard();
+        Assert.False(character.IsVisible);
+        Assert.All(character.GetComponentsInChildren<Renderer>(true), r => Assert.False(r.enabled));
+    }
+
+    [Fact]
+    public void HatSwappedThenSlicedOffLeavesTheNewHatsDebris()
+    {
+        StartRound(bots: 1);
+        Character character = human.character;
+        character.AddHat(HatType.Chef);
+        character.Slice(Vector3.up);
+        Run(0.5f);
+
+        // The crown takes the chef's hat's place and is knocked off in the same frame.
+        character.AddHat(HatType.Crown);
+        character.Slice(Vector3.up);
+        Run(0.1f);
+        Assert.Contains(Object.FindObjectsOfType<HatDebris>(), d => d.name.StartsWith("HatDebrisCrown") && d.gameObject.activeInHierarchy);
+    }
+
+    [Fact]
+    public void HatWithoutAPrefabIsWornAndRemoved()
+    {
+        StartRound(bots: 1);
+        Character character = human.character;
+        Assert.Null(character.CurrentHat);
+        GM.GetHat(HatType.Chef).hatPrefab = null;
+
+        character.AddHat(HatType.Chef);
+        Assert.Equal(HatType.Chef, character.CurrentHat.hatType);
+        Assert.Equal(Vector3.zero, character.GetHatInstancePos());
+        character.RemoveCurrentHat();
+        Assert.Null(character.CurrentHat);
     }
 }
