@@ -7,8 +7,7 @@ public class AnimMeleeDisc : MonoBehaviour
     void Update()
     {
     	transform.position = parentHand.position;
-    	// The z value from the quaternion is used as an Euler angle; only the hand's z value is
-    	// applied.
-    	transform.rotation = Quaternion.Euler(transform.rotation.x, transform.rotation.y, parentHand.rotation.z);
+    	// Only the hand's z angle is applied; the disc keeps its own x and y angles.
+    	transform.rotation = Quaternion.Euler(transform.eulerAngles.x, transform.eulerAngles.y, parentHand.eulerAngles.z);
     }
 }
