@@ -139,8 +139,9 @@ public class Powerup : MonoBehaviour
             // step only moves up to the contact point.
             velocity = Vector2.Reflect(velocity, hit.normal);
             // Stops 0.01 units short of the contact centroid along the travel direction so the
-            // collider does not start the next cast overlapping the obstacle.
-            moveAmount = (hit.centroid - (Vector2) transform.position) - direction * .01f;
+            // collider does not start the next cast overlapping the obstacle. The move is returned
+            // per second, as the caller scales it by the step.
+            moveAmount = ((hit.centroid - (Vector2) transform.position) - direction * .01f) / Time.fixedDeltaTime;
         }
         else
         {
