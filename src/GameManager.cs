@@ -2394,10 +2394,10 @@ public class GameManager : Singleton<GameManager>
 
         // try to spend up to 3 seconds finding a good spawn
         int attempts = 0;
-        Vector3 discSpawnPos;
+        Vector3 discSpawnPos = Vector3.zero;
         // One attempt per frame, 180 frames being about 3 seconds at 60fps; the fallback is set on
         // the last try because the loop exits before any further search.
-        while (!Singleton<LevelManager>.Instance.FindSuitableDiscSpawnPoint(out discSpawnPos) && attempts < 180)
+        while (attempts < 180 && !Singleton<LevelManager>.Instance.FindSuitableDiscSpawnPoint(out discSpawnPos))
         {
             if (attempts == 179)
             {
@@ -3832,7 +3832,7 @@ public class GameManager : Singleton<GameManager>
     /// <returns></returns>
     bool AreAnyActiveDiscsStillInTheAir()
     {
-        // Dropped discs count as in the air here, unlike in AreDangersPresentForPlayer.
+        // Dropped discs lie dormant on the floor, as in AreDangersPresentForPlayer.
         if (activeDiscs.Count == 0)
         {
             return false;
@@ -3845,7 +3845,6 @@ public class GameManager : Singleton<GameManager>
                 {
                     case Projectile.Movement.Thrown:
                     case Projectile.Movement.Homing:
-                    case Projectile.Movement.Dropped:
                         return true;
                 }
             }
