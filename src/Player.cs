@@ -598,6 +598,8 @@ public class Player : Actor
         // pendingDiscs has already been zeroed above, so stopped respawn routines cannot leave
         // phantom pending discs.
         StopAllCoroutines();
+        // The stopped swap timer can no longer clear its flag.
+        _hasJustSwappedDiscs = false;
         if (Singleton<LevelManager>.Instance.level.isTutorialLevel && !respawn)
         {
             hasCompletedTutorial = false;
@@ -2113,8 +2115,12 @@ public class Player : Actor
         }
         if (numRecentKills > 3)
         {
-            metadata.TripleKills--;
-            metadata.MultiKills++;
+            // Only the fourth kill moves the streak up; later kills of it show the alert again.
+            if (numRecentKills == 4)
+            {
+                metadata.TripleKills--;
+                metadata.MultiKills++;
+            }
             alertBar.ShowAlert(AlertBar.AlertType.MultiKill, timeImmuneDuration, 0.1f);
             Singleton<TimeKeeper>.Instance.FreezeFrame(0.2f);
         }
