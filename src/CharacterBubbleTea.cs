@@ -176,7 +176,7 @@ public class CharacterBubbleTea : CharacterMilk
 	{
 		yield return new WaitForSeconds(delay);
 		float angle = 3f;
-		Vector3 sliceVector = -this.actor.transform.up;
+		Vector3 sliceVector = (this.actor != null) ? -this.actor.transform.up : Vector3.down;
 		// Pre-rotates back by half the total spread so the later steps fan around straight down;
 		// with 3 slices and 3 degrees that is -7.5 degrees.
 		sliceVector = Quaternion.AngleAxis((float)(this.extraSlices.Length + 2) * angle * -0.5f, Vector3.forward) * sliceVector;

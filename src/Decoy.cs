@@ -134,8 +134,7 @@ public class Decoy : Actor
         gameObject.layer = LayerMask.NameToLayer("Player");
         canWalk = true;
         canRotate = true;
-        // This reads the old disc count, before HasDiscs is reassigned from startDiscs below.
-        attacksLeft = HasDiscs;
+        attacksLeft = startDiscs;
         timeScaler = 1f;
 
         StopAiming();
@@ -592,12 +591,13 @@ public class Decoy : Actor
         float flickerTimer = 0;
         while (flickerTimer < duration)
         {
-            // Leaving the Alive state ends the flicker early and leaves the decoy visible, but
-            // IsInvulnerable stays set.
+            // Leaving the Alive state ends the flicker early and leaves the decoy visible and
+            // vulnerable.
             if (actorState != ActorState.Alive)
             {
                 character.IsVisible = true;
                 character.SetMeleeDiscs(HasDiscs);
+                IsInvulnerable = false;
                 yield break;
             }
 
