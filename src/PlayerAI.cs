@@ -1591,9 +1591,7 @@ public class PlayerAI : AI {
 			{
 				int num2 = (i + num) % this.hideAndSeekPotentialTargets.Count;
 
-				// The player check reads targetObject, which holds the first random pick, and not
-				// the entry at num2.
-				if (!(this.hideAndSeekPotentialTargets[num2] == null) && (!this.hideAndSeekPotentialTargets[num2].CompareTag("Player") || (!avoidPlayers && this.targetObject.GetComponent<Player>().actorState == Actor.ActorState.Alive)))
+				if (!(this.hideAndSeekPotentialTargets[num2] == null) && (!this.hideAndSeekPotentialTargets[num2].CompareTag("Player") || (!avoidPlayers && this.hideAndSeekPotentialTargets[num2].GetComponent<Player>().actorState == Actor.ActorState.Alive)))
 				{
 					this.targetObject = this.hideAndSeekPotentialTargets[num2];
 					return;
@@ -1633,7 +1631,7 @@ public class PlayerAI : AI {
 						}
 						else
 						{
-							Player player2 = this.targetObject.GetComponent<Player>();
+							Player player2 = this.hideAndSeekPotentialTargets[num2].GetComponent<Player>();
 
 							if (player2 != null && player2.actorState != Actor.ActorState.Alive)
 							{
@@ -1642,9 +1640,8 @@ public class PlayerAI : AI {
 						}
 					}
 
-					// The radius test also uses targetObject, the random pick; if it is out of
-					// range, no entry passes and the target stays at that pick.
-					if (!((this.targetObject.transform.position - base.transform.position).magnitude > radius))
+					// If no entry is in range, the target stays at the random pick.
+					if (!((this.hideAndSeekPotentialTargets[num2].transform.position - base.transform.position).magnitude > radius))
 					{
 						this.targetObject = this.hideAndSeekPotentialTargets[num2];
 						return;
@@ -1973,9 +1970,7 @@ public class PlayerAI : AI {
 
 		foreach (Disc disc in Singleton<GameManager>.Instance.activeDiscs)
 		{
-			// The dot uses an unnormalised offset, so the 0.75 threshold is easier to pass the
-			// farther away the disc is.
-			if ((disc.transform.position - base.transform.position).magnitude <= num && disc.DiscOwner != null && disc.DiscOwner != this.player && disc.movement != Projectile.Movement.Dropped && disc.movement != Projectile.Movement.Squished && Singleton<GameManager>.Instance.AreOpponents(this.player, disc) && this.player.IsInLineOfSight(disc.transform.position) && (Vector2.Dot(disc.velocity.normalized, base.transform.position - disc.transform.position) > 0.75 || disc.movement == Projectile.Movement.Controlled))
+			if ((disc.transform.position - base.transform.position).magnitude <= num && disc.DiscOwner != null && disc.DiscOwner != this.player && disc.movement != Projectile.Movement.Dropped && disc.movement != Projectile.Movement.Squished && Singleton<GameManager>.Instance.AreOpponents(this.player, disc) && this.player.IsInLineOfSight(disc.transform.position) && (Vector2.Dot(disc.velocity.normalized, (base.transform.position - disc.transform.position).normalized) > 0.75 || disc.movement == Projectile.Movement.Controlled))
 			{
 				num = (disc.transform.position - base.transform.position).magnitude;
 				result = disc.gameObject;
@@ -2679,9 +2674,8 @@ public class PlayerAI : AI {
 					}
 				}
 
-				// Precedence makes this targetPosition minus the normalised final waypoint, not
-				// the direction between them. Returning here skips the wander fallback.
-				if (this.path != null && this.path.vectorPath != null && this.actor.IsDashSafeFromPosition(this.GetFinalWaypointPosition(), this.targetPosition - this.GetFinalWaypointPosition().normalized, false, true, true, false))
+				// Returning here skips the wander fallback.
+				if (this.path != null && this.path.vectorPath != null && this.actor.IsDashSafeFromPosition(this.GetFinalWaypointPosition(), (this.targetPosition - this.GetFinalWaypointPosition()).normalized, false, true, true, false))
 				{
 					return;
 				}

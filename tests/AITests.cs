@@ -4,7 +4,7 @@ using Rewired;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The bots: chasing and throwing at an opponent, fleeing an explosive, stopping when dead.</summary>
+/// <summary>The bots: chasing and throwing at an opponent, fleeing an explosive, stopping when dead, a seeker's targets.</summary>
 public class AITests : GameTest
 {
     static Player Human => GM.players.First(p => p.playerType == PlayerType.Human);
@@ -93,5 +93,45 @@ public class AITests : GameTest
         Run(2f);
         Assert.NotEqual(AI.AIState.Dead, ai.fsm.State);
         Assert.True(Vector2.Distance(spawn, dead.transform.position) > 1f);
+    }
+
+    [Fact]
+    public void SeekerMostlyPicksAHidingSpotWithinThrowRange()
+    {
+        // Hide and seek on the arena: the workshop (level 2) left out.
+        StartMatch(bots: 3, configure: () =>
+        {
+            Settings.debugMode = true;
+            Settings.SelectMatchType(2);
+            Settings.debugMode = false;
+            Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 };
+        });
+        Assert.True(PlayUntil(() => GM.gameState == GameManager.GameState.Playing && GM.IsInSeekingPhase, 60f));
+        Player seeker = GM.players.Single(p => p.IsSeeker);
+        PlayerAI ai = seeker.GetComponent<PlayerAI>();
+        // The hiders keep still in disguise at the far side.
+        float y = 6f;
+        foreach (Player hider in GM.players.Where(p => !p.IsSeeker))
+        {
+            hider.transform.position = new Vector3(14f, y -= 3f, hider.transform.position.z);
+            hider.IsDisguised = true;
+        }
+        // Of the two crates, only the left one lies within throw range of the left column.
+        GameObject near = Singleton<LevelManager>.Instance.level.allInteractiveObstacles.Single(o => o.transform.position.x < 0f).gameObject;
+
+        int nearPicks = 0;
+        for (int i = 0; i < 20; i++)
+        {
+            seeker.transform.position = new Vector3(-14f, 4f, seeker.transform.position.z);
+            ai.targetObject = null;
+            Assert.True(RunUntil(() => ai.targetObject != null, 6f));
+            Assert.True(GM.IsInSeekingPhase);
+            if (ai.targetObject == near)
+            {
+                nearPicks++;
+            }
+        }
+        // Two picks in three look within range, where only the left crate lies; the rest are at random.
+        Assert.True(nearPicks >= 14, nearPicks.ToString());
     }
 }
