@@ -57,11 +57,12 @@ public class AITests : GameTest
         Assert.True(RunUntil(() => human.thrownDiscs.Count > 0, 1f));
         Disc disc = human.thrownDiscs[0];
 
-        // The attacker turns to flee: the disc is the threat it saw, and it runs off.
+        // The attacker turns to flee: the disc is the threat it saw, and it runs off (on foot: the
+        // disc flies past it, so it is not one to block and dash from).
         Assert.True(RunUntil(() => ai.fsm.State == AI.AIState.Fleeing, 1f));
         Assert.Same(disc.gameObject, ai.threatTarget);
         float before = Distance(bot, human);
-        Run(0.4f);
+        Run(0.6f);
         Assert.True(Distance(bot, human) > before + 2f);
     }
 
