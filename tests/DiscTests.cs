@@ -112,15 +112,8 @@ public class DiscTests : StandStillRoundTest
     [Fact]
     public void DiscIsNotCaughtBeforeItMayCollideWithOwner()
     {
-        Player bot = StartRound(bots: 1)[0];
-        Place(bot, 14f, -6f);
-        Place(human, -14f, 9.4f);
-        human.RotateSnapTo(Vector2.up);
-
         // Thrown point-blank at the top wall: it bounces straight back through the thrower.
-        InputDevice.Press(0, "Throw", Now + 0.05f, 0.05f);
-        Assert.True(RunUntil(() => human.thrownDiscs.Count > 0, 0.5f));
-        Disc disc = human.thrownDiscs.Single();
+        Disc disc = ThrowPointBlankAtTopWall();
         bool passedThrough = false;
         Assert.True(RunUntil(() =>
         {
@@ -138,16 +131,21 @@ public class DiscTests : StandStillRoundTest
     [Fact]
     public void RicochetBlastTakesTheDiscsColour()
     {
+        Disc disc = ThrowPointBlankAtTopWall();
+        Assert.True(RunUntil(() => disc.velocity.y < 0f, 1f));
+        Color blast = GM.newVFXRico.particles[0].main.startColor.color, own = disc.projectileColor;
+        Assert.Equal(new[] { own.r, own.g, own.b }, new[] { blast.r, blast.g, blast.b });
+    }
+
+    /// <summary>A round against one bot, far away; the human throws point-blank at the top wall.</summary>
+    Disc ThrowPointBlankAtTopWall()
+    {
         Player bot = StartRound(bots: 1)[0];
         Place(bot, 14f, -6f);
         Place(human, -14f, 9.4f);
         human.RotateSnapTo(Vector2.up);
-
         InputDevice.Press(0, "Throw", Now + 0.05f, 0.05f);
         Assert.True(RunUntil(() => human.thrownDiscs.Count > 0, 0.5f));
-        Disc disc = human.thrownDiscs.Single();
-        Assert.True(RunUntil(() => disc.velocity.y < 0f, 1f));
-        Color blast = GM.newVFXRico.particles[0].main.startColor.color, own = disc.projectileColor;
-        Assert.Equal(new[] { own.r, own.g, own.b }, new[] { blast.r, blast.g, blast.b });
+        return human.thrownDiscs.Single();
     }
 }
