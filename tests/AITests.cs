@@ -102,9 +102,7 @@ public class AITests : GameTest
         // Hide and seek on the arena: the workshop (level 2) left out.
         StartMatch(bots: 3, configure: () =>
         {
-            Settings.debugMode = true;
-            Settings.SelectMatchType(2);
-            Settings.debugMode = false;
+            SelectHideAndSeek();
             Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 };
         });
         Assert.True(PlayUntil(() => GM.gameState == GameManager.GameState.Playing && GM.IsInSeekingPhase, 60f));

@@ -41,6 +41,14 @@ public abstract class GameTest
 
     protected static float Now => Time.unscaledTime;
 
+    /// <summary>Picks Hide and Seek, as the third game-mode button does in debug mode.</summary>
+    protected static void SelectHideAndSeek()
+    {
+        Settings.debugMode = true;
+        Settings.SelectMatchType(2);
+        Settings.debugMode = false;
+    }
+
     /// <summary>
     /// Fills the lobby as players would have left it (the given slots ready, as bots or as the keyboard
     /// player 0) and hands the match to the game as the match settings' Start button does.

@@ -128,12 +128,7 @@ public class ModeTests : GameTest
     [Fact]
     public void HideAndSeekGivesEachHiderAPointToItselfOrTheSeeker()
     {
-        StartMatch(bots: 3, scoreGoal: 3, configure: () =>
-        {
-            Settings.debugMode = true;
-            Settings.SelectMatchType(2);
-            Settings.debugMode = false;
-        });
+        StartMatch(bots: 3, scoreGoal: 3, configure: SelectHideAndSeek);
 
         Assert.True(PlayUntil(() => GM.gameState == GameManager.GameState.Playing, 30f));
         Player seeker = GM.players.Single(p => p.IsSeeker);

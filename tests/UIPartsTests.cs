@@ -199,12 +199,7 @@ public class UIPartsTests : GameTest
     [Fact]
     public void SeekersReadyCuesStopOnceTheSeekBegins()
     {
-        StartMatch(bots: 3, configure: () =>
-        {
-            Settings.debugMode = true;
-            Settings.SelectMatchType(2);
-            Settings.debugMode = false;
-        });
+        StartMatch(bots: 3, configure: SelectHideAndSeek);
         Assert.True(PlayUntil(() => GM.gameState == GameManager.GameState.Playing, 30f));
         Assert.True(PlayUntil(() => !GM.IsInHidingPhase, 15f));
         var titles = (UIMenuRoundTitles)UI.GetMenu(UIMenuBase.MenuType.RoundTitles);
