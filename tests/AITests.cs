@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Rewired;
 using UnityEngine;
@@ -22,7 +21,7 @@ public class AITests : GameTest
     public void BotMovesTowardOpponentAndThrowsAtIt()
     {
         // On the arena: the workshop (level 2) left out.
-        StartMatch(bots: 1, humans: 1, configure: () => Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 });
+        StartMatch(bots: 1, humans: 1, configure: ArenaOnly);
         Assert.True(PlayUntil(() => Playing, 30f));
         Player bot = Bot, human = Human;
         PlayerAI ai = bot.GetComponent<PlayerAI>();
@@ -42,7 +41,7 @@ public class AITests : GameTest
     public void BotFleesAnExplosiveDisc()
     {
         // On the arena: the workshop (level 2) left out.
-        StartMatch(bots: 1, humans: 1, configure: () => Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 });
+        StartMatch(bots: 1, humans: 1, configure: ArenaOnly);
         Assert.True(PlayUntil(() => Playing, 30f));
         Player bot = Bot, human = Human;
         PlayerAI ai = bot.GetComponent<PlayerAI>();
@@ -103,7 +102,7 @@ public class AITests : GameTest
         StartMatch(bots: 3, configure: () =>
         {
             SelectHideAndSeek();
-            Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 };
+            ArenaOnly();
         });
         Assert.True(PlayUntil(() => GM.gameState == GameManager.GameState.Playing && GM.IsInSeekingPhase, 60f));
         Player seeker = GM.players.Single(p => p.IsSeeker);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
@@ -40,6 +41,18 @@ public abstract class GameTest
     }
 
     protected static float Now => Time.unscaledTime;
+
+    /// <summary>Leaves the workshop (level 2) out of the playlist: the rounds are played on the arena.</summary>
+    protected static void ArenaOnly()
+    {
+        Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 };
+    }
+
+    /// <summary>Leaves the arena (level 1) out of the playlist: the rounds are played on the workshop.</summary>
+    protected static void WorkshopOnly()
+    {
+        Settings.MatchSettings.disabledLevelIndecies = new List<int> { 1 };
+    }
 
     /// <summary>Picks Hide and Seek, as the third game-mode button does in debug mode.</summary>
     protected static void SelectHideAndSeek()

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Rewired;
 using UnityEngine;
@@ -32,7 +31,7 @@ public class LevelTests : StandStillRoundTest
     public void ShrinkingBoundsPowerupLeavesOthersOutOfBoundsAndCreditsItsOwner()
     {
         // On the arena: the workshop (level 2) left out.
-        StartMatch(bots: 1, humans: 1, configure: () => Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 });
+        StartMatch(bots: 1, humans: 1, configure: ArenaOnly);
         Assert.True(PlayUntil(() => Playing, 30f));
         Player owner = GM.players.First(p => p.playerType == PlayerType.Bot);
         Player idle = GM.players.First(p => p.playerType == PlayerType.Human);
@@ -87,7 +86,7 @@ public class LevelTests : StandStillRoundTest
         StartMatch(bots: 2, configure: () =>
         {
             Settings.MatchSettings.includeTutorial = true;
-            Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 };
+            ArenaOnly();
         });
         Assert.True(PlayUntil(() => Playing, 30f));
         Level level = Levels.level;
@@ -107,7 +106,7 @@ public class LevelTests : StandStillRoundTest
     public void WorkshopFloorCarriesTeleportalsSendAndSwitchedPressCrushesDecoy()
     {
         // Arena (level 1) left out: every round is on the workshop.
-        Player bot = StartRound(bots: 1, configure: () => Settings.MatchSettings.disabledLevelIndecies = new List<int> { 1 }).Single();
+        Player bot = StartRound(bots: 1, configure: WorkshopOnly).Single();
         Level level = Levels.level;
         Assert.Equal("Workshop", level.name);
 
@@ -161,7 +160,7 @@ public class LevelTests : StandStillRoundTest
     [Fact]
     public void RoundAfterAControllerAlertIsFramedAsTheFirst()
     {
-        Player bot = StartRound(bots: 1, configure: () => Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 }).Single();
+        Player bot = StartRound(bots: 1, configure: ArenaOnly).Single();
         Camera3D camera = Camera3D.Instance;
         float firstCeiling = camera.maximumZoom;
 
@@ -184,7 +183,7 @@ public class LevelTests : StandStillRoundTest
     {
         StartRound(bots: 1, configure: () =>
         {
-            Settings.MatchSettings.disabledLevelIndecies = new List<int> { 2 };
+            ArenaOnly();
             Settings.MatchSettings.homingEnabled = false;
         });
         human.StartPowerup(PowerupType.ExplosiveDisc);
@@ -199,7 +198,7 @@ public class LevelTests : StandStillRoundTest
     [Fact]
     public void ColliderPutsOutFireOnTheFerryWhereItHasMoved()
     {
-        StartRound(bots: 1, configure: () => Settings.MatchSettings.disabledLevelIndecies = new List<int> { 1 });
+        StartRound(bots: 1, configure: WorkshopOnly);
         MovingFloor ferry = Levels.level.allMovingFloors.Single();
         Vector2 rightBank = ferry.waypoints[0].position;
         Assert.True(RunUntil(() => Vector2.Distance(ferry.transform.position, rightBank) < 0.01f, 8f));
