@@ -41,7 +41,8 @@ class SaveTypesBinder : SerializationBinder
     const string assemblyPart = @", [^\[\]]*";
 
     public override Type BindToType(string assemblyName, string typeName) {
-        Type type = types.Find(t => Regex.Replace(t.FullName, assemblyPart, "") == Regex.Replace(typeName, assemblyPart, ""));
+        string name = Regex.Replace(typeName, assemblyPart, "");
+        Type type = types.Find(t => Regex.Replace(t.FullName, assemblyPart, "") == name);
         if (type == null)
             throw new SerializationException(typeName + " is not a type of the save");
         return type;
