@@ -102,7 +102,7 @@ public class AchievementManager : Singleton<AchievementManager>
                 UnlockAchievement(AchievementType.Firestarter);
                 break;
             case "MostFrozenKills":
-                UnlockAchievement((AchievementType.IceBreaker));
+                UnlockAchievement(AchievementType.IceBreaker);
                 break;
             case "MostSquishKills":
                 UnlockAchievement(AchievementType.TrashCompactor);
