@@ -102,11 +102,11 @@ public class ControllerGlyphs : MonoBehaviour
     /// <summary>
     /// The GUID is not checked, so the single template entry serves every template type.
     /// </summary>
-    public static Sprite GetGlyphForTemplate(System.Guid templateGuid, int elementIndentifierId)
+    public static Sprite GetGlyphForTemplate(System.Guid templateGuid, int elementIdentifierId)
     {
         if (Instance == null) return null;
         if (Instance.controllerTemplate == null) return null;
-        return Instance.controllerTemplate.GetGlyph(elementIndentifierId);
+        return Instance.controllerTemplate.GetGlyph(elementIdentifierId);
     }
 
     public static bool ContainsJoystick(System.Guid joystickGuid)
