@@ -68,14 +68,14 @@ public class DataManager : Singleton<DataManager>
     }
 
     // MatchSettings
-    public void SaveMatchSettingsToDisk(MatchSettings matchSettings, Action<bool> OnMatchSettingsLoaded)
+    public void SaveMatchSettingsToDisk(MatchSettings matchSettings, Action<bool> OnMatchSettingsSaved)
     {
         if (matchSettings == null)
         {
             Debug.Log("MatchSettings is empty, creating new instance");
             matchSettings = new MatchSettings();
         }
-        platformData.SaveJSON<MatchSettings>(modifiersFilename, matchSettings, OnMatchSettingsLoaded);
+        platformData.SaveJSON<MatchSettings>(modifiersFilename, matchSettings, OnMatchSettingsSaved);
     }
 
     public void LoadMatchSettingsFromDisk(Action<MatchSettings> OnMatchSettingsLoaded)
