@@ -710,11 +710,11 @@ public class SettingsManager : Singleton<SettingsManager>
                 }
                 else if (teamMatch)
                 {
-                    matchScoreGoal = (12);
+                    matchScoreGoal = 12;
                 }
                 else
                 {
-                    matchScoreGoal = (15);
+                    matchScoreGoal = 15;
                 }
                 break;
 
@@ -733,11 +733,11 @@ public class SettingsManager : Singleton<SettingsManager>
                 }
                 else if (teamMatch)
                 {
-                    matchScoreGoal = (14);
+                    matchScoreGoal = 14;
                 }
                 else
                 {
-                    matchScoreGoal = (16);
+                    matchScoreGoal = 16;
                 }
                 break;
 
@@ -756,11 +756,11 @@ public class SettingsManager : Singleton<SettingsManager>
                 }
                 else if (teamMatch)
                 {
-                    matchScoreGoal = (20);
+                    matchScoreGoal = 20;
                 }
                 else
                 {
-                    matchScoreGoal = (24);
+                    matchScoreGoal = 24;
                 }
                 break;
         }
