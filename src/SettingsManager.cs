@@ -103,25 +103,25 @@ public class SettingsManager : Singleton<SettingsManager>
     /// These are Rewired action ids and must match the input configuration. Keys are mapped by id,
     /// not by action name.
     /// </summary>
-    const int Action_ID_MoveHorizontal = 0;
-    const int Action_ID_MoveVertical = 1;
-    const int Action_ID_Dash = 2;
-    const int Action_ID_Swipe = 3;
-    const int Action_ID_Throw = 4;
-    const int Action_ID_Back = 5;
-    const int Action_ID_UISubmit = 18;
-    const int Action_ID_UICancel = 19;
-    const int Action_ID_UITabLeft = 24;
-    const int Action_ID_UITabRight = 25;
-    const int Action_ID_UIRestore = 23;
+    const int Action_ID_MoveHorizontal = RewiredConsts.Action.Move_Horizontal;
+    const int Action_ID_MoveVertical = RewiredConsts.Action.Move_Vertical;
+    const int Action_ID_Dash = RewiredConsts.Action.Dash;
+    const int Action_ID_Swipe = RewiredConsts.Action.Swipe;
+    const int Action_ID_Throw = RewiredConsts.Action.Throw;
+    const int Action_ID_Back = RewiredConsts.Action.Back;
+    const int Action_ID_UISubmit = RewiredConsts.Action.UISubmit;
+    const int Action_ID_UICancel = RewiredConsts.Action.UICancel;
+    const int Action_ID_UITabLeft = RewiredConsts.Action.UITabLeft;
+    const int Action_ID_UITabRight = RewiredConsts.Action.UITabRight;
+    const int Action_ID_UIRestore = RewiredConsts.Action.UIRestore;
 
     /// <summary>
     /// Rewired map category ids for the two keyboard layouts and the UI keyboard map. Both map
     /// lookups and restores depend on them.
     /// </summary>
-    public static int Rewired_MapID_Keyboard_One = 2;
-    public static int Rewired_MapID_Keyboard_Two = 4;
-    public static int Rewired_MapID_Keyboard_UI = 7;
+    public static int Rewired_MapID_Keyboard_One = RewiredConsts.Category.KeyboardOne;
+    public static int Rewired_MapID_Keyboard_Two = RewiredConsts.Category.KeyboardTwo;
+    public static int Rewired_MapID_Keyboard_UI = RewiredConsts.Category.UI;
 
     [SerializeField]
     public UnlockedItems UnlockedItems = new UnlockedItems();
