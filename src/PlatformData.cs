@@ -97,9 +97,9 @@ public class PlatformData {
             // Try to deserialize, use default data if bad data
             try {
 
-                T obj = JsonUtility.FromJson<T>(jsonData); 
+                T data = JsonUtility.FromJson<T>(jsonData); 
                 Debug.Log("Loaded json file from: " + path);
-                OnDataLoaded(obj);
+                OnDataLoaded(data);
             }
             catch (ArgumentException) {
                 Debug.LogError(filename + " JSON was invalid! Loading default data instead");
@@ -157,8 +157,7 @@ public class PlatformData {
         if (File.Exists(path)) {
             try {
                 using (Stream stream = File.OpenRead(path)) {
-                    var d = new BinaryFormatter { Binder = new SaveTypesBinder(typeof(T)) }.Deserialize(stream) as T;
-                    return d;
+                    return new BinaryFormatter { Binder = new SaveTypesBinder(typeof(T)) }.Deserialize(stream) as T;
                 }
             }
             catch (Exception ex) {
