@@ -9,7 +9,7 @@ public class GIFRecorder : MonoBehaviour
     public float m_Progress = 0;
     public bool m_IsSaving = false;
 
-    private float time;
+    private float saveStartTime;
 
     private bool saveStarted = false;
     private int m_lastID = 0;
@@ -90,7 +90,7 @@ public class GIFRecorder : MonoBehaviour
         m_Progress = 0;
         Debug.Log("Gif save process started!");
         isCreatingPalette = true;
-        time = Time.realtimeSinceStartup;
+        saveStartTime = Time.realtimeSinceStartup;
     }
 
     public void Update()
@@ -98,7 +98,7 @@ public class GIFRecorder : MonoBehaviour
         // Logs once when the save that started in OnProcessingDone has finished.
         if (saveStarted && !m_IsSaving)
         {
-            Debug.Log("Save time: " + (Time.realtimeSinceStartup - time));
+            Debug.Log("Save time: " + (Time.realtimeSinceStartup - saveStartTime));
             saveStarted = false;
         }
     }
