@@ -107,10 +107,10 @@ public class AlertBar : MonoBehaviour
         {
             // Projects the player into screen space, then into the parent's local space so the bar
             // sits over the player in the canvas.
-            Vector2 a = Singleton<Camera3D>.Instance.gameCamera.WorldToScreenPoint(player.transform.position);
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRect, a, Singleton<Camera3D>.Instance.gameCamera, out Vector2 b);
+            Vector2 screenPosition = Singleton<Camera3D>.Instance.gameCamera.WorldToScreenPoint(player.transform.position);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRect, screenPosition, Singleton<Camera3D>.Instance.gameCamera, out Vector2 localPosition);
 
-            transform.localPosition = b;
+            transform.localPosition = localPosition;
         }
     }
 
@@ -118,12 +118,12 @@ public class AlertBar : MonoBehaviour
     {
         if (player == null) return;
 
-        HSBColor c = HSBColor.FromColor(player.character.Color);
-        c.b = 1;
+        HSBColor hsb = HSBColor.FromColor(player.character.Color);
+        hsb.b = 1;
         // Forces full brightness and caps saturation at 0.75 so the black text stays readable on
         // any player colour.
-        c.s = Mathf.Min(c.s, 0.75f);
-        bg.color = HSBColor.ToColor(c);
+        hsb.s = Mathf.Min(hsb.s, 0.75f);
+        bg.color = HSBColor.ToColor(hsb);
     }
 
     void SetBackgroundToPowerupColor(PowerupType powerupType)

@@ -92,15 +92,14 @@ public class PowerupBar : MonoBehaviour
 
         if (player != null)
         {
-            // Holds screen pixels, since it comes from WorldToScreenPoint.
-            Vector2 ViewportPosition = Singleton<Camera3D>.Instance.gameCamera.WorldToScreenPoint(this.player.transform.position);
+            Vector2 screenPosition = Singleton<Camera3D>.Instance.gameCamera.WorldToScreenPoint(this.player.transform.position);
 
-            Vector2 WorldObject_ScreenPosition;
+            Vector2 localPosition;
             RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRect,
-            ViewportPosition, Singleton<Camera3D>.Instance.gameCamera, out WorldObject_ScreenPosition);
+            screenPosition, Singleton<Camera3D>.Instance.gameCamera, out localPosition);
 
             //now you can set the position of the ui element
-            transform.localPosition = WorldObject_ScreenPosition;
+            transform.localPosition = localPosition;
         }
     }
 

@@ -63,21 +63,21 @@ public class SeekAttemptBar : MonoBehaviour
     /// </summary>
     private void LateUpdate()
     {
-        FollowCandidate();
+        FollowPlayer();
     }
 
-    private void FollowCandidate()
+    private void FollowPlayer()
     {
         if (player != null)
         {
-            Vector2 ViewportPosition = Singleton<Camera3D>.Instance.gameCamera.WorldToScreenPoint(player.transform.position);
+            Vector2 screenPosition = Singleton<Camera3D>.Instance.gameCamera.WorldToScreenPoint(player.transform.position);
 
-            Vector2 WorldObject_ScreenPosition;
+            Vector2 localPosition;
 
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRect, ViewportPosition, Singleton<Camera3D>.Instance.gameCamera, out WorldObject_ScreenPosition);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRect, screenPosition, Singleton<Camera3D>.Instance.gameCamera, out localPosition);
 
             //now you can set the position of the ui element
-            transform.localPosition = WorldObject_ScreenPosition + new Vector2(0, 100);
+            transform.localPosition = localPosition + new Vector2(0, 100);
 
             // Offsets 100 units up in the parent's local space; the count is refreshed every
             // frame.
@@ -89,7 +89,7 @@ public class SeekAttemptBar : MonoBehaviour
     {
         gameObject.SetActive(true);
 
-        FollowCandidate();
+        FollowPlayer();
 
         // Clears the other triggers so one queued by an earlier call cannot fire after this one.
         anim.ResetTrigger("Hide");
