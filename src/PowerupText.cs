@@ -26,7 +26,7 @@ public class PowerupText : MonoBehaviour
     private bool isReleased = false;
 
     public bool isShowing = false;
-    private IEnumerator ShowHideRoutine;
+    private IEnumerator showHideRoutine;
     private float showDuration = 0.5f;
     private float showTimer = 0f;
 
@@ -140,20 +140,20 @@ public class PowerupText : MonoBehaviour
 
         // Show and Hide share showTimer. Stopping the running routine lets a reversal continue
         // from the current progress: a hide stopped at 0.2 s makes the next show take 0.3 s.
-        if (ShowHideRoutine != null)
-            StopCoroutine(ShowHideRoutine);
+        if (showHideRoutine != null)
+            StopCoroutine(showHideRoutine);
 
-        ShowHideRoutine = ShowText();
-        StartCoroutine(ShowHideRoutine);
+        showHideRoutine = ShowText();
+        StartCoroutine(showHideRoutine);
     }
 
     public void Hide()
     {
-        if (ShowHideRoutine != null)
-            StopCoroutine(ShowHideRoutine);
+        if (showHideRoutine != null)
+            StopCoroutine(showHideRoutine);
 
-        ShowHideRoutine = HideText();
-        StartCoroutine(ShowHideRoutine);
+        showHideRoutine = HideText();
+        StartCoroutine(showHideRoutine);
     }
 
     private IEnumerator ShowText()
@@ -198,8 +198,8 @@ public class PowerupText : MonoBehaviour
     {
         // Multiplies the current scale, so each call compounds. The factor is 0.66 at zero zoom
         // and 1.91 at maximum zoom.
-        Vector3 temp = this.GetComponent<RectTransform>().localScale;
-        this.GetComponent<RectTransform>().localScale = temp * (0.66f + 1.25f *
+        Vector3 scale = this.GetComponent<RectTransform>().localScale;
+        this.GetComponent<RectTransform>().localScale = scale * (0.66f + 1.25f *
         (Singleton<Camera3D>.Instance.currentZoom / Singleton<Camera3D>.Instance.maximumZoom));
     }
 
