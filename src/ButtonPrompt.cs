@@ -153,8 +153,6 @@ public class ButtonPrompt : MonoBehaviour
                 }
             }
 
-            RectTransform rt = keyText.GetComponent<RectTransform>();
-
             keyText.text = keyStr;
         }
     }
