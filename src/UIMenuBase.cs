@@ -20,7 +20,7 @@ public class UIMenuBase : MonoBehaviour
         Lobby,
         MatchSettings,
         /// <summary>
-        /// Explicit values skip 5 and 12 to 14, so serialized enum values stay fixed; adding
+        /// Explicit values skip 5 and 14, so serialized enum values stay fixed; adding
         /// entries in the middle would shift them.
         /// </summary>
         Pause = 6,
