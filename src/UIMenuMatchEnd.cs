@@ -66,17 +66,17 @@ public class UIMenuMatchEnd : UIMenuBase
 					// A very bright color (brightness above 0.85) has its saturation lowered by
 					// 0.1. Any other color is raised to at least 0.925 brightness and capped at
 					// 0.9 saturation, so the title stays readable.
-					HSBColor hsbcolor = HSBColor.FromColor(Singleton<GameManager>.Instance.players[i].character.Color);
-					if (hsbcolor.b > 0.85f)
+					HSBColor titleColor = HSBColor.FromColor(Singleton<GameManager>.Instance.players[i].character.Color);
+					if (titleColor.b > 0.85f)
 					{
-						hsbcolor.s -= 0.1f;
+						titleColor.s -= 0.1f;
 					}
 					else
 					{
-						hsbcolor.b = Mathf.Max(hsbcolor.b, 0.925f);
-						hsbcolor.s = Mathf.Min(hsbcolor.s, 0.9f);
+						titleColor.b = Mathf.Max(titleColor.b, 0.925f);
+						titleColor.s = Mathf.Min(titleColor.s, 0.9f);
 					}
-					this.matchEndTitle.color = HSBColor.ToColor(hsbcolor);
+					this.matchEndTitle.color = HSBColor.ToColor(titleColor);
 					this.matchEndTitle.transform.parent.GetComponent<Image>().color = this.matchEndTitle.color;
 					break;
 				}
@@ -90,7 +90,7 @@ public class UIMenuMatchEnd : UIMenuBase
 		this.matchEndTitle.gameObject.SetActive(false);
 		// Progress is stored in thousandths, so 1000 equals one unlock. For example, 2400 becomes
 		// 2.4.
-		this.prevProgress = (float)Singleton<SettingsManager>.Instance.UnlockedItems.totalProgress / 1000f;
+		this.prevProgress = Singleton<SettingsManager>.Instance.UnlockedItems.totalProgress / 1000f;
 		switch (Singleton<SettingsManager>.Instance.MatchSettings.matchLength)
 		{
 		case MatchLength.Short:
@@ -106,10 +106,10 @@ public class UIMenuMatchEnd : UIMenuBase
 		Singleton<GameManager>.Instance.ClearNextItemsToUnlock();
 		// Counts the whole-unit boundaries crossed. Starting at 2.4 and adding 800 gives floor(0.4
 		// + 3.2 - 2.4) = floor(1.2) = 1 unlock.
-		int num = Mathf.FloorToInt(this.prevProgress % 1f + (float)Singleton<SettingsManager>.Instance.UnlockedItems.totalProgress / 1000f - this.prevProgress);
-		Debug.Log("Number of items to unlock this match: " + num);
+		int unlockCount = Mathf.FloorToInt(this.prevProgress % 1f + Singleton<SettingsManager>.Instance.UnlockedItems.totalProgress / 1000f - this.prevProgress);
+		Debug.Log("Number of items to unlock this match: " + unlockCount);
 		this.areAnyItemsAvailableToUnlock = true;
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < unlockCount; j++)
 		{
 			// Each unlock tries a character first, then a hat. If both fail, the character unlock
 			// is retried before concluding that nothing is left.
@@ -170,8 +170,8 @@ public class UIMenuMatchEnd : UIMenuBase
 			this.uiPlayers[i].SetupUIPlayer(Singleton<GameManager>.Instance.players[i].playerID, Singleton<GameManager>.Instance.GetCharacterPrefab(Singleton<GameManager>.Instance.players[i].character.characterType), Singleton<GameManager>.Instance.players[i].team, (Singleton<GameManager>.Instance.players[i].GetComponent<PlayerAI>() == null) ? PlayerType.Human : PlayerType.Bot, Singleton<GameManager>.Instance.players[i].character.equippedHat);
 			this.uiPlayers[i].SetActive(true);
 			// At most three awards are shown per player.
-			int num = Mathf.Min(3, Singleton<GameManager>.Instance.players[i].awards.Count);
-			for (int j = 0; j < num; j++)
+			int awardCount = Mathf.Min(3, Singleton<GameManager>.Instance.players[i].awards.Count);
+			for (int j = 0; j < awardCount; j++)
 			{
 				this.uiPlayers[i].AddAward(Singleton<GameManager>.Instance.players[i].awards[j]);
 			}
@@ -191,7 +191,7 @@ public class UIMenuMatchEnd : UIMenuBase
 		{
 			this.progressBar.gameObject.SetActive(true);
 			this.progressBar.Init(this.prevProgress);
-			yield return base.StartCoroutine(this.progressBar.Animate(this.prevProgress, (float)Singleton<SettingsManager>.Instance.UnlockedItems.totalProgress / 1000f));
+			yield return base.StartCoroutine(this.progressBar.Animate(this.prevProgress, Singleton<SettingsManager>.Instance.UnlockedItems.totalProgress / 1000f));
 			// Waits while the unlock menu, opened during the bar animation, is on top, so the
 			// buttons do not appear behind it.
 			while (Singleton<UIManager>.Instance.GetCurrentMenu().MenuID == UIMenuBase.MenuType.Unlocked)
