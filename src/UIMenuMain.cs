@@ -132,14 +132,14 @@ public class UIMenuMain : UIMenuBase
 		}
 		// The first entry appears after 0.3 s and each later active entry 0.15 s after the one
 		// before: 0.3, 0.45, 0.6 and so on.
-		float num = 0.3f;
+		float delay = 0.3f;
 		for (int k = 0; k < this.delayedTransforms.Length; k++)
 		{
 			// Inactive entries get no coroutine and add no delay.
 			if (this.delayedTransforms[k].gameObject.activeInHierarchy)
 			{
-				base.StartCoroutine(this.ShowTransformAfterDelay(this.delayedTransforms[k], num, k == last));
-				num += UIMenuMain.delayDelta;
+				base.StartCoroutine(this.ShowTransformAfterDelay(this.delayedTransforms[k], delay, k == last));
+				delay += UIMenuMain.delayDelta;
 			}
 		}
 	}
@@ -164,11 +164,11 @@ public class UIMenuMain : UIMenuBase
 
 	public void UIResponse_Start()
 	{
-		UIMenuLobby uimenuLobby = Singleton<UIManager>.Instance.GetMenu(UIMenuBase.MenuType.Lobby) as UIMenuLobby;
-		if (uimenuLobby != null)
+		UIMenuLobby lobbyMenu = Singleton<UIManager>.Instance.GetMenu(UIMenuBase.MenuType.Lobby) as UIMenuLobby;
+		if (lobbyMenu != null)
 		{
-			Singleton<UIManager>.Instance.PushMenu(uimenuLobby, true);
-			uimenuLobby.ResetAllPlayers();
+			Singleton<UIManager>.Instance.PushMenu(lobbyMenu, true);
+			lobbyMenu.ResetAllPlayers();
 		}
 	}
 
