@@ -66,7 +66,7 @@ public class UIMenuRoundEnd : UIMenuBase
         replayRecorder = Singleton<Camera3D>.Instance.GetComponent<Recorder>();
         // This sets the playback pace of the looped replay from the recorder's capture rate. For
         // example, 20 fps gives 0.05 s per frame.
-        replayTimePerFrame = 1f / (float)replayRecorder.m_FramePerSecond;
+        replayTimePerFrame = 1f / replayRecorder.m_FramePerSecond;
     }
 
     public override void Init()
@@ -85,10 +85,10 @@ public class UIMenuRoundEnd : UIMenuBase
         // tallying the rows in that case.
         content.enabled = !Singleton<SettingsManager>.Instance.tieBreaker;
         warmUpMessage.gameObject.SetActive(value: false);
-        int num = (Singleton<SettingsManager>.Instance.teamMatch ? 2 : Singleton<GameManager>.Instance.players.Count);
+        int rowCount = (Singleton<SettingsManager>.Instance.teamMatch ? 2 : Singleton<GameManager>.Instance.players.Count);
         // Loops are capped at uiScoreRows.Length, so extra players beyond the prepared rows get no
         // row.
-        for (int i = 0; i < num && i < uiScoreRows.Length; i++)
+        for (int i = 0; i < rowCount && i < uiScoreRows.Length; i++)
         {
             if (Singleton<LevelManager>.Instance.level.isTutorialLevel)
             {
@@ -146,13 +146,13 @@ public class UIMenuRoundEnd : UIMenuBase
                     replayScreen.color = replayScreen.color.SetAlpha(Mathf.Lerp(replayScreen.color.a, replayTargetAlpha, Time.unscaledDeltaTime * 10f));
                 }
 
-                // If any player holds action 4, the scores are hidden and the replay brightens.
+                // If any player holds Throw, the scores are hidden and the replay brightens.
                 // The break keeps later idle players from resetting it. A player not pressing
                 // before the holder sets the defaults, but the holder's values win because they
                 // are written last.
                 for (int j = 0; j < ReInput.players.playerCount; j++)
                 {
-                    if (ReInput.players.GetPlayer(j).GetButton(4))
+                    if (ReInput.players.GetPlayer(j).GetButton(RewiredConsts.Action.Throw))
                     {
                         canvasTargetAlpha = 0f;
                         replayTargetAlpha = 0.8f;
@@ -355,7 +355,7 @@ public class UIMenuRoundEnd : UIMenuBase
             // When more than half of the shown rows share the lead, nobody gets a crown and
             // existing crowns are removed. With 4 rows, 3 tied leaders gives 3 > 2.0, so no
             // crowns. 2 tied leaders gives 2 > 2.0, which is false, so both get crowns.
-            bool bigCrownMove = (float)crownRows.Count > (float)rowCount / 2f;
+            bool bigCrownMove = crownRows.Count > rowCount / 2f;
             for (int l = 0; l < rowCount && l < uiScoreRows.Length; l++)
             {
                 // A crown comes off if its row is no longer leading, or if the lead is too widely
@@ -409,19 +409,19 @@ public class UIMenuRoundEnd : UIMenuBase
     public void FadeAllNonWinningRows()
     {
         // A row fades when it belongs to a player whose row ID is not among the match winners.
-        List<int> list = new List<int>(uiScoreRows.Length);
+        List<int> losingRowIDs = new List<int>(uiScoreRows.Length);
         for (int i = 0; i < Singleton<GameManager>.Instance.players.Count; i++)
         {
             int rowID = Singleton<GameManager>.Instance.GetRowID(Singleton<GameManager>.Instance.players[i]);
             if (!Singleton<GameManager>.Instance.matchWinners.Contains(rowID))
             {
-                list.Add(rowID);
+                losingRowIDs.Add(rowID);
             }
         }
 
         for (int j = 0; j < uiScoreRows.Length; j++)
         {
-            if (list.Contains(uiScoreRows[j].RowID))
+            if (losingRowIDs.Contains(uiScoreRows[j].RowID))
             {
                 uiScoreRows[j].Fade();
             }
@@ -525,13 +525,13 @@ public class UIMenuRoundEnd : UIMenuBase
         {
             Singleton<UIManager>.Instance.PopMenu(playCloseSound: true);
             Singleton<UIManager>.Instance.eventSystem.sendNavigationEvents = true;
-            UIMenuMatchEnd uIMenuMatchEnd = Singleton<UIManager>.Instance.GetMenu(UIMenuBase.MenuType.MatchEnd) as UIMenuMatchEnd;
-            if (uIMenuMatchEnd != null)
+            UIMenuMatchEnd matchEndMenu = Singleton<UIManager>.Instance.GetMenu(UIMenuBase.MenuType.MatchEnd) as UIMenuMatchEnd;
+            if (matchEndMenu != null)
             {
-                Singleton<UIManager>.Instance.PushMenu(uIMenuMatchEnd, true);
+                Singleton<UIManager>.Instance.PushMenu(matchEndMenu, true);
                 // The match-end menu receives the replay frame currently on screen as its
                 // background, before playback stops.
-                uIMenuMatchEnd.SetBackgroundTexture(replayScreen.texture);
+                matchEndMenu.SetBackgroundTexture(replayScreen.texture);
                 StopReplay();
                 return;
             }
