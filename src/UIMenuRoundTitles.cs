@@ -390,7 +390,7 @@ public class UIMenuRoundTitles : UIMenuBase
             titleRoot.DOScale(0.5f, 0.15f).From().SetEase(Ease.OutBack);
         }
 
-        ParticleSystem.ShapeModule takeShape = goPFX.shape;
+        ParticleSystem.ShapeModule shape = goPFX.shape;
 
         switch (titleType)
         {
@@ -406,7 +406,7 @@ public class UIMenuRoundTitles : UIMenuBase
                     AudioManager.Instance.PlayOneShot("event:/ui/roundtitle_go");
                     // The emitter's x scale follows the text width, e.g. a 420-unit-wide title
                     // gives a scale of 10; y and z are kept.
-                    takeShape.scale = new Vector3(titleRoot.rect.width / 42f, takeShape.scale.y, takeShape.scale.z);
+                    shape.scale = new Vector3(titleRoot.rect.width / 42f, shape.scale.y, shape.scale.z);
                     goPFX.Play();
                 }
                 break;
