@@ -374,13 +374,13 @@ public class UIMatchSettingTeamsModule : UIMatchSettingModule
                     if(uiMenuLobby.uiPlayers[i].team == 0) {
                         int numHumansOnTeamOne = 0;
                         int numHumansOnTeamTwo = 0;
-                        for(int i2 = 0; i2 < teamOneMembers.Count; i2++) {
-                            if(teamOneMembers[i2].playerType == PlayerType.Human) {
+                        for(int j = 0; j < teamOneMembers.Count; j++) {
+                            if(teamOneMembers[j].playerType == PlayerType.Human) {
                                 numHumansOnTeamOne++;
                             }
                         }
-                        for(int i2 = 0; i2 < teamTwoMembers.Count; i2++) {
-                            if(teamTwoMembers[i2].playerType == PlayerType.Human) {
+                        for(int j = 0; j < teamTwoMembers.Count; j++) {
+                            if(teamTwoMembers[j].playerType == PlayerType.Human) {
                                 numHumansOnTeamTwo++;
                             }
                         }
