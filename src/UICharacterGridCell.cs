@@ -67,7 +67,7 @@ public class UICharacterGridCell : MonoBehaviour
             // one cell throws on the duplicate keys.
             for(int i = 0; i < 6; i++)
             {
-                var icon = Instantiate(lobby.characterGridPlayerIconPrefab, container, false) as UICharacterGridPlayerIcon;
+                var icon = Instantiate(lobby.characterGridPlayerIconPrefab, container, false);
                 icon.SetPlayer(i, PlayerType.Human);
                 playerIconPool.Add(icon.playerID, icon);
                 icon.SetActive(false);
