@@ -23,12 +23,12 @@ public class UILobbyPlayer : UIPlayer
     private static string backActionSwitch = "UICancel";
 
     /// <summary>
-    /// Rewired action ids used directly instead of action names. They must match the ids in the
-    /// Rewired input configuration, or swap and hat cycling will silently stop responding.
+    /// The lobby reads the alt-character swap and hat cycling from the UI actions: UIRestore swaps,
+    /// UITabLeft and UITabRight cycle the hats.
     /// </summary>
-    private const int swapActionId = 23;
-    private const int prevAltActionId = 24;
-    private const int nextAltActionId = 25;
+    private const int swapActionId = RewiredConsts.Action.UIRestore;
+    private const int prevAltActionId = RewiredConsts.Action.UITabLeft;
+    private const int nextAltActionId = RewiredConsts.Action.UITabRight;
 
     public enum InputDevice
     {
@@ -460,7 +460,7 @@ public class UILobbyPlayer : UIPlayer
             // 3 sets None.
             for (int i = 0; i < numUnlockedHats + 1; i++)
             {
-                if (!IsAnotherPlayingWearingMyHat() && Singleton<GameManager>.Instance.IsHatUnlockedForCharacter(character.characterType, character.equippedHat))
+                if (!IsAnotherPlayerWearingMyHat() && Singleton<GameManager>.Instance.IsHatUnlockedForCharacter(character.characterType, character.equippedHat))
                 {
                     break;
                 }
@@ -482,7 +482,7 @@ public class UILobbyPlayer : UIPlayer
         SetReadyState(ReadyState.Ready);
     }
 
-    private bool IsAnotherPlayingWearingMyHat()
+    private bool IsAnotherPlayerWearingMyHat()
     {
         // Only Ready players count. A player still selecting can wear the same hat without
         // blocking it.
@@ -1135,16 +1135,16 @@ public class UILobbyPlayer : UIPlayer
 
         // Joysticks rumble one after another, because each one waits out its duration before the
         // next starts.
-        foreach (Joystick j in rewiredPlayer.controllers.Joysticks)
+        foreach (Joystick joystick in rewiredPlayer.controllers.Joysticks)
         {
-            if (j.supportsVibration)
+            if (joystick.supportsVibration)
             {
-                j.SetVibration(intensity, intensity);
+                joystick.SetVibration(intensity, intensity);
 
                 if (duration > 0f)
                 {
                     yield return new WaitForSecondsRealtime(duration);
-                    j.SetVibration(0f, 0f);
+                    joystick.SetVibration(0f, 0f);
                 }
                 else
                 {
@@ -1158,11 +1158,11 @@ public class UILobbyPlayer : UIPlayer
     {
         if (!Singleton<SettingsManager>.Instance.GameOptions.vibrationEnabled) return;
 
-        foreach (Joystick j in rewiredPlayer.controllers.Joysticks)
+        foreach (Joystick joystick in rewiredPlayer.controllers.Joysticks)
         {
-            if (j.supportsVibration)
+            if (joystick.supportsVibration)
             {
-                j.SetVibration(intensity, intensity);
+                joystick.SetVibration(intensity, intensity);
             }
         }
         controllerIsVibrating = true;
@@ -1174,11 +1174,11 @@ public class UILobbyPlayer : UIPlayer
         // routine.
         if (!controllerIsVibrating) return;
 
-        foreach (Joystick j in rewiredPlayer.controllers.Joysticks)
+        foreach (Joystick joystick in rewiredPlayer.controllers.Joysticks)
         {
-            if (j.supportsVibration)
+            if (joystick.supportsVibration)
             {
-                j.SetVibration(0f, 0f);
+                joystick.SetVibration(0f, 0f);
             }
         }
         controllerIsVibrating = false;
