@@ -84,7 +84,7 @@ public class Level : MonoBehaviour
             List<Player.DisguiseType> types = new List<Player.DisguiseType>();
             foreach (InteractiveObstacle obstacle in allInteractiveObstacles)
             {
-                Player.DisguiseType type = (Player.DisguiseType)(int)obstacle.disguiseType;
+                Player.DisguiseType type = (Player.DisguiseType)obstacle.disguiseType;
                 if (type != Player.DisguiseType.None && !types.Contains(type))
                 {
                     types.Add(type);
@@ -129,7 +129,7 @@ public class Level : MonoBehaviour
     /// The disguise of the nearest active interactive obstacle within maxDistance that has one,
     /// or None.
     /// </summary>
-    public Player.DisguiseType GetNearestDisguse(Vector3 position, float maxDistance)
+    public Player.DisguiseType GetNearestDisguise(Vector3 position, float maxDistance)
     {
         Player.DisguiseType nearest = Player.DisguiseType.None;
         float nearestDistance = maxDistance;
@@ -145,7 +145,7 @@ public class Level : MonoBehaviour
             if (distance <= nearestDistance)
             {
                 nearestDistance = distance;
-                nearest = (Player.DisguiseType)(int)obstacle.disguiseType;
+                nearest = (Player.DisguiseType)obstacle.disguiseType;
             }
         }
 

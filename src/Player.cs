@@ -372,7 +372,7 @@ public class Player : Actor
                 {
                     // A prop within 15 units decides the disguise. Otherwise one of the level's
                     // allowed types is picked at random.
-                    DisguiseType nearestType = level.GetNearestDisguse(transform.position, 15f);
+                    DisguiseType nearestType = level.GetNearestDisguise(transform.position, 15f);
                     if (nearestType == DisguiseType.None && level.availableDisguiseTypes.Length != 0)
                     {
                         nearestType = level.availableDisguiseTypes[Random.Range(0, level.availableDisguiseTypes.Length)];
