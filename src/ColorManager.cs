@@ -6,7 +6,7 @@ public class ColorManager : Singleton<ColorManager>
     public Color teamTwoBackgroundColor;
     
     [Header("Global colors")]
-    // Turns correspond to indices: 0 - neutral/disqualified, 1 - first team, 2 - second team.
+    // Teams correspond to indices: 0 - neutral/disqualified, 1 - first team, 2 - second team.
     public Color[] teamColors = {
         new Color(0f, 0f, 0f),
         new Color(1f, 0.42f ,0.42f),
@@ -109,7 +109,7 @@ public class ColorManager : Singleton<ColorManager>
         {
             // With no floor within a radius of 1, the point counts as off the floor and takes fog
             // or water colour depending on the level type.
-            Collider2D col = Physics2D.OverlapCircle(position, 1f, (int)Singleton<LevelManager>.Instance.floorLayers);
+            Collider2D col = Physics2D.OverlapCircle(position, 1f, Singleton<LevelManager>.Instance.floorLayers);
 
             if (col && col.CompareTag("MovingFloor"))
             {
