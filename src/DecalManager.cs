@@ -23,9 +23,9 @@ public class DecalManager : Singleton<DecalManager>
             position = parent.InverseTransformPoint(position);
         }
 
-        Decal go = iceDecal.Spawn(parent, position, rotation);
-        activeDecals.Add(go.gameObject);
-        return go;
+        Decal decal = iceDecal.Spawn(parent, position, rotation);
+        activeDecals.Add(decal.gameObject);
+        return decal;
     }
 
     public SplatDecal SpawnSplatDecal(Transform tf, Vector3 position, Quaternion rotation, Color color)
