@@ -247,10 +247,10 @@ public class Debris3D : CollisionBehaviour {
 			return;
 		}
 		if (collision.collider.gameObject.CompareTag("MovingObstacle")){
-			MovingObstacle objBehavior = collision.collider.gameObject.GetComponent<MovingObstacle>();
+			MovingObstacle movingObstacle = collision.collider.gameObject.GetComponent<MovingObstacle>();
 			// Squishes when a moving obstacle is travelling toward the contact point, or whenever
 			// the piece's centre ends up inside the obstacle.
-			if (objBehavior.movementState == MovingObstacle.MovementState.Moving && Vector2.Dot(objBehavior.velocity.normalized, (collision.contacts[0].point - (Vector2)transform.position).normalized) <= 0 || (collision.collider.OverlapPoint(transform.position))){
+			if (movingObstacle.movementState == MovingObstacle.MovementState.Moving && Vector2.Dot(movingObstacle.velocity.normalized, (collision.contacts[0].point - (Vector2)transform.position).normalized) <= 0 || (collision.collider.OverlapPoint(transform.position))){
 				GetSquished();
 			}
 		}
