@@ -65,16 +65,16 @@ public class ParticleManager : Singleton<ParticleManager>
 			}
 			if (effectAsset.recolorChildren)
 			{
-				foreach (ParticleSystem particleSystem2 in particleSystem.GetComponentsInChildren<ParticleSystem>())
+				foreach (ParticleSystem childSystem in particleSystem.GetComponentsInChildren<ParticleSystem>())
 				{
-					ParticleSystem.MainModule main = particleSystem2.main;
-					main.startColor = startColor;
+					ParticleSystem.MainModule childMain = childSystem.main;
+					childMain.startColor = startColor;
 				}
 			}
 			else
 			{
-				ParticleSystem.MainModule main2 = particleSystem.main;
-				main2.startColor = startColor;
+				ParticleSystem.MainModule rootMain = particleSystem.main;
+				rootMain.startColor = startColor;
 			}
 		}
 		this.activeParticles.Add(particleSystem);
@@ -123,21 +123,21 @@ public class ParticleManager : Singleton<ParticleManager>
 			{
 				startColor = Singleton<ColorManager>.Instance.GetDustColorAtPosition(position + effectAsset.offset);
 			}
-			foreach (ParticleSystem particleSystem2 in particleSystem.GetComponentsInChildren<ParticleSystem>())
+			foreach (ParticleSystem childSystem in particleSystem.GetComponentsInChildren<ParticleSystem>())
 			{
-				ParticleSystem.MainModule main = particleSystem2.main;
-				main.startColor = startColor;
+				ParticleSystem.MainModule childMain = childSystem.main;
+				childMain.startColor = startColor;
 			}
 			if (effectAsset.pfxColor != PFXColor.None)
 			{
-				ParticleSystem.MainModule main2 = particleSystem.main;
-				main2.startColor = color;
+				ParticleSystem.MainModule rootMain = particleSystem.main;
+				rootMain.startColor = color;
 			}
 		}
 		else
 		{
-			ParticleSystem.MainModule main3 = particleSystem.main;
-			main3.startColor = color;
+			ParticleSystem.MainModule rootMain = particleSystem.main;
+			rootMain.startColor = color;
 		}
 		this.activeParticles.Add(particleSystem);
 		if (!particleSystem.main.loop)
