@@ -795,7 +795,7 @@ public class CellManager : Singleton<CellManager> {
     void UpdateFireSFXIntensity() {
         if(fireSFXInstance.isValid()) {
             // Not clamped, so more than 150 fire cells push the parameter past 1.
-            float val = (float)numFireCells / maxFireIntensity;
+            float val = numFireCells / maxFireIntensity;
             fireSFXInstance.setParameterByName("intensity", val);
         }
     }
