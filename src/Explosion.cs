@@ -214,8 +214,8 @@ public class Explosion : MonoBehaviour
         for (int i = 0; i < collisionPoints.Count; i++) {
             // import raycast points and raycast individually 
             vert.point = new Vector3(collisionPoints[i].x, collisionPoints[i].y, position.z) - position;
-            Vector2 test = collisionPoints[i] - transform.position;
-            vert.angle = Mathf.Atan2(test.y, test.x) * Mathf.Rad2Deg;
+            Vector2 offset = collisionPoints[i] - transform.position;
+            vert.angle = Mathf.Atan2(offset.y, offset.x) * Mathf.Rad2Deg;
             vertexList.Add(vert);
         }
 
