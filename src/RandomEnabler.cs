@@ -7,10 +7,10 @@ public class RandomEnabler : MonoBehaviour
     void OnEnable()
     {
         // The integer Range excludes its max, so exactly one entry stays active.
-        int randomNum = Random.Range(0, gameObjects.Length);
+        int chosenIndex = Random.Range(0, gameObjects.Length);
         for(int i = 0; i < gameObjects.Length; i++)
         {
-            gameObjects[i].SetActive(i == randomNum);
+            gameObjects[i].SetActive(i == chosenIndex);
         }
     }
 }
