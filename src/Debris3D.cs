@@ -199,8 +199,8 @@ public class Debris3D : CollisionBehaviour {
 			// Pushback scales with how directly the player moves into the piece, at half the
 			// player's speed, and is zero when moving away.
 			Vector2 adjustedActorVelocity = -actor.velocityStored * 0.5f * Mathf.Clamp01(Vector2.Dot(normal, -actor.velocityStored.normalized));
-			Vector2 dest = Vector2.Reflect(adjustedActorVelocity, normal);
-			rb.velocity = rb.velocity + dest;
+			Vector2 pushback = Vector2.Reflect(adjustedActorVelocity, normal);
+			rb.velocity = rb.velocity + pushback;
 		}
 		
 		if (!isLanded){
