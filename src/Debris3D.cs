@@ -199,8 +199,8 @@ public class Debris3D : CollisionBehaviour {
 			// Pushback scales with how directly the player moves into the piece, at half the
 			// player's speed, and is zero when moving away.
 			Vector2 adjustedActorVelocity = -actor.velocityStored * 0.5f * Mathf.Clamp01(Vector2.Dot(normal, -actor.velocityStored.normalized));
-			Vector2 dest = Vector2.Reflect(adjustedActorVelocity, normal);
-			rb.velocity = rb.velocity + dest;
+			Vector2 pushback = Vector2.Reflect(adjustedActorVelocity, normal);
+			rb.velocity = rb.velocity + pushback;
 		}
 		
 		if (!isLanded){
@@ -247,10 +247,10 @@ public class Debris3D : CollisionBehaviour {
 			return;
 		}
 		if (collision.collider.gameObject.CompareTag("MovingObstacle")){
-			MovingObstacle objBehavior = collision.collider.gameObject.GetComponent<MovingObstacle>();
+			MovingObstacle movingObstacle = collision.collider.gameObject.GetComponent<MovingObstacle>();
 			// Squishes when a moving obstacle is travelling toward the contact point, or whenever
 			// the piece's centre ends up inside the obstacle.
-			if (objBehavior.movementState == MovingObstacle.MovementState.Moving && Vector2.Dot(objBehavior.velocity.normalized, (collision.contacts[0].point - (Vector2)transform.position).normalized) <= 0 || (collision.collider.OverlapPoint(transform.position))){
+			if (movingObstacle.movementState == MovingObstacle.MovementState.Moving && Vector2.Dot(movingObstacle.velocity.normalized, (collision.contacts[0].point - (Vector2)transform.position).normalized) <= 0 || (collision.collider.OverlapPoint(transform.position))){
 				GetSquished();
 			}
 		}
