@@ -54,8 +54,8 @@ public class PlayerAI : AI {
 
 	private int unsafeDashAttempts; 
 	/// <summary>
-	/// The stuck-disc check in AreRetrievingDiscsStuck compares against a literal 3 rather than
-	/// this constant, so changing this value alone changes nothing.
+	/// How much closer the nearest thrown disc must come between stuck checks in
+	/// AreRetrievingDiscsStuck.
 	/// </summary>
 	private const float minRetrieveDistanceDelta = 3f; 
 	private const float retrieveDistanceCheckDuration = 0.4f; 
@@ -572,9 +572,9 @@ public class PlayerAI : AI {
 			return false;
 		}
 
-		int num = Physics2D.OverlapCircleNonAlloc(base.transform.position, this.player.physicsColliderRadius, this.touchingDeadPlayers, 1 << LayerMask.NameToLayer("PlayerDeath"));
+		int hitCount = Physics2D.OverlapCircleNonAlloc(base.transform.position, this.player.physicsColliderRadius, this.touchingDeadPlayers, 1 << LayerMask.NameToLayer("PlayerDeath"));
 
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < hitCount; i++)
 		{
 			// Colliders on this bot's own hierarchy are skipped so its own body never counts.
 			if (!(this.touchingDeadPlayers[i].transform.root == null) && !(this.touchingDeadPlayers[i].transform.root == base.transform))
@@ -722,8 +722,7 @@ public class PlayerAI : AI {
 			// is reset so the first stuck check measures from the start.
 			this.holdThrowDownRoutine = HoldButtonDown(ButtonType.throwdisc, 5f);
 			base.StartCoroutine(this.holdThrowDownRoutine);
-			this.closestRetrieveDistanceLastCheck = 3.40282347E+38f;
-			// max value for a float
+			this.closestRetrieveDistanceLastCheck = float.MaxValue;
 			this.timeOfLastRetrieveDistanceCheck = Singleton<TimeKeeper>.Instance.CurrentTime;
 		}
 	}
@@ -783,27 +782,27 @@ public class PlayerAI : AI {
 
 		this.timeOfLastRetrieveDistanceCheck = Singleton<TimeKeeper>.Instance.CurrentTime;
 
-		float num = float.MaxValue;
+		float closestDistance = float.MaxValue;
 
 		for (int i = 0; i < this.player.thrownDiscs.Count; i++)
 		{
 			float newDist = (this.player.thrownDiscs[i].transform.position - base.transform.position).magnitude;
 
-			if (newDist < num)
+			if (newDist < closestDistance)
 			{
-				num = newDist;
+				closestDistance = newDist;
 			}
 		}
 
 		// Example: nearest disc at 12 then 10 units is only 2 closer, so it is stuck. The stored
 		// distance updates in both branches.
-		if (this.closestRetrieveDistanceLastCheck - num < 3f)
+		if (this.closestRetrieveDistanceLastCheck - closestDistance < minRetrieveDistanceDelta)
 		{
-			this.closestRetrieveDistanceLastCheck = num;
+			this.closestRetrieveDistanceLastCheck = closestDistance;
 			return true;
 		}
 
-		this.closestRetrieveDistanceLastCheck = num;
+		this.closestRetrieveDistanceLastCheck = closestDistance;
 
 		return false;
 	}
@@ -1043,7 +1042,7 @@ public class PlayerAI : AI {
 	/// </summary>
 	protected override float GetInterestOfDesire(GameObject desirable, AI.DesirableType desirableType)
 	{
-		float num = Mathf.Min(Mathf.Max(1.25f - Vector2.Distance(base.transform.position, desirable.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude, 0f), 1f);
+		float proximity = Mathf.Min(Mathf.Max(1.25f - Vector2.Distance(base.transform.position, desirable.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude, 0f), 1f);
 		if (desirableType == AI.DesirableType.DeadTeammate)
 		{
 			if (Singleton<LevelManager>.Instance.IsPositionOverHazard(desirable.transform.position, this.player.physicsColliderRadius))
@@ -1056,11 +1055,11 @@ public class PlayerAI : AI {
 				return 0f;
 			}
 
-			float num2 = 1f;
+			float disarmedFactor = 1f;
 
 			if (this.player.IsDisarmed)
 			{
-				num2 = 0.1f;
+				disarmedFactor = 0.1f;
 			}
 
 			float newReward = 1f;
@@ -1071,60 +1070,60 @@ public class PlayerAI : AI {
 				newReward = 0.2f;
 			}
 
-			return num * newReward * num2 * 4f;
+			return proximity * newReward * disarmedFactor * 4f;
 		}
 
 		if (desirableType == AI.DesirableType.Powerup)
 		{
-			Powerup component = desirable.GetComponent<Powerup>();
+			Powerup powerup = desirable.GetComponent<Powerup>();
 
 			// Unlocked reverse-input powerups are never wanted.
-			if (component.powerupState == Powerup.PowerupState.Unlocked && component.power == PowerupType.ReverseInputs)
+			if (powerup.powerupState == Powerup.PowerupState.Unlocked && powerup.power == PowerupType.ReverseInputs)
 			{
 				return 0f;
 			}
 
-			return num * 1.5f * this.greedyMod;
+			return proximity * 1.5f * this.greedyMod;
 		}
 		else if (desirableType == AI.DesirableType.DroppedDisc)
 		{
-			Disc component = desirable.GetComponent<Disc>();
+			Disc disc = desirable.GetComponent<Disc>();
 
-			if (component.IsGoldenDisc)
+			if (disc.IsGoldenDisc)
 			{
 				// The golden disc wins over everything else in the scoring.
 				return 100f;
 			}
 
-			if (component.discPowerup.HasPowerup(PowerupType.ExplosiveDisc) || component.isBurning || (component.DiscOwner == null && this.player.IsPositionOverHazard(component.transform.position)))
+			if (disc.discPowerup.HasPowerup(PowerupType.ExplosiveDisc) || disc.isBurning || (disc.DiscOwner == null && this.player.IsPositionOverHazard(disc.transform.position)))
 			{
 				return 0f;
 			}
 
-			int num3 = 0;
+			int discsInFlight = 0;
 
 			for (int i = 0; i < this.player.thrownDiscs.Count; i++)
 			{
 				if (this.player.thrownDiscs[i].movement == Projectile.Movement.Controlled || this.player.thrownDiscs[i].movement == Projectile.Movement.Returning)
 				{
-					num3++;
+					discsInFlight++;
 				}
 			}
 
 			// Bail out if this disc will push player past disc limit
 
-			if (this.player.HasDiscs + num3 > 1)
+			if (this.player.HasDiscs + discsInFlight > 1)
 			{
 				return 0f;
 			}
 
 			float newReward2 = 1f;
 
-			if (component.DiscOwner != null && component.DiscOwner == this.player)
+			if (disc.DiscOwner != null && disc.DiscOwner == this.player)
 			{
 				newReward2 = 4f;
 			}
-			else if (component.DiscOwner == null || Singleton<SettingsManager>.Instance.MatchSettings.canStealOpponentDiscs)
+			else if (disc.DiscOwner == null || Singleton<SettingsManager>.Instance.MatchSettings.canStealOpponentDiscs)
 			{
 				if (this.player.IsDisarmed)
 				{
@@ -1150,18 +1149,18 @@ public class PlayerAI : AI {
 					newReward2 = 3f;
 				}
 			}
-			else if (component.DiscOwner != null && component.DiscOwner.actorState == Actor.ActorState.Dead)
+			else if (disc.DiscOwner != null && disc.DiscOwner.actorState == Actor.ActorState.Dead)
 			{
 				return 0f;
 			}
 
 			// The bot never goes for a teammate's disc.
-			if (component.DiscOwner != null && component.DiscOwner != this.player && !Singleton<GameManager>.Instance.AreOpponents(this.player, component))
+			if (disc.DiscOwner != null && disc.DiscOwner != this.player && !Singleton<GameManager>.Instance.AreOpponents(this.player, disc))
 			{
 				return 0f;
 			}
 
-			return num * this.greedyMod * newReward2;
+			return proximity * this.greedyMod * newReward2;
 		}
 		else
 		{
@@ -1175,7 +1174,7 @@ public class PlayerAI : AI {
 	/// </summary>
 	protected override float GetInterestOfVictim(Player otherPlayer)
 	{
-		if ((bool)otherPlayer)
+		if (otherPlayer)
 		{
 			if (this.player.IsDisarmed)
 			{
@@ -1232,16 +1231,16 @@ public class PlayerAI : AI {
 			float newReward4 = Mathf.Min(Mathf.Max(1.5f - Vector2.Distance(base.transform.position, otherPlayer.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude, 0f), 2f);
 			float newReward5 = (otherPlayer.IsFrozen) ? 1.3f : 1f;
 
-			float num2 = 1f;
+			float leaderFactor = 1f;
 
 			if (Singleton<GameManager>.Instance.IsLeadingPlayer(otherPlayer))
 			{
 				// Chasing the leader gets a boost that grows as they near winning; with five or
 				// more points left the factor is 1.25, and with zero left it is 2.5.
-				num2 = 2.5f - Mathf.Min(Singleton<GameManager>.Instance.PointsLeftToWin(otherPlayer) * 0.2f, 1.25f);
+				leaderFactor = 2.5f - Mathf.Min(Singleton<GameManager>.Instance.PointsLeftToWin(otherPlayer) * 0.2f, 1.25f);
 			}
 
-			return newReward * newReward2 * reward * newReward4 * this.aggressionMod * num2 * newReward3 * bonusReward * newReward5;
+			return newReward * newReward2 * reward * newReward4 * this.aggressionMod * leaderFactor * newReward3 * bonusReward * newReward5;
 		}
 
 		return 0f;
@@ -1256,10 +1255,10 @@ public class PlayerAI : AI {
 	{
 		if (threatType == AI.ThreatType.Player)
 		{
-			Player component = threat.GetComponent<Player>();
+			Player threatPlayer = threat.GetComponent<Player>();
 			float reward = 1f;
 
-			if (component.IsDisarmed || component.IsFrozen)
+			if (threatPlayer.IsDisarmed || threatPlayer.IsFrozen)
 			{
 				// A disarmed or frozen enemy is no threat; an enemy with more discs than the bot
 				// keeps reward 1 because no branch handles that case.
@@ -1273,30 +1272,30 @@ public class PlayerAI : AI {
 			{
 				reward = 2f;
 			}
-			else if (component.HasDiscs < this.player.HasDiscs)
+			else if (threatPlayer.HasDiscs < this.player.HasDiscs)
 			{
 				reward = 0.8f;
 			}
-			else if (component.HasDiscs == this.player.HasDiscs)
+			else if (threatPlayer.HasDiscs == this.player.HasDiscs)
 			{
 				reward = 1f;
 			}
 
-			float critialDangerReward = 1f;
+			float criticalDangerReward = 1f;
 
-			if (component.isOnFire && !this.player.isOnFire)
+			if (threatPlayer.isOnFire && !this.player.isOnFire)
 			{
-				critialDangerReward = 5f;
+				criticalDangerReward = 5f;
 			}
 
 			// Threats behind count slightly more: 0.5 straight behind, 0.4 straight ahead.
 			float newReward = -Vector2.Dot((threat.transform.position - base.transform.position).normalized, base.transform.up) * 0.05f + 0.45f;
-			float newReward2 = (this.CanISeeTarget(component)) ? 1f : 0.5f;
+			float newReward2 = (this.CanISeeTarget(threatPlayer)) ? 1f : 0.5f;
 			float newReward3 = (this.player.IsInLineOfSight(threat.transform.position)) ? 1f : 0.6f;
 
 			float newReward4 = 1f;
 
-			if (component.IsAiming && Vector2.Dot(threat.transform.up, (base.transform.position - threat.transform.position).normalized) > 0.25f)
+			if (threatPlayer.IsAiming && Vector2.Dot(threat.transform.up, (base.transform.position - threat.transform.position).normalized) > 0.25f)
 			{
 				newReward4 = 2f;
 			}
@@ -1304,7 +1303,7 @@ public class PlayerAI : AI {
 			// The score fades to zero at half the arena diagonal.
 			float newReward5 = Mathf.Max(1f - Vector2.Distance(base.transform.position, threat.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude * 2f, 0f);
 
-			return newReward * newReward3 * reward * newReward5 * this.nervousMod * newReward4 * newReward2 * critialDangerReward;
+			return newReward * newReward3 * reward * newReward5 * this.nervousMod * newReward4 * newReward2 * criticalDangerReward;
 		}
 
 		if (threatType == AI.ThreatType.Explosive)
@@ -1436,14 +1435,14 @@ public class PlayerAI : AI {
 		if (Singleton<LevelManager>.Instance.level.isTutorialLevel && !this.player.hasCompletedTutorial && Chance.PercentageTrue(66f))
 		{
 			this.targetObject = null;
-			float num = float.MaxValue;
+			float closestDistance = float.MaxValue;
 
 			for (int i = 0; i < Singleton<LevelManager>.Instance.level.allSwitches.Length; i++)
 			{
-				if ((base.transform.position - Singleton<LevelManager>.Instance.level.allSwitches[i].transform.position).magnitude < num && this.player.IsInLineOfSight(Singleton<LevelManager>.Instance.level.allSwitches[i].transform.position))
+				if ((base.transform.position - Singleton<LevelManager>.Instance.level.allSwitches[i].transform.position).magnitude < closestDistance && this.player.IsInLineOfSight(Singleton<LevelManager>.Instance.level.allSwitches[i].transform.position))
 				{
 					this.targetObject = Singleton<LevelManager>.Instance.level.allSwitches[i].gameObject;
-					num = (base.transform.position - Singleton<LevelManager>.Instance.level.allSwitches[i].transform.position).magnitude;
+					closestDistance = (base.transform.position - Singleton<LevelManager>.Instance.level.allSwitches[i].transform.position).magnitude;
 				}
 			}
 
@@ -1584,16 +1583,16 @@ public class PlayerAI : AI {
 			}
 
 			bool avoidPlayers = this.AvoidPlayersWhenChoosingHideAndSeekTargets();
-			int num = UnityEngine.Random.Range(0, this.hideAndSeekPotentialTargets.Count);
-			this.targetObject = this.hideAndSeekPotentialTargets[num];
+			int startIndex = UnityEngine.Random.Range(0, this.hideAndSeekPotentialTargets.Count);
+			this.targetObject = this.hideAndSeekPotentialTargets[startIndex];
 
 			for (int i = 0; i < this.hideAndSeekPotentialTargets.Count; i++)
 			{
-				int num2 = (i + num) % this.hideAndSeekPotentialTargets.Count;
+				int index = (i + startIndex) % this.hideAndSeekPotentialTargets.Count;
 
-				if (!(this.hideAndSeekPotentialTargets[num2] == null) && (!this.hideAndSeekPotentialTargets[num2].CompareTag("Player") || (!avoidPlayers && this.hideAndSeekPotentialTargets[num2].GetComponent<Player>().actorState == Actor.ActorState.Alive)))
+				if (!(this.hideAndSeekPotentialTargets[index] == null) && (!this.hideAndSeekPotentialTargets[index].CompareTag("Player") || (!avoidPlayers && this.hideAndSeekPotentialTargets[index].GetComponent<Player>().actorState == Actor.ActorState.Alive)))
 				{
-					this.targetObject = this.hideAndSeekPotentialTargets[num2];
+					this.targetObject = this.hideAndSeekPotentialTargets[index];
 					return;
 				}
 			}
@@ -1614,16 +1613,16 @@ public class PlayerAI : AI {
 			}
 
 			bool avoidPlayers = this.AvoidPlayersWhenChoosingHideAndSeekTargets();
-			int num = UnityEngine.Random.Range(0, this.hideAndSeekPotentialTargets.Count);
-			this.targetObject = this.hideAndSeekPotentialTargets[num];
+			int startIndex = UnityEngine.Random.Range(0, this.hideAndSeekPotentialTargets.Count);
+			this.targetObject = this.hideAndSeekPotentialTargets[startIndex];
 
 			for (int i = 0; i < this.hideAndSeekPotentialTargets.Count; i++)
 			{
-				int num2 = (i + num) % this.hideAndSeekPotentialTargets.Count;
+				int index = (i + startIndex) % this.hideAndSeekPotentialTargets.Count;
 
-				if (!(this.hideAndSeekPotentialTargets[num2] == null))
+				if (!(this.hideAndSeekPotentialTargets[index] == null))
 				{
-					if (this.hideAndSeekPotentialTargets[num2].CompareTag("Player"))
+					if (this.hideAndSeekPotentialTargets[index].CompareTag("Player"))
 					{
 						if (avoidPlayers)
 						{
@@ -1631,9 +1630,9 @@ public class PlayerAI : AI {
 						}
 						else
 						{
-							Player player2 = this.hideAndSeekPotentialTargets[num2].GetComponent<Player>();
+							Player hiderPlayer = this.hideAndSeekPotentialTargets[index].GetComponent<Player>();
 
-							if (player2 != null && player2.actorState != Actor.ActorState.Alive)
+							if (hiderPlayer != null && hiderPlayer.actorState != Actor.ActorState.Alive)
 							{
 								continue;
 							}
@@ -1641,9 +1640,9 @@ public class PlayerAI : AI {
 					}
 
 					// If no entry is in range, the target stays at the random pick.
-					if (!((this.hideAndSeekPotentialTargets[num2].transform.position - base.transform.position).magnitude > radius))
+					if (!((this.hideAndSeekPotentialTargets[index].transform.position - base.transform.position).magnitude > radius))
 					{
-						this.targetObject = this.hideAndSeekPotentialTargets[num2];
+						this.targetObject = this.hideAndSeekPotentialTargets[index];
 						return;
 					}
 				}
@@ -1745,41 +1744,41 @@ public class PlayerAI : AI {
 			return;
 		}
 
-		GameObject gameObject = this.BestObjectToBlock();
+		GameObject blockTarget = this.BestObjectToBlock();
 
-		if (gameObject != null)
+		if (blockTarget != null)
 		{
 			if ((Singleton<SettingsManager>.Instance.botDifficulty == SettingsManager.BotDifficulty.easy && Chance.PercentageTrue(20f)) || (Singleton<SettingsManager>.Instance.botDifficulty == SettingsManager.BotDifficulty.medium && Chance.PercentageTrue(50f)) || (Singleton<SettingsManager>.Instance.botDifficulty == SettingsManager.BotDifficulty.hard && Chance.PercentageTrue(75f)) || (Singleton<SettingsManager>.Instance.botDifficulty == SettingsManager.BotDifficulty.impossible && Chance.PercentageTrue(90f)))
 			{
-				this.Block(gameObject);
+				this.Block(blockTarget);
 				return;
 			}
 		}
 
-		GameObject gameObject2 = this.BestObjectToAttack();
-		float num = 90f;
+		GameObject attackTarget = this.BestObjectToAttack();
+		float attackChance = 90f;
 
 		if (this.player.HasDiscs == 0 && Singleton<SettingsManager>.Instance.botDifficulty == SettingsManager.BotDifficulty.medium)
 		{
-			num = 45f;
+			attackChance = 45f;
 		}
 		else if (this.player.HasDiscs == 0 && Singleton<SettingsManager>.Instance.botDifficulty == SettingsManager.BotDifficulty.easy)
 		{
-			num = 0f;
+			attackChance = 0f;
 		}
 
-		if (gameObject2 != null && this.gettingBearingsTimer <= 0f)
+		if (attackTarget != null && this.gettingBearingsTimer <= 0f)
 		{
-			if (this.fsm.State == AI.AIState.Attacking || this.player.HasGoldenDisc == Player.HoldingGoldenDisc.IsHolding || Chance.PercentageTrue(num))
+			if (this.fsm.State == AI.AIState.Attacking || this.player.HasGoldenDisc == Player.HoldingGoldenDisc.IsHolding || Chance.PercentageTrue(attackChance))
 			{
 				this.Attack();
 				return;
 			}
 		}
 
-		GameObject gameObject3 = this.BestObjectToThrowAt();
+		GameObject throwTarget = this.BestObjectToThrowAt();
 
-		if (gameObject3 != null && this.gettingBearingsTimer <= 0f)
+		if (throwTarget != null && this.gettingBearingsTimer <= 0f)
 		{
 			if (this.fsm.State == AI.AIState.Attacking || Chance.PercentageTrue(75f))
 			{
@@ -1790,7 +1789,7 @@ public class PlayerAI : AI {
 					this.actionDelay *= 2f; // so that the bot waits with holding the disc
 				}
 
-				this.Throw(gameObject3);
+				this.Throw(throwTarget);
 				return;
 			}
 		}
@@ -1840,11 +1839,11 @@ public class PlayerAI : AI {
 		if (this.player.isOutOfBounds && this.path != null && this.pathLength * (1f - Mathf.Clamp01((float)this.currentWaypoint / (float)this.path.vectorPath.Count)) > this.player.velocityStored.magnitude * Time.fixedDeltaTime * this.player.outOfBoundsTimer && (this.fsm.State == AI.AIState.Wandering || this.fsm.State == AI.AIState.Attacking) && (Singleton<SettingsManager>.Instance.botDifficulty < SettingsManager.BotDifficulty.hard || Chance.PercentageTrue(25f)))
 		{
 			// Picks a random point within the rotated boundary rectangle as the dash aim.
-			Vector2 b = -Singleton<LevelManager>.Instance.levelBoundary.size * 0.5f;
-			Vector2 vector = (Vector2)Singleton<LevelManager>.Instance.levelBoundary.transform.position + new Vector2(UnityEngine.Random.Range(-b.x, b.x), UnityEngine.Random.Range(-b.y, b.y));
-			vector = VectorExt.RotatePointAroundPivot(vector, Singleton<LevelManager>.Instance.levelBoundary.transform.position, Singleton<LevelManager>.Instance.levelBoundary.transform.eulerAngles);
+			Vector2 negativeHalfSize = -Singleton<LevelManager>.Instance.levelBoundary.size * 0.5f;
+			Vector2 dashTarget = (Vector2)Singleton<LevelManager>.Instance.levelBoundary.transform.position + new Vector2(UnityEngine.Random.Range(-negativeHalfSize.x, negativeHalfSize.x), UnityEngine.Random.Range(-negativeHalfSize.y, negativeHalfSize.y));
+			dashTarget = VectorExt.RotatePointAroundPivot(dashTarget, Singleton<LevelManager>.Instance.levelBoundary.transform.position, Singleton<LevelManager>.Instance.levelBoundary.transform.eulerAngles);
 
-			if (!this.player.IsDashing && this.Dash((vector - (Vector2)base.transform.position).normalized, true, true, true))
+			if (!this.player.IsDashing && this.Dash((dashTarget - (Vector2)base.transform.position).normalized, true, true, true))
 			{
 				this.reasonForLastDash = "PlayerAI.cs:881 - dashed to get back in bounds";
 				return;
@@ -1853,9 +1852,9 @@ public class PlayerAI : AI {
 			// Failing that, tries dashing towards each moving floor in turn.
 			for (int j = 0; j < Singleton<LevelManager>.Instance.level.allMovingFloors.Length; j++)
 			{
-				vector = Singleton<LevelManager>.Instance.level.allMovingFloors[j].transform.position;
+				dashTarget = Singleton<LevelManager>.Instance.level.allMovingFloors[j].transform.position;
 
-				if (!this.player.IsDashing && this.Dash((vector - (Vector2)base.transform.position).normalized, true, true, true))
+				if (!this.player.IsDashing && this.Dash((dashTarget - (Vector2)base.transform.position).normalized, true, true, true))
 				{
 					this.reasonForLastDash = "PlayerAI.cs:889 - dashed to get back in bounds";
 					return;
@@ -1866,19 +1865,19 @@ public class PlayerAI : AI {
 		// Free-floor dashes only; a parent means riding a moving floor.
 		if (!this.player.IsDashing && this.transform.parent == null && Chance.PercentageTrue(Singleton<LevelManager>.Instance.IsInBounds(this.transform.position) ? 33 : 50))
 		{
-			float num2 = Vector2.Dot((this.targetPosition - base.transform.position).normalized, base.transform.up.normalized);
-			Vector2 vector2 = this.targetPosition - base.transform.position;
-			float magnitude = vector2.magnitude;
+			float facingDot = Vector2.Dot((this.targetPosition - base.transform.position).normalized, base.transform.up.normalized);
+			Vector2 toTarget = this.targetPosition - base.transform.position;
+			float distanceToTarget = toTarget.magnitude;
 
 			if (this.player.activePowerup.HasPowerup(PowerupType.DashThroughWalls) && !this.player.IsInLineOfSight(this.targetPosition))
 			{
-				if (magnitude > this.dashDistance * 0.75f && num2 > 0.9f && this.Dash(Vector2.Lerp(vector2.normalized, base.transform.up.normalized, UnityEngine.Random.Range(0f, 1f)), false, true, true))
+				if (distanceToTarget > this.dashDistance * 0.75f && facingDot > 0.9f && this.Dash(Vector2.Lerp(toTarget.normalized, base.transform.up.normalized, UnityEngine.Random.Range(0f, 1f)), false, true, true))
 				{
 					this.reasonForLastDash = "PlayerAI.cs:920 - dashed through walls inaccurately";
 					return;
 				}
 
-				if (Chance.PercentageTrue(25f) && this.Dash(vector2.normalized, false, true, true))
+				if (Chance.PercentageTrue(25f) && this.Dash(toTarget.normalized, false, true, true))
 				{
 					this.reasonForLastDash = "PlayerAI.cs:924 - dashed through walls accurately";
 					return;
@@ -1887,7 +1886,7 @@ public class PlayerAI : AI {
 
 			// Plain dashes need a target almost dead ahead (dot above 0.99, about 8 degrees), or
 			// within about 41 degrees while fleeing.
-			if (magnitude > this.dashDistance && (num2 > 0.99f || (this.fsm.State == AI.AIState.Fleeing && num2 > 0.75f)) && (Singleton<SettingsManager>.Instance.botDifficulty < SettingsManager.BotDifficulty.hard || Chance.PercentageTrue(25f)) && this.Dash(base.transform.up.normalized, true, true, true))
+			if (distanceToTarget > this.dashDistance && (facingDot > 0.99f || (this.fsm.State == AI.AIState.Fleeing && facingDot > 0.75f)) && (Singleton<SettingsManager>.Instance.botDifficulty < SettingsManager.BotDifficulty.hard || Chance.PercentageTrue(25f)) && this.Dash(base.transform.up.normalized, true, true, true))
 			{
 				this.reasonForLastDash = "PlayerAI.cs:931 - Dashed to get closer to target, or to flee";
 				return;
@@ -1955,24 +1954,24 @@ public class PlayerAI : AI {
 	private GameObject BestObjectToBlock()
 	{
 		GameObject result = null;
-		float num = this.blockRadiusPlayers;
+		float bestDistance = this.blockRadiusPlayers;
 
 		foreach (Player player in Singleton<GameManager>.Instance.players)
 		{
-			if (!(player == this.player) && (player.transform.position - base.transform.position).magnitude <= num && player.actorState == Actor.ActorState.Alive && Singleton<GameManager>.Instance.AreOpponents(this.player, player) && this.player.IsInLineOfSight(player.transform.position) && this.CanISeeTarget(player))
+			if (!(player == this.player) && (player.transform.position - base.transform.position).magnitude <= bestDistance && player.actorState == Actor.ActorState.Alive && Singleton<GameManager>.Instance.AreOpponents(this.player, player) && this.player.IsInLineOfSight(player.transform.position) && this.CanISeeTarget(player))
 			{
-				num = (player.transform.position - base.transform.position).magnitude;
+				bestDistance = (player.transform.position - base.transform.position).magnitude;
 				result = player.gameObject;
 			}
 		}
 
-		num = this.blockRadiusDiscs;
+		bestDistance = this.blockRadiusDiscs;
 
 		foreach (Disc disc in Singleton<GameManager>.Instance.activeDiscs)
 		{
-			if ((disc.transform.position - base.transform.position).magnitude <= num && disc.DiscOwner != null && disc.DiscOwner != this.player && disc.movement != Projectile.Movement.Dropped && disc.movement != Projectile.Movement.Squished && Singleton<GameManager>.Instance.AreOpponents(this.player, disc) && this.player.IsInLineOfSight(disc.transform.position) && (Vector2.Dot(disc.velocity.normalized, (base.transform.position - disc.transform.position).normalized) > 0.75 || disc.movement == Projectile.Movement.Controlled))
+			if ((disc.transform.position - base.transform.position).magnitude <= bestDistance && disc.DiscOwner != null && disc.DiscOwner != this.player && disc.movement != Projectile.Movement.Dropped && disc.movement != Projectile.Movement.Squished && Singleton<GameManager>.Instance.AreOpponents(this.player, disc) && this.player.IsInLineOfSight(disc.transform.position) && (Vector2.Dot(disc.velocity.normalized, (base.transform.position - disc.transform.position).normalized) > 0.75 || disc.movement == Projectile.Movement.Controlled))
 			{
-				num = (disc.transform.position - base.transform.position).magnitude;
+				bestDistance = (disc.transform.position - base.transform.position).magnitude;
 				result = disc.gameObject;
 			}
 		}
@@ -1988,15 +1987,15 @@ public class PlayerAI : AI {
 	private GameObject BestObjectToAttack()
 	{
 		GameObject result = null;
-		float num = this.attackRadius;
+		float bestDistance = this.attackRadius;
 
 		foreach (Player player in Singleton<GameManager>.Instance.players)
 		{
 			// A seeker skips stationary players who are not its current target, so hiders who keep
 			// still are not attacked by accident.
-			if (!(player == this.player) && (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || player.HasGoldenDisc != Player.HoldingGoldenDisc.No || this.player.HasGoldenDisc != Player.HoldingGoldenDisc.No || !Chance.PercentageTrue(33f)) && (!this.player.IsSeeker || !(player.velocity.magnitude < 0.1f) || !(this.targetObject != null) || !(this.targetObject != player.gameObject)) && !(Singleton<TimeKeeper>.Instance.TimeSince(player.lastTeleportTimestamp) < this.timeSinceLastTeleportThreshold) && (player.transform.position - base.transform.position).magnitude <= num && Vector2.Dot((player.transform.position - base.transform.position).normalized, base.transform.up) > 0.2f && player.actorState == Actor.ActorState.Alive && Singleton<GameManager>.Instance.AreOpponents(player, this.player) && this.CanISeeTarget(player) && (this.player.IsInLineOfSight(player.transform.position) || Chance.PercentageTrue(40f)))
+			if (!(player == this.player) && (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || player.HasGoldenDisc != Player.HoldingGoldenDisc.No || this.player.HasGoldenDisc != Player.HoldingGoldenDisc.No || !Chance.PercentageTrue(33f)) && (!this.player.IsSeeker || !(player.velocity.magnitude < 0.1f) || !(this.targetObject != null) || !(this.targetObject != player.gameObject)) && !(Singleton<TimeKeeper>.Instance.TimeSince(player.lastTeleportTimestamp) < this.timeSinceLastTeleportThreshold) && (player.transform.position - base.transform.position).magnitude <= bestDistance && Vector2.Dot((player.transform.position - base.transform.position).normalized, base.transform.up) > 0.2f && player.actorState == Actor.ActorState.Alive && Singleton<GameManager>.Instance.AreOpponents(player, this.player) && this.CanISeeTarget(player) && (this.player.IsInLineOfSight(player.transform.position) || Chance.PercentageTrue(40f)))
 			{
-				num = (player.transform.position - base.transform.position).magnitude;
+				bestDistance = (player.transform.position - base.transform.position).magnitude;
 				result = player.gameObject;
 			}
 		}
@@ -2009,9 +2008,9 @@ public class PlayerAI : AI {
 			{
 				Decoy decoy = Singleton<GameManager>.Instance.activeDecoys[i];
 
-				if (!(decoy.owner == null) && !(decoy.owner == this.player) && (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || !Chance.PercentageTrue(33f)) && (decoy.transform.position - base.transform.position).magnitude <= num && Vector2.Dot((decoy.transform.position - base.transform.position).normalized, base.transform.up) > 0.2f && decoy.actorState == Actor.ActorState.Alive && Singleton<GameManager>.Instance.AreOpponents(decoy.owner, this.player) && (this.player.IsInLineOfSight(decoy.transform.position) || Chance.PercentageTrue(40f)))
+				if (!(decoy.owner == null) && !(decoy.owner == this.player) && (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || !Chance.PercentageTrue(33f)) && (decoy.transform.position - base.transform.position).magnitude <= bestDistance && Vector2.Dot((decoy.transform.position - base.transform.position).normalized, base.transform.up) > 0.2f && decoy.actorState == Actor.ActorState.Alive && Singleton<GameManager>.Instance.AreOpponents(decoy.owner, this.player) && (this.player.IsInLineOfSight(decoy.transform.position) || Chance.PercentageTrue(40f)))
 				{
-					num = (decoy.transform.position - base.transform.position).magnitude;
+					bestDistance = (decoy.transform.position - base.transform.position).magnitude;
 					result = decoy.gameObject;
 				}
 			}
@@ -2029,13 +2028,13 @@ public class PlayerAI : AI {
 			return null;
 		}
 
-		num = this.attackRadius * 0.75f;
+		bestDistance = this.attackRadius * 0.75f;
 
 		foreach (Switch @switch in Singleton<LevelManager>.Instance.level.allSwitches)
 		{
-			if ((@switch.transform.position - base.transform.position).magnitude <= num && Vector2.Dot((@switch.transform.position - base.transform.position).normalized, base.transform.up) > 0.5f && this.player.IsInLineOfSight(@switch.transform.position) && @switch.isActive)
+			if ((@switch.transform.position - base.transform.position).magnitude <= bestDistance && Vector2.Dot((@switch.transform.position - base.transform.position).normalized, base.transform.up) > 0.5f && this.player.IsInLineOfSight(@switch.transform.position) && @switch.isActive)
 			{
-				num = (@switch.transform.position - base.transform.position).magnitude;
+				bestDistance = (@switch.transform.position - base.transform.position).magnitude;
 				result = @switch.gameObject;
 			}
 		}
@@ -2056,18 +2055,18 @@ public class PlayerAI : AI {
 		}
 
 		GameObject result = null;
-		// Picks the most centred target in the cone, since num tightens to each chosen dot. Easier
+		// Picks the most centred target in the cone, since bestDot tightens to each chosen dot. Easier
 		// bots widen the starting cone; multi-disc and similar throws widen it further.
-		float num = this.throwMinDotProduct;
+		float bestDot = this.throwMinDotProduct;
 
 		switch (Singleton<SettingsManager>.Instance.botDifficulty)
 		{
 		case SettingsManager.BotDifficulty.easy:
-			num -= 0.3f;
+			bestDot -= 0.3f;
 			break;
 
 		case SettingsManager.BotDifficulty.medium:
-			num -= 0.15f;
+			bestDot -= 0.15f;
 			break;
 
 		default:
@@ -2076,21 +2075,21 @@ public class PlayerAI : AI {
 
 		if (this.player.activePowerup.HasPowerup(PowerupType.ExplosiveDisc) || this.player.activePowerup.HasPowerup(PowerupType.MultiDisc) || this.player.activePowerup.HasPowerup(PowerupType.TeleportDisc) || this.player.HasDiscs > 1)
 		{
-			num *= 0.75f;
+			bestDot *= 0.75f;
 		}
 
-		float num2 = this.throwRadius;
+		float throwRange = this.throwRadius;
 
 		if (Singleton<SettingsManager>.Instance.botDifficulty > SettingsManager.BotDifficulty.medium && this.player.aimPower == this.player.aimMaxPower)
 		{
-			num2 = this.throwRadiusAimed;
+			throwRange = this.throwRadiusAimed;
 		}
 
 		foreach (Player player in Singleton<GameManager>.Instance.players)
 		{
-			if (!(player == this.player) && (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || player.HasGoldenDisc != Player.HoldingGoldenDisc.No || this.player.HasGoldenDisc != Player.HoldingGoldenDisc.No || !Chance.PercentageTrue(33f)) && (!this.player.IsSeeker || !(player.velocity.magnitude < 0.1f) || !(this.targetObject != null) || !(this.targetObject != player.gameObject)) && !(Singleton<TimeKeeper>.Instance.TimeSince(player.lastTeleportTimestamp) < this.timeSinceLastTeleportThreshold) && (player.transform.position - base.transform.position).magnitude <= num2 && Vector2.Dot((player.transform.position - base.transform.position).normalized, base.transform.up) > num && player.actorState == Actor.ActorState.Alive && Singleton<GameManager>.Instance.AreOpponents(player, this.player) && this.CanISeeTarget(player) && this.player.IsInLineOfSight(this.TargetLocationAfterThrow(player.gameObject)))
+			if (!(player == this.player) && (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || player.HasGoldenDisc != Player.HoldingGoldenDisc.No || this.player.HasGoldenDisc != Player.HoldingGoldenDisc.No || !Chance.PercentageTrue(33f)) && (!this.player.IsSeeker || !(player.velocity.magnitude < 0.1f) || !(this.targetObject != null) || !(this.targetObject != player.gameObject)) && !(Singleton<TimeKeeper>.Instance.TimeSince(player.lastTeleportTimestamp) < this.timeSinceLastTeleportThreshold) && (player.transform.position - base.transform.position).magnitude <= throwRange && Vector2.Dot((player.transform.position - base.transform.position).normalized, base.transform.up) > bestDot && player.actorState == Actor.ActorState.Alive && Singleton<GameManager>.Instance.AreOpponents(player, this.player) && this.CanISeeTarget(player) && this.player.IsInLineOfSight(this.TargetLocationAfterThrow(player.gameObject)))
 			{
-				num = Vector2.Dot((player.transform.position - base.transform.position).normalized, base.transform.up);
+				bestDot = Vector2.Dot((player.transform.position - base.transform.position).normalized, base.transform.up);
 				result = player.gameObject;
 			}
 		}
@@ -2101,9 +2100,9 @@ public class PlayerAI : AI {
 			{
 				Decoy decoy = Singleton<GameManager>.Instance.activeDecoys[i];
 
-				if (!(decoy.owner == null) && !(decoy.owner == this.player) && (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || !Chance.PercentageTrue(33f)) && (decoy.transform.position - base.transform.position).magnitude <= num2 && Vector2.Dot((decoy.transform.position - base.transform.position).normalized, base.transform.up) > num && decoy.actorState == Actor.ActorState.Alive && Singleton<GameManager>.Instance.AreOpponents(decoy.owner, this.player) && this.player.IsInLineOfSight(this.TargetLocationAfterThrow(decoy.gameObject)))
+				if (!(decoy.owner == null) && !(decoy.owner == this.player) && (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || !Chance.PercentageTrue(33f)) && (decoy.transform.position - base.transform.position).magnitude <= throwRange && Vector2.Dot((decoy.transform.position - base.transform.position).normalized, base.transform.up) > bestDot && decoy.actorState == Actor.ActorState.Alive && Singleton<GameManager>.Instance.AreOpponents(decoy.owner, this.player) && this.player.IsInLineOfSight(this.TargetLocationAfterThrow(decoy.gameObject)))
 				{
-					num = Vector2.Dot((decoy.transform.position - base.transform.position).normalized, base.transform.up);
+					bestDot = Vector2.Dot((decoy.transform.position - base.transform.position).normalized, base.transform.up);
 					result = decoy.gameObject;
 				}
 			}
@@ -2121,30 +2120,30 @@ public class PlayerAI : AI {
 	{
 		if (go.GetComponent<Rigidbody2D>())
 		{
-			float num = 27.32f;
-			float num2 = 0.74f;
+			float leadDistance = 27.32f;
+			float leadTime = 0.74f;
 
 			switch (Singleton<SettingsManager>.Instance.botDifficulty)
 			{
 				case SettingsManager.BotDifficulty.easy:
-					num2 *= 0f;
+					leadTime *= 0f;
 					break;
 
 				case SettingsManager.BotDifficulty.medium:
-					num2 *= 0.47f;
+					leadTime *= 0.47f;
 					break;
 
 				case SettingsManager.BotDifficulty.hard:
-					num2 *= 0.9f;
+					leadTime *= 0.9f;
 					break;
 
 				default:
 					break;
 			}
 
-			float num3 = Easing.EaseOut((go.transform.position - base.transform.position).magnitude / num);
+			float leadFactor = Easing.EaseOut((go.transform.position - base.transform.position).magnitude / leadDistance);
 
-			return (Vector2)go.transform.position + go.GetComponent<Rigidbody2D>().velocity * num2 * num3;
+			return (Vector2)go.transform.position + go.GetComponent<Rigidbody2D>().velocity * leadTime * leadFactor;
 		}
 
 		return go.transform.position;
@@ -2230,15 +2229,15 @@ public class PlayerAI : AI {
 	{
 		base.Attack();
 
-		float num = 100f;
+		float lungeChance = 100f;
 
 		switch (Singleton<SettingsManager>.Instance.botDifficulty)
 		{
 			case SettingsManager.BotDifficulty.easy:
-				num = 90f;
+				lungeChance = 90f;
 				if (this.player.HasDiscs == 0)
 				{
-					num *= 0.1f;
+					lungeChance *= 0.1f;
 				}
 				break;
 
@@ -2254,7 +2253,7 @@ public class PlayerAI : AI {
 		{
 			this.Throw(this.victimTarget.gameObject);
 		}
-		else if (Chance.PercentageTrue(num))
+		else if (Chance.PercentageTrue(lungeChance))
 		{
 			this.PushButtonDown(ButtonType.attack);
 		}
@@ -2264,20 +2263,20 @@ public class PlayerAI : AI {
 	{
 		base.Throw(go);
 
-		float num = 100f;
+		float accuracyChance = 100f;
 
 		switch (Singleton<SettingsManager>.Instance.botDifficulty)
 		{
 			case SettingsManager.BotDifficulty.easy:
-				num = 80f;
+				accuracyChance = 80f;
 				break;
 
 			case SettingsManager.BotDifficulty.medium:
-				num = 90f;
+				accuracyChance = 90f;
 				break;
 
 			case SettingsManager.BotDifficulty.hard:
-				num = 95f;
+				accuracyChance = 95f;
 				break;
 
 			default:
@@ -2286,9 +2285,9 @@ public class PlayerAI : AI {
 
 		// Holding more than one disc forces an accurate throw. Otherwise a missed roll makes the
 		// bot dash instead.
-		if (Chance.PercentageTrue(num) || this.player.HasDiscs > 1)
+		if (Chance.PercentageTrue(accuracyChance) || this.player.HasDiscs > 1)
 		{
-			Vector2 vector = (this.TargetLocationAfterThrow(go) - base.transform.position).normalized;
+			Vector2 aimDirection = (this.TargetLocationAfterThrow(go) - base.transform.position).normalized;
 
 			if (Singleton<SettingsManager>.Instance.botDifficulty == SettingsManager.BotDifficulty.easy)
 			{
@@ -2296,24 +2295,24 @@ public class PlayerAI : AI {
 				{
 					// Easy aims within ±30 degrees two times in three, otherwise it throws
 					// straight ahead.
-					vector = VectorExt.RotatePointAroundPivot(vector, Vector2.zero, new Vector3(0f, 0f, UnityEngine.Random.Range(-30f, 30f)));
+					aimDirection = VectorExt.RotatePointAroundPivot(aimDirection, Vector2.zero, new Vector3(0f, 0f, UnityEngine.Random.Range(-30f, 30f)));
 				}
 				else
 				{
-					vector = this.player.transform.up;
+					aimDirection = this.player.transform.up;
 				}
 			}
 
 			if (Singleton<SettingsManager>.Instance.botDifficulty == SettingsManager.BotDifficulty.medium)
 			{
-				// Medium aims halfway between its facing and the target; the vector is not
+				// Medium aims halfway between its facing and the target; the direction is not
 				// renormalised.
-				vector = new Vector2((base.transform.up.x + vector.x) * 0.5f, (base.transform.up.y + vector.y) * 0.5f);
-				this.player.RotateSnapTo(vector);
+				aimDirection = new Vector2((base.transform.up.x + aimDirection.x) * 0.5f, (base.transform.up.y + aimDirection.y) * 0.5f);
+				this.player.RotateSnapTo(aimDirection);
 			}
 			else
 			{
-				this.player.RotateSnapTo(vector);
+				this.player.RotateSnapTo(aimDirection);
 			}
 
 			if (this.player.IsAiming)
@@ -2394,9 +2393,9 @@ public class PlayerAI : AI {
 	{
 		if (this.IsObjectStillThere(this.targetObject) && this.targetObject.GetComponent<Disc>() && this.player.HasDiscs < 1)
 		{
-			Vector2 b = (this.targetObject.transform.position - base.transform.position).normalized;
+			Vector2 directionToTarget = (this.targetObject.transform.position - base.transform.position).normalized;
 
-			if (!this.Dash(b, true, false, false))
+			if (!this.Dash(directionToTarget, true, false, false))
 			{
 				if (this.targetObject != null && Chance.PercentageTrue(75f) && this.player.IsInLineOfSight(this.targetObject.transform.position) && this.player.IsDisarmed && this.player.thrownDiscs.Count > 0 && (this.threatTarget == null || (this.threatTarget.transform.position - base.transform.position).magnitude > 5f))
 				{
@@ -2504,37 +2503,38 @@ public class PlayerAI : AI {
 
 	/// <summary>
 	/// Dashes along facing when a hazard lies one unit ahead and the target is more than 5 units
-	/// away, with a chance of num percent; num is normally 10. Before the tutorial is complete it
-	/// aims at an offset target in the switch and seeking states, with num set by difficulty.
+	/// away, with a chance of dashChance percent; dashChance is normally 10. Before the tutorial
+	/// is complete it aims at an offset target in the switch and seeking states, with dashChance
+	/// set by difficulty.
 	/// </summary>
 	private bool DashAcrossHazards()
 	{
-		Vector2 vector = this.targetPosition - base.transform.position;
-		Vector2 vector2 = base.transform.up;
+		Vector2 toTarget = this.targetPosition - base.transform.position;
+		Vector2 dashDirection = base.transform.up;
 
-		// Expand search vector for dash so bot can cross overlapping hazards
+		// Expand search toTarget for dash so bot can cross overlapping hazards
 
-		float num = 10f;
+		float dashChance = 10f;
 
 		if (!this.player.hasCompletedTutorial)
 		{
 			if (this.fsm.State == AI.AIState.FlickingSwitch || this.fsm.State == AI.AIState.Seeking)
 			{
 				this.LocateTarget();
-				vector = this.targetPosition + new Vector3(2f, -2f, 0f) - base.transform.position;
-				vector2 = vector;
+				toTarget = this.targetPosition + new Vector3(2f, -2f, 0f) - base.transform.position;
+				dashDirection = toTarget;
 
 				switch (Singleton<SettingsManager>.Instance.botDifficulty)
 				{
 					case SettingsManager.BotDifficulty.easy:
-						num = 1f;
+						dashChance = 1f;
 						break;
 					case SettingsManager.BotDifficulty.medium:
-						num = 5f;
+						dashChance = 5f;
 						break;
 
 					case SettingsManager.BotDifficulty.impossible:
-						num = 50f;
+						dashChance = 50f;
 						break;
 
 					default:
@@ -2548,24 +2548,24 @@ public class PlayerAI : AI {
 			return false;
 		}
 
-		if (!this.player.IsPositionTouchingHazard((Vector2)base.transform.position + vector2.normalized))
+		if (!this.player.IsPositionTouchingHazard((Vector2)base.transform.position + dashDirection.normalized))
 		{
 			return false;
 		}
 
-		// This roll succeeds with 100 - num percent chance, which returns false, so a dash happens
-		// only num percent of the time.
-		if (Chance.PercentageTrue(100f - num))
+		// This roll succeeds with 100 - dashChance percent chance, which returns false, so a dash
+		// happens only dashChance percent of the time.
+		if (Chance.PercentageTrue(100f - dashChance))
 		{
 			return false;
 		}
 
-		if (vector.magnitude <= 5f)
+		if (toTarget.magnitude <= 5f)
 		{
 			return false;
 		}
 
-		if (!this.Dash(vector2.normalized, false, false, false))
+		if (!this.Dash(dashDirection.normalized, false, false, false))
 		{
 			return false;
 		}
@@ -2588,18 +2588,18 @@ public class PlayerAI : AI {
 		}
 
 		this.unsafeDashAttempts = 0;
-		Vector2 vector = Vector2.zero;
-		float num = UnityEngine.Random.Range(0f, 360f);
+		Vector2 dashOffset = Vector2.zero;
+		float startAngle = UnityEngine.Random.Range(0f, 360f);
 
 		for (int i = 0; i < 16; i++)
 		{
-			vector = VectorExt.VectorFromAngle(22.5f * (float)i + num) * this.actor.dashDistanceInvulnerable;
+			dashOffset = VectorExt.VectorFromAngle(22.5f * (float)i + startAngle) * this.actor.dashDistanceInvulnerable;
 
-			if (!Singleton<LevelManager>.Instance.IsPointOnHazard(vector + (Vector2)base.transform.position))
+			if (!Singleton<LevelManager>.Instance.IsPointOnHazard(dashOffset + (Vector2)base.transform.position))
 			{
 				if (!(this.transform.parent == null) && !(this.actor.movingFloor == null))
 				{
-					Collider2D collider2D = Physics2D.OverlapPoint(vector + (Vector2)base.transform.position, 1 << LayerMask.NameToLayer("MovingFloor"));
+					Collider2D collider2D = Physics2D.OverlapPoint(dashOffset + (Vector2)base.transform.position, 1 << LayerMask.NameToLayer("MovingFloor"));
 
 					if (collider2D != null && collider2D == this.actor.movingFloor.collider)
 					{
@@ -2607,9 +2607,9 @@ public class PlayerAI : AI {
 					}
 				}
 
-				UnityEngine.Debug.DrawLine(base.transform.position, vector + (Vector2)base.transform.position, Color.magenta, 0.5f);
+				UnityEngine.Debug.DrawLine(base.transform.position, dashOffset + (Vector2)base.transform.position, Color.magenta, 0.5f);
 
-				if (this.Dash(vector, false, true, true, false))
+				if (this.Dash(dashOffset, false, true, true, false))
 				{
 					this.reasonForLastDash = "Dashed to escape island I feel trapped on";
 					this.ScanPointsOfInterest();
@@ -2654,11 +2654,11 @@ public class PlayerAI : AI {
 
 				if (this.player.HasDiscs > 0 && this.fsm.State != AI.AIState.Retrieving && this.player.HasGoldenDisc != Player.HoldingGoldenDisc.IsHolding)
 				{
-					GameObject gameObject = this.BestObjectToThrowAt();
+					GameObject throwTarget = this.BestObjectToThrowAt();
 
-					if (this.fsm.State == AI.AIState.Attacking && gameObject != null && this.actionTimer > this.actionDelay * 0.25f)
+					if (this.fsm.State == AI.AIState.Attacking && throwTarget != null && this.actionTimer > this.actionDelay * 0.25f)
 					{
-						this.Throw(gameObject);
+						this.Throw(throwTarget);
 						return;
 					}
 
