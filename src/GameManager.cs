@@ -1114,12 +1114,12 @@ public class GameManager : Singleton<GameManager>
     public bool IsHatUnlockedForCharacter(CharacterType characterType, HatType hatType)
     {
         // Characters with no saved entry are treated as having no hats.
-        UnlockedCharacterHats item = Singleton<SettingsManager>.Instance.UnlockedItems.unlockedCharacterHats.FirstOrDefault(x => x.characterType == characterType);
-        if (item == null)
+        UnlockedCharacterHats characterHats = Singleton<SettingsManager>.Instance.UnlockedItems.unlockedCharacterHats.FirstOrDefault(x => x.characterType == characterType);
+        if (characterHats == null)
         {
             return false;
         }
-        return item.unlockedHats.Contains((int)hatType);
+        return characterHats.unlockedHats.Contains((int)hatType);
     }
 
     /// <summary>
@@ -1219,13 +1219,13 @@ public class GameManager : Singleton<GameManager>
         }
         else
         {
-            UnlockedCharacterHats item =
+            UnlockedCharacterHats characterHats =
                 Singleton<SettingsManager>.Instance.UnlockedItems.unlockedCharacterHats.FirstOrDefault(x =>
                     x.characterType == characterType);
 
-            if (item != null && item.unlockedHats != null)
+            if (characterHats != null && characterHats.unlockedHats != null)
             {
-                return item.unlockedHats.Count;
+                return characterHats.unlockedHats.Count;
             }
 
             // fallback
@@ -1847,11 +1847,11 @@ public class GameManager : Singleton<GameManager>
         player.SetupCharacter(lobbyPlayer.character);
 
 
-        GameObject obj = Instantiate(Singleton<GameManager>.Instance.UIOffscreenPointer,
+        GameObject offscreenPointer = Instantiate(Singleton<GameManager>.Instance.UIOffscreenPointer,
             new Vector3(0f, 0f, -2f),
             Quaternion.identity);
-        obj.transform.SetParent(GameManager.Instance.UIGameplay.transform, false);
-        obj.GetComponent<OffscreenPointer>().AssignTarget(player);
+        offscreenPointer.transform.SetParent(GameManager.Instance.UIGameplay.transform, false);
+        offscreenPointer.GetComponent<OffscreenPointer>().AssignTarget(player);
     }
 
     public void CreateDecoy(Player player)
@@ -1963,8 +1963,8 @@ public class GameManager : Singleton<GameManager>
         int spawnIndex = 0;
         int spawnPointCount = 0;
         int teamIndex = UnityEngine.Random.Range(1,3);
-        int teamCounter1 = 0;
-        int teamCounter2 = 0;
+        int firstTableCounter = 0;
+        int secondTableCounter = 0;
 
         for (int i = 0; i < players.Count; i++)
         {
@@ -1995,7 +1995,7 @@ public class GameManager : Singleton<GameManager>
                 // round; both tables cover indices 0-5, so levels need at least 6 spawns.
                 if ((players[i]).team == teamIndex)
                 {
-                    switch (teamCounter1)
+                    switch (firstTableCounter)
                     {
                         // this allows the 0-5 spawns to be arranged in whatever way we choose
                         case 0:
@@ -2018,11 +2018,11 @@ public class GameManager : Singleton<GameManager>
                             break;
                     }
 
-                    teamCounter1++;
+                    firstTableCounter++;
                 }
                 else
                 {
-                    switch (teamCounter2)
+                    switch (secondTableCounter)
                     {
                         // same reasoning as above, but accomodating for spawn offsetting
                         case 0:
@@ -2045,7 +2045,7 @@ public class GameManager : Singleton<GameManager>
                             break;
                     }
 
-                    teamCounter2++;
+                    secondTableCounter++;
                 }
             }
 
