@@ -754,8 +754,8 @@ public class GameManager : Singleton<GameManager>
             }
         }
 
-        // Showcase mode exits on any of these button indices; otherwise a new Start press can take
-        // over a bot, but only during play.
+        // Showcase mode exits on any of these actions; otherwise a new Start press can take over a
+        // bot, but only during play.
         if (gameState == GameState.Playing || gameState == GameState.TransitionOut || gameState == GameState.TransitionIn)
         {
             // check for unclaimed inputs and give them to any available AIs
@@ -763,10 +763,10 @@ public class GameManager : Singleton<GameManager>
             {
                 for (int i = 0; i < ReInput.players.playerCount; i++)
                 {
-                    if (ReInput.players.GetPlayer(i).GetButtonDown(6)
-                        || ReInput.players.GetPlayer(i).GetButtonDown(2)
-                        || ReInput.players.GetPlayer(i).GetButtonDown(3)
-                        || ReInput.players.GetPlayer(i).GetButtonDown(4))
+                    if (ReInput.players.GetPlayer(i).GetButtonDown(RewiredConsts.Action.Start)
+                        || ReInput.players.GetPlayer(i).GetButtonDown(RewiredConsts.Action.Dash)
+                        || ReInput.players.GetPlayer(i).GetButtonDown(RewiredConsts.Action.Swipe)
+                        || ReInput.players.GetPlayer(i).GetButtonDown(RewiredConsts.Action.Throw))
                     {
                         Singleton<UIManager>.Instance.ExitShowcase();
                         return;
