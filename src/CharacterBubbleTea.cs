@@ -145,21 +145,21 @@ public class CharacterBubbleTea : CharacterMilk
 		HSBColor hsbcolor = HSBColor.FromColor(this.Color);
 		hsbcolor.b -= 0.36f;
 		Color startColor = HSBColor.ToColor(hsbcolor);
-		ParticleSystem component = this.milkSplatPFX.GetComponent<ParticleSystem>();
-		if (component != null)
+		ParticleSystem splatParticles = this.milkSplatPFX.GetComponent<ParticleSystem>();
+		if (splatParticles != null)
 		{
-			ParticleSystem.MainModule main = component.main;
+			ParticleSystem.MainModule main = splatParticles.main;
 			main.startColor = startColor;
 		}
-		ParticleSystem component2 = this.milkPourPFX.GetComponent<ParticleSystem>();
-		if (component2 != null)
+		ParticleSystem pourParticles = this.milkPourPFX.GetComponent<ParticleSystem>();
+		if (pourParticles != null)
 		{
-			ParticleSystem.MainModule main = component2.main;
+			ParticleSystem.MainModule main = pourParticles.main;
 			main.startColor = startColor;
 			foreach (ParticleSystem particleSystem in this.milkPourPFX.GetComponentsInChildren<ParticleSystem>())
 			{
-				ParticleSystem.MainModule main2 = particleSystem.main;
-				main2.startColor = startColor;
+				ParticleSystem.MainModule childMain = particleSystem.main;
+				childMain.startColor = startColor;
 			}
 		}
 		base.Slice(sliceVector);

@@ -81,10 +81,10 @@ public class CharacterCarrot : CharacterPlayer
 	/// </summary>
 	protected virtual void SliceExtraSlices(Vector3 sliceVector)
 	{
-		float num = (!Chance.PercentageTrue(50f)) ? -5f : 5f;
+		float angleStep = (!Chance.PercentageTrue(50f)) ? -5f : 5f;
 		for (int i = 0; i < this.extraSlices.Length; i++)
 		{
-			sliceVector = Quaternion.AngleAxis(num * (float)(i + 1), Vector3.forward) * sliceVector;
+			sliceVector = Quaternion.AngleAxis(angleStep * (float)(i + 1), Vector3.forward) * sliceVector;
 			this.extraSlices[i].Slice(sliceVector);
 		}
 	}

@@ -6,7 +6,7 @@ public class CharacterGrapes : CharacterCarrot
 	{
 		// Three pieces spread evenly around down; more than three extra slices would overrun this
 		// array.
-		float[] array = new float[]
+		float[] angles = new float[]
 		{
 			0f,
 			120f,
@@ -14,7 +14,7 @@ public class CharacterGrapes : CharacterCarrot
 		};
 		for (int i = 0; i < this.extraSlices.Length; i++)
 		{
-			sliceVector = Quaternion.AngleAxis(array[i], Vector3.forward) * -this.actor.transform.up;
+			sliceVector = Quaternion.AngleAxis(angles[i], Vector3.forward) * -this.actor.transform.up;
 			this.extraSlices[i].Slice(sliceVector);
 		}
 	}
