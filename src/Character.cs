@@ -769,7 +769,7 @@ public class Character : MonoBehaviour
 		Vector2 screenPoint = (Vector2)Singleton<Camera3D>.Instance.gameCamera.WorldToScreenPoint(world);
 		// Flips Y from screen space, which starts at the bottom, to GUI space, which starts at the
 		// top.
-		screenPoint.y = (float)Screen.height - screenPoint.y;
+		screenPoint.y = Screen.height - screenPoint.y;
 		return screenPoint;
 	}
 

@@ -179,12 +179,12 @@ public class CharacterBubbleTea : CharacterMilk
 		Vector3 sliceVector = (this.actor != null) ? -this.actor.transform.up : Vector3.down;
 		// Pre-rotates back by half the total spread so the later steps fan around straight down;
 		// with 3 slices and 3 degrees that is -7.5 degrees.
-		sliceVector = Quaternion.AngleAxis((float)(this.extraSlices.Length + 2) * angle * -0.5f, Vector3.forward) * sliceVector;
+		sliceVector = Quaternion.AngleAxis((this.extraSlices.Length + 2) * angle * -0.5f, Vector3.forward) * sliceVector;
 		for (int i = 0; i < this.extraSlices.Length; i++)
 		{
 			// Rotation accumulates: steps of 3, 6, 9 degrees add up to 3, 9, 18 relative to the
 			// start.
-			sliceVector = Quaternion.AngleAxis(angle * (float)(i + 1), Vector3.forward) * sliceVector;
+			sliceVector = Quaternion.AngleAxis(angle * (i + 1), Vector3.forward) * sliceVector;
 			this.extraSlices[i].Slice(sliceVector);
 			// Slices leave 0.05 seconds apart.
 			yield return new WaitForSeconds(0.05f);

@@ -84,7 +84,7 @@ public class CharacterCarrot : CharacterPlayer
 		float angleStep = (!Chance.PercentageTrue(50f)) ? -5f : 5f;
 		for (int i = 0; i < this.extraSlices.Length; i++)
 		{
-			sliceVector = Quaternion.AngleAxis(angleStep * (float)(i + 1), Vector3.forward) * sliceVector;
+			sliceVector = Quaternion.AngleAxis(angleStep * (i + 1), Vector3.forward) * sliceVector;
 			this.extraSlices[i].Slice(sliceVector);
 		}
 	}

@@ -12,7 +12,7 @@ public class CharacterChocolate : CharacterCarrot
 		{
 			if (i == 1)
 			{
-				sliceVector = Quaternion.AngleAxis(-5f * (float)(i + 1), Vector3.forward) * sliceVector;
+				sliceVector = Quaternion.AngleAxis(-5f * (i + 1), Vector3.forward) * sliceVector;
 			}
 			this.extraSlices[i].Slice(sliceVector);
 		}

@@ -2593,7 +2593,7 @@ public class PlayerAI : AI {
 
 		for (int i = 0; i < 16; i++)
 		{
-			dashOffset = VectorExt.VectorFromAngle(22.5f * (float)i + startAngle) * this.actor.dashDistanceInvulnerable;
+			dashOffset = VectorExt.VectorFromAngle(22.5f * i + startAngle) * this.actor.dashDistanceInvulnerable;
 
 			if (!Singleton<LevelManager>.Instance.IsPointOnHazard(dashOffset + (Vector2)base.transform.position))
 			{

@@ -113,9 +113,7 @@ public class Powerup : MonoBehaviour
 
     Vector2 CheckForCollisions(Vector2 vel)
     {
-        var move = CollideWithObstacles(vel);
-
-        return move;
+        return CollideWithObstacles(vel);
     }
 
     Vector2 CollideWithObstacles(Vector2 vel)
