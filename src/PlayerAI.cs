@@ -723,6 +723,7 @@ public class PlayerAI : AI {
 			this.holdThrowDownRoutine = HoldButtonDown(ButtonType.throwdisc, 5f);
 			base.StartCoroutine(this.holdThrowDownRoutine);
 			this.closestRetrieveDistanceLastCheck = float.MaxValue;
+			// max value for a float
 			this.timeOfLastRetrieveDistanceCheck = Singleton<TimeKeeper>.Instance.CurrentTime;
 		}
 	}
@@ -2503,9 +2504,8 @@ public class PlayerAI : AI {
 
 	/// <summary>
 	/// Dashes along facing when a hazard lies one unit ahead and the target is more than 5 units
-	/// away, with a chance of dashChance percent; dashChance is normally 10. Before the tutorial
-	/// is complete it aims at an offset target in the switch and seeking states, with dashChance
-	/// set by difficulty.
+	/// away, with a chance of dashChance percent; dashChance is normally 10. Before the tutorial is
+	/// complete it aims at an offset target in the switch and seeking states, dashChance by difficulty.
 	/// </summary>
 	private bool DashAcrossHazards()
 	{

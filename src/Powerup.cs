@@ -113,7 +113,9 @@ public class Powerup : MonoBehaviour
 
     Vector2 CheckForCollisions(Vector2 vel)
     {
-        return CollideWithObstacles(vel);
+        var move = CollideWithObstacles(vel);
+
+        return move;
     }
 
     Vector2 CollideWithObstacles(Vector2 vel)
