@@ -712,9 +712,9 @@ public class Player : Actor
             checkPosition += moveAmount * Time.fixedDeltaTime * 0.5f;
         }
         int hazardCount;
-        // The first radius reuses timeImmuneDuration as a 1.5 multiplier, giving 1.5 physics
-        // radii.
-        Vector2 hazardNormal = GetHazardNormal(checkPosition, physicsColliderRadius * timeImmuneDuration, physicsColliderRadius * 0.4f, out hazardCount);
+        // The first radius is 1.5 physics radii, the second 0.4; hazardCount counts the hazard
+        // points found.
+        Vector2 hazardNormal = GetHazardNormal(checkPosition, physicsColliderRadius * 1.5f, physicsColliderRadius * 0.4f, out hazardCount);
         // Moves parallel to the edge or away from it pass through unchanged.
         if (hazardNormal == Vector2.zero || Vector2.Dot(hazardNormal, moveAmount) >= 0f)
         {
@@ -1010,9 +1010,9 @@ public class Player : Actor
                 StopOutOfBoundsEffect();
             }
         }
-        // illuminationRadius (12) is reused here as the speed limit for counting as hidden in
+        // A wading player slower than 12 units a second who is not attacking counts as hidden in
         // plants.
-        if (isWading && velocity.magnitude < illuminationRadius && !IsAttacking)
+        if (isWading && velocity.magnitude < 12f && !IsAttacking)
         {
             IsHidden = true;
             metadata.TimeInPlants += Time.deltaTime;
@@ -1359,8 +1359,8 @@ public class Player : Actor
                 // credit.
                 if (killer == this || killer == otherActor)
                 {
-                    // timeImmuneDuration is reused as a 1.5s blame window, or 3s when frozen.
-                    SetKiller(otherActor, Actor.KillerType.GoldenDisc, IsFrozen ? 3f : timeImmuneDuration);
+                    // The blame lasts 1.5s, or 3s when frozen.
+                    SetKiller(otherActor, Actor.KillerType.GoldenDisc, IsFrozen ? 3f : 1.5f);
                 }
             }
             if (otherActor.IsDashing)
@@ -1906,7 +1906,7 @@ public class Player : Actor
                 // was started.
                 StopCoroutine(respawnDiscRoutine);
                 pendingDiscs--;
-                RespawnDisc(timeImmuneDuration, 1);
+                RespawnDisc(1.5f, 1);
             }
         }
         dustTrail.Stop();
@@ -2101,7 +2101,7 @@ public class Player : Actor
         if (numRecentKills == 2)
         {
             metadata.DoubleKills++;
-            alertBar.ShowAlert(AlertBar.AlertType.DoubleKill, timeImmuneDuration, 0.1f);
+            alertBar.ShowAlert(AlertBar.AlertType.DoubleKill, 1.5f, 0.1f);
             return;
         }
         if (numRecentKills == 3)
@@ -2109,7 +2109,7 @@ public class Player : Actor
             // A third kill turns the earlier double into a triple.
             metadata.DoubleKills--;
             metadata.TripleKills++;
-            alertBar.ShowAlert(AlertBar.AlertType.TripleKill, timeImmuneDuration, 0.1f);
+            alertBar.ShowAlert(AlertBar.AlertType.TripleKill, 1.5f, 0.1f);
             Singleton<TimeKeeper>.Instance.FreezeFrame(0.2f);
             return;
         }
@@ -2121,7 +2121,7 @@ public class Player : Actor
                 metadata.TripleKills--;
                 metadata.MultiKills++;
             }
-            alertBar.ShowAlert(AlertBar.AlertType.MultiKill, timeImmuneDuration, 0.1f);
+            alertBar.ShowAlert(AlertBar.AlertType.MultiKill, 1.5f, 0.1f);
             Singleton<TimeKeeper>.Instance.FreezeFrame(0.2f);
         }
     }
@@ -2156,7 +2156,7 @@ public class Player : Actor
         if (HasWeapon() && !IsFrozen)
         {
             // A frozen player keeps their disc when disarmed.
-            DropDisc(disarmDirection.normalized * timeImmuneDuration, false);
+            DropDisc(disarmDirection.normalized * 1.5f, false);
             metadata.DisarmedByPlayers++;
         }
     }
@@ -2335,7 +2335,7 @@ public class Player : Actor
         StopLunge(true);
         // Bounces the player off a switch, using 1.5x their velocity reflected around the
         // direction to it.
-        velocity += Vector2.Reflect(velocity * timeImmuneDuration, (collider.transform.position - transform.position).normalized) * slideFactor;
+        velocity += Vector2.Reflect(velocity * 1.5f, (collider.transform.position - transform.position).normalized) * slideFactor;
     }
 
     public void OnShieldColliderTriggered(Collider2D collider)
@@ -2367,7 +2367,7 @@ public class Player : Actor
                 Disc disc = projectile as Disc;
                 if (disc != null)
                 {
-                    SetKiller(disc.owner, disc.IsGoldenDisc ? Actor.KillerType.GoldenDisc : Actor.KillerType.Disc, timeImmuneDuration);
+                    SetKiller(disc.owner, disc.IsGoldenDisc ? Actor.KillerType.GoldenDisc : Actor.KillerType.Disc, 1.5f);
                 }
                 ShieldTakesDamage();
                 Vector2 hitDirection = toCollider.normalized;
@@ -2410,7 +2410,7 @@ public class Player : Actor
             Player attackingPlayer = attacker as Player;
             if (attackingPlayer != null)
             {
-                SetKiller(attackingPlayer, Actor.KillerType.Melee, timeImmuneDuration);
+                SetKiller(attackingPlayer, Actor.KillerType.Melee, 1.5f);
             }
             ShieldTakesDamage();
             StartPushback(-toCollider.normalized * 60f * timeFactor, 0.3f, IsStunned ? 0f : 0.325f);
@@ -2427,7 +2427,7 @@ public class Player : Actor
                 velocity = Vector2.zero;
                 StartPushback((transform.position - collider.transform.position).normalized * 40f * timeScaler, 0.5f, 0.6f);
                 ShieldTakesDamage();
-                SetKiller(collider.GetComponent<Explosion>().owner, Actor.KillerType.Explosion, timeImmuneDuration);
+                SetKiller(collider.GetComponent<Explosion>().owner, Actor.KillerType.Explosion, 1.5f);
             }
         }
     }
@@ -2778,7 +2778,7 @@ public class Player : Actor
                 if (toPlayer.magnitude < goldenDiscPushbackRadius && !Physics2D.Raycast(transform.position, toPlayer.normalized, toPlayer.magnitude, obstacleLayer))
                 {
                     otherPlayer.StartPushback(toPlayer.normalized * Mathf.Clamp01((goldenDiscPushbackRadius - toPlayer.magnitude * 0.5f) / goldenDiscPushbackRadius) * 100f, 0.4f, 0.4f);
-                    otherPlayer.SetKiller(this, HasGoldenDisc == HoldingGoldenDisc.IsHolding ? Actor.KillerType.GoldenDisc : Actor.KillerType.Push, timeImmuneDuration);
+                    otherPlayer.SetKiller(this, HasGoldenDisc == HoldingGoldenDisc.IsHolding ? Actor.KillerType.GoldenDisc : Actor.KillerType.Push, 1.5f);
                 }
             }
         }
@@ -3451,7 +3451,7 @@ public class Player : Actor
         else if (!hasCompletedTutorial && Singleton<LevelManager>.Instance.level.isTutorialLevel)
         {
             gameManager.RespawnPlayer(this, 0.5f);
-            playerInput.StartCoroutine(playerInput.ShowDashHint(timeImmuneDuration, false));
+            playerInput.StartCoroutine(playerInput.ShowDashHint(1.5f, false));
         }
         else if (gameManager.IsInHidingPhase || IsSeeker && !gameManager.IsInRevealPhase)
         {
@@ -3694,7 +3694,7 @@ public class Player : Actor
         {
             if (settings.matchType == SettingsManager.MatchType.GoldenDisc || settings.matchType == SettingsManager.MatchType.DeathMatch && gameManager.OpponentsLeftStandingNow() > 1)
             {
-                Singleton<Camera3D>.Instance.RemoveCameraTarget(transform, timeImmuneDuration);
+                Singleton<Camera3D>.Instance.RemoveCameraTarget(transform, 1.5f);
             }
             else if (gameManager.OpponentsLeftStandingNow() == 1)
             {
