@@ -1063,15 +1063,15 @@ public class PlayerAI : AI {
 				disarmedFactor = 0.1f;
 			}
 
-			float newReward = 1f;
+			float safetyFactor = 1f;
 
 			// Reviving in a spot an enemy covers within 17 units keeps only 20% of the interest.
 			if (!this.IsPositionSafeToStandStill(desirable.transform.position, 17f))
 			{
-				newReward = 0.2f;
+				safetyFactor = 0.2f;
 			}
 
-			return proximity * newReward * disarmedFactor * 4f;
+			return proximity * safetyFactor * disarmedFactor * 4f;
 		}
 
 		if (desirableType == AI.DesirableType.Powerup)
@@ -1118,21 +1118,21 @@ public class PlayerAI : AI {
 				return 0f;
 			}
 
-			float newReward2 = 1f;
+			float ownerFactor = 1f;
 
 			if (disc.DiscOwner != null && disc.DiscOwner == this.player)
 			{
-				newReward2 = 4f;
+				ownerFactor = 4f;
 			}
 			else if (disc.DiscOwner == null || Singleton<SettingsManager>.Instance.MatchSettings.canStealOpponentDiscs)
 			{
 				if (this.player.IsDisarmed)
 				{
-					newReward2 = 4f;
+					ownerFactor = 4f;
 				}
 				else if (!Singleton<LevelManager>.Instance.IsInBounds(desirable.transform.position))
 				{
-					newReward2 = 0.5f;
+					ownerFactor = 0.5f;
 
 					// Discs far outside the arena, beyond 40 horizontally or 30 vertically, are
 					// ignored because they likely cannot be reached.
@@ -1143,11 +1143,11 @@ public class PlayerAI : AI {
 				}
 				else if (this.player.HasGoldenDisc == Player.HoldingGoldenDisc.IsHolding || this.player.HasGoldenDisc == Player.HoldingGoldenDisc.IsThrown)
 				{
-					newReward2 = 0.5f;
+					ownerFactor = 0.5f;
 				}
 				else
 				{
-					newReward2 = 3f;
+					ownerFactor = 3f;
 				}
 			}
 			else if (disc.DiscOwner != null && disc.DiscOwner.actorState == Actor.ActorState.Dead)
@@ -1161,7 +1161,7 @@ public class PlayerAI : AI {
 				return 0f;
 			}
 
-			return proximity * this.greedyMod * newReward2;
+			return proximity * this.greedyMod * ownerFactor;
 		}
 		else
 		{
@@ -1182,7 +1182,7 @@ public class PlayerAI : AI {
 				return 0f;
 			}
 
-			float bonusReward = 1f;
+			float goldenDiscFactor = 1f;
 
 			if (Singleton<SettingsManager>.Instance.matchType == SettingsManager.MatchType.GoldenDisc)
 			{
@@ -1195,42 +1195,42 @@ public class PlayerAI : AI {
 
 				if (this.player.HasGoldenDisc == Player.HoldingGoldenDisc.IsHolding && Singleton<SettingsManager>.Instance.GetVictoryCondition == VictoryCondition.Kills)
 				{
-					bonusReward = 2f;
+					goldenDiscFactor = 2f;
 				}
 				else if (this.player.HasGoldenDisc == Player.HoldingGoldenDisc.No)
 				{
-					bonusReward = 0.5f;
+					goldenDiscFactor = 0.5f;
 				}
 			}
 
-			float reward;
+			float armamentFactor;
 
 			if (otherPlayer.IsDisarmed)
 			{
-				reward = 1.2f;
+				armamentFactor = 1.2f;
 			}
 			else if (otherPlayer.HasDiscs < this.player.HasDiscs)
 			{
-				reward = 1f;
+				armamentFactor = 1f;
 			}
 			else if (otherPlayer.HasDiscs == this.player.HasDiscs)
 			{
-				reward = 1f;
+				armamentFactor = 1f;
 			}
 			else
 			{
-				reward = 0.8f;
+				armamentFactor = 0.8f;
 			}
 
 			// Slight preference for victims in front: a target straight ahead scores 1 and one
 			// straight behind scores 0.8.
-			float newReward = Mathf.Min(Vector2.Dot((otherPlayer.transform.position - base.transform.position).normalized, base.transform.up) * 0.2f + 1f, 1f);
-			float newReward2 = (this.actor.IsInLineOfSight(otherPlayer.transform.position)) ? 1.1f : 1f;
-			float newReward3 = (this.CanISeeTarget(otherPlayer)) ? 1f : 0.25f;
+			float facingFactor = Mathf.Min(Vector2.Dot((otherPlayer.transform.position - base.transform.position).normalized, base.transform.up) * 0.2f + 1f, 1f);
+			float lineOfSightFactor = (this.actor.IsInLineOfSight(otherPlayer.transform.position)) ? 1.1f : 1f;
+			float visibilityFactor = (this.CanISeeTarget(otherPlayer)) ? 1f : 0.25f;
 			// Distance term: 1.5 at zero distance, falling to 0.5 at one arena diagonal; the upper
 			// cap of 2 is never reached.
-			float newReward4 = Mathf.Min(Mathf.Max(1.5f - Vector2.Distance(base.transform.position, otherPlayer.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude, 0f), 2f);
-			float newReward5 = (otherPlayer.IsFrozen) ? 1.3f : 1f;
+			float distanceFactor = Mathf.Min(Mathf.Max(1.5f - Vector2.Distance(base.transform.position, otherPlayer.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude, 0f), 2f);
+			float frozenFactor = (otherPlayer.IsFrozen) ? 1.3f : 1f;
 
 			float leaderFactor = 1f;
 
@@ -1241,7 +1241,7 @@ public class PlayerAI : AI {
 				leaderFactor = 2.5f - Mathf.Min(Singleton<GameManager>.Instance.PointsLeftToWin(otherPlayer) * 0.2f, 1.25f);
 			}
 
-			return newReward * newReward2 * reward * newReward4 * this.aggressionMod * leaderFactor * newReward3 * bonusReward * newReward5;
+			return facingFactor * lineOfSightFactor * armamentFactor * distanceFactor * this.aggressionMod * leaderFactor * visibilityFactor * goldenDiscFactor * frozenFactor;
 		}
 
 		return 0f;
@@ -1257,54 +1257,54 @@ public class PlayerAI : AI {
 		if (threatType == AI.ThreatType.Player)
 		{
 			Player threatPlayer = threat.GetComponent<Player>();
-			float reward = 1f;
+			float armamentFactor = 1f;
 
 			if (threatPlayer.IsDisarmed || threatPlayer.IsFrozen)
 			{
 				// A disarmed or frozen enemy is no threat; an enemy with more discs than the bot
-				// keeps reward 1 because no branch handles that case.
-				reward = 0f;
+				// keeps armamentFactor 1 because no branch handles that case.
+				armamentFactor = 0f;
 			}
 			else if (this.player.IsDisarmed)
 			{
-				reward = 5.25f;
+				armamentFactor = 5.25f;
 			}
 			else if (this.player.HasDiscs == 0)
 			{
-				reward = 2f;
+				armamentFactor = 2f;
 			}
 			else if (threatPlayer.HasDiscs < this.player.HasDiscs)
 			{
-				reward = 0.8f;
+				armamentFactor = 0.8f;
 			}
 			else if (threatPlayer.HasDiscs == this.player.HasDiscs)
 			{
-				reward = 1f;
+				armamentFactor = 1f;
 			}
 
-			float criticalDangerReward = 1f;
+			float onFireFactor = 1f;
 
 			if (threatPlayer.isOnFire && !this.player.isOnFire)
 			{
-				criticalDangerReward = 5f;
+				onFireFactor = 5f;
 			}
 
 			// Threats behind count slightly more: 0.5 straight behind, 0.4 straight ahead.
-			float newReward = -Vector2.Dot((threat.transform.position - base.transform.position).normalized, base.transform.up) * 0.05f + 0.45f;
-			float newReward2 = (this.CanISeeTarget(threatPlayer)) ? 1f : 0.5f;
-			float newReward3 = (this.player.IsInLineOfSight(threat.transform.position)) ? 1f : 0.6f;
+			float facingFactor = -Vector2.Dot((threat.transform.position - base.transform.position).normalized, base.transform.up) * 0.05f + 0.45f;
+			float visibilityFactor = (this.CanISeeTarget(threatPlayer)) ? 1f : 0.5f;
+			float lineOfSightFactor = (this.player.IsInLineOfSight(threat.transform.position)) ? 1f : 0.6f;
 
-			float newReward4 = 1f;
+			float aimingFactor = 1f;
 
 			if (threatPlayer.IsAiming && Vector2.Dot(threat.transform.up, (base.transform.position - threat.transform.position).normalized) > 0.25f)
 			{
-				newReward4 = 2f;
+				aimingFactor = 2f;
 			}
 
 			// The score fades to zero at half the arena diagonal.
-			float newReward5 = Mathf.Max(1f - Vector2.Distance(base.transform.position, threat.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude * 2f, 0f);
+			float distanceFactor = Mathf.Max(1f - Vector2.Distance(base.transform.position, threat.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude * 2f, 0f);
 
-			return newReward * newReward3 * reward * newReward5 * this.nervousMod * newReward4 * newReward2 * criticalDangerReward;
+			return facingFactor * lineOfSightFactor * armamentFactor * distanceFactor * this.nervousMod * aimingFactor * visibilityFactor * onFireFactor;
 		}
 
 		if (threatType == AI.ThreatType.Explosive)
@@ -1323,16 +1323,16 @@ public class PlayerAI : AI {
 				return 0f;
 			}
 
-			float newReward6 = Mathf.Max(1f - Vector2.Distance(base.transform.position, threat.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude * 2f, 0f);
+			float distanceFactor = Mathf.Max(1f - Vector2.Distance(base.transform.position, threat.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude * 2f, 0f);
 
 			// Fire beyond a quarter of the diagonal is ignored, because this factor drops below
 			// 0.5 there.
-			if (newReward6 < 0.5f)
+			if (distanceFactor < 0.5f)
 			{
 				return 0f;
 			}
 
-			return (-Vector2.Dot((threat.transform.position - base.transform.position).normalized, base.transform.up) * 0.5f + 0.5f) * newReward6 * this.nervousMod;
+			return (-Vector2.Dot((threat.transform.position - base.transform.position).normalized, base.transform.up) * 0.5f + 0.5f) * distanceFactor * this.nervousMod;
 		}
 	}
 
