@@ -1504,8 +1504,6 @@ public class GameManager : Singleton<GameManager>
 
     public HatType GetRandomLockedHatForCharacter(CharacterType characterType)
     {
-        HatType newHat = HatType.None;
-
         // start at a random index
         int randomOffsetIndex = UnityEngine.Random.Range(0, hatLibrary.Length);
         for (int i = 0; i < hatLibrary.Length; i++)
@@ -1531,7 +1529,7 @@ public class GameManager : Singleton<GameManager>
         }
 
         // return 'default' value if nothing found
-        return newHat;
+        return HatType.None;
     }
 
     public HatType GetRandomUnlockedHatForCharacter(CharacterType characterType)
@@ -1817,7 +1815,7 @@ public class GameManager : Singleton<GameManager>
         // points.
         Player player = Instantiate(playerPrefab,
             new Vector3(1000 + lobbyPlayer.playerID * 10, 1000 + lobbyPlayer.playerID * 10, Actor.zPos),
-            Quaternion.identity) as Player;
+            Quaternion.identity);
 
         players.Add(player);
         player.interpolatedTransform.ForgetPreviousTransforms();
@@ -1993,7 +1991,7 @@ public class GameManager : Singleton<GameManager>
             {
                 // teamIndex is 1 or 2 at random, so which team gets the first table varies per
                 // round; both tables cover indices 0-5, so levels need at least 6 spawns.
-                if ((players[i]).team == teamIndex)
+                if (players[i].team == teamIndex)
                 {
                     switch (firstTableCounter)
                     {
@@ -4068,7 +4066,7 @@ public class GameManager : Singleton<GameManager>
         GiveAwardFor(MatchAward.MostDashes, "Dashes", true, 10f, 5f);
         GiveAwardFor(MatchAward.MostDashesOverHazards, "DashesOverHazards", true, 5f);
         
-        GiveAwardFor(MatchAward.MostDeaths, "Deaths", true, (float)roundNumber, 9f);
+        GiveAwardFor(MatchAward.MostDeaths, "Deaths", true, roundNumber, 9f);
         
         GiveAwardFor(MatchAward.MostDisarmedByPlayers, "DisarmedByPlayers", true, 2f);
         
@@ -4252,7 +4250,7 @@ public class GameManager : Singleton<GameManager>
             float throwKillRatio;
             if (players[i].metadata.Throws > 0)
             {
-                 throwKillRatio = (float)(players[i].metadata.ThrowKills + players[i].metadata.Deflections) / (float)players[i].metadata.Throws;
+                 throwKillRatio = (float)(players[i].metadata.ThrowKills + players[i].metadata.Deflections) / players[i].metadata.Throws;
             }
             else
             {
@@ -4635,9 +4633,7 @@ public class GameManager : Singleton<GameManager>
         
         // update how much farther the player is to achieving victory
         int rowID = GetRowID(candidate);
-        int pointsRequired = Singleton<SettingsManager>.Instance.matchScoreGoal - matchScores[rowID].Total;
-
-        return pointsRequired;
+        return Singleton<SettingsManager>.Instance.matchScoreGoal - matchScores[rowID].Total;
     }
 
     /// <summary>
