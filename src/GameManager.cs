@@ -1346,9 +1346,9 @@ public class GameManager : Singleton<GameManager>
         {
             if (Singleton<SettingsManager>.Instance.UnlockedItems.unlockedCharacterHats[i].characterType == characterType)
             {
-                var itemCount = Singleton<SettingsManager>.Instance.UnlockedItems.unlockedCharacterHats[i].unlockedHats.Count - 1;
+                var lastHatIndex = Singleton<SettingsManager>.Instance.UnlockedItems.unlockedCharacterHats[i].unlockedHats.Count - 1;
 
-                for (int j = itemCount; j >= 0; j--) {
+                for (int j = lastHatIndex; j >= 0; j--) {
                     if (CanCharacterWearHat(characterType, (HatType)Singleton<SettingsManager>.Instance.UnlockedItems.unlockedCharacterHats[i].unlockedHats[j])) {
                         return (HatType)Singleton<SettingsManager>.Instance.UnlockedItems.unlockedCharacterHats[i].unlockedHats[j];
                     }
@@ -2975,19 +2975,19 @@ public class GameManager : Singleton<GameManager>
         }
         
         // prevent negative scores
-        foreach (KeyValuePair<int, MatchScore> match in matchScores)
+        foreach (KeyValuePair<int, MatchScore> row in matchScores)
         {
             // Cuts team kills first and then suicides until points cover penalties; if points are
             // below zero this never ends.
-            while (matchScores[match.Key].Points < matchScores[match.Key].Suicides + matchScores[match.Key].TeamKills)
+            while (matchScores[row.Key].Points < matchScores[row.Key].Suicides + matchScores[row.Key].TeamKills)
             {
-                if (matchScores[match.Key].TeamKills > 0)
+                if (matchScores[row.Key].TeamKills > 0)
                 {
-                    matchScores[match.Key].TeamKills -= 1;
+                    matchScores[row.Key].TeamKills -= 1;
                 }
-                else if (matchScores[match.Key].Suicides > 0)
+                else if (matchScores[row.Key].Suicides > 0)
                 {
-                    matchScores[match.Key].Suicides -= 1;
+                    matchScores[row.Key].Suicides -= 1;
                 }
             }
         }
@@ -3541,8 +3541,8 @@ public class GameManager : Singleton<GameManager>
         {
             // Indexed by team number; teams 1 and 2 are counted, team 0 players are tallied but
             // never counted as a team.
-            int[] teamCounts = new int[3];
-            int teamCount = 0;
+            int[] playersStandingPerTeam = new int[3];
+            int teamsStanding = 0;
 
             foreach (var player in players)
             {
@@ -3550,18 +3550,18 @@ public class GameManager : Singleton<GameManager>
                 if (player.actorState != Actor.ActorState.Dead || (!player.hasCompletedTutorial && Singleton<LevelManager>.Instance.level.isTutorialLevel))
                 {
                     lastPlayerStanding = player;
-                    teamCounts[player.team]++;
+                    playersStandingPerTeam[player.team]++;
                     playerCount++;
                 }
             }
 
             for (int i = 1; i < 3; i++)
             {
-                teamCount += teamCounts[i] > 0 ? 1 : 0;
+                teamsStanding += playersStandingPerTeam[i] > 0 ? 1 : 0;
             }
 
             // if a single team has been left standing, that counts as if the game is definitely over
-            return teamCount;
+            return teamsStanding;
         }
         else
         {
@@ -4389,22 +4389,22 @@ public class GameManager : Singleton<GameManager>
 
         // otherwise loop through and get the top two non-zero scores
         int highestScore = 0;
-        int winningRank = -1;
+        int winnerRowID = -1;
         int secondPlaceScore = 0;
-        int secondPlaceRank = -1;
+        int secondPlaceRowID = -1;
         bool tiedForFirstOrSecond = false;
 
-        foreach (var match in matchScores)
+        foreach (var row in matchScores)
         {
-            int totalScore = matchScores[match.Key].Points - matchScores[match.Key].Suicides - matchScores[match.Key].TeamKills;
+            int totalScore = matchScores[row.Key].Points - matchScores[row.Key].Suicides - matchScores[row.Key].TeamKills;
             
             // A new leader pushes the old leader down to second place.
             if (totalScore > highestScore)
             {
-                secondPlaceRank = winningRank;
+                secondPlaceRowID = winnerRowID;
                 secondPlaceScore = highestScore;
                 highestScore = totalScore;
-                winningRank = match.Key;
+                winnerRowID = row.Key;
                 
                 tiedForFirstOrSecond = false;
             }
@@ -4415,7 +4415,7 @@ public class GameManager : Singleton<GameManager>
             else if (totalScore > secondPlaceScore)
             {
                 secondPlaceScore = totalScore;
-                secondPlaceRank = match.Key;
+                secondPlaceRowID = row.Key;
 
                 tiedForFirstOrSecond = false;
             }
@@ -4428,7 +4428,7 @@ public class GameManager : Singleton<GameManager>
         // tie for first = no award
         // tie for second = also no award
         // no second = also no award
-        if (tiedForFirstOrSecond || secondPlaceRank == -1)
+        if (tiedForFirstOrSecond || secondPlaceRowID == -1)
         {
             return;
         }
@@ -4436,11 +4436,11 @@ public class GameManager : Singleton<GameManager>
         // one person wins the award if they're within one point of the winner
         if (highestScore - secondPlaceScore < 2)
         {
-            // we need to give it to the player corresponding to the rank (assuming we're in free for all)
+            // we need to give it to the player corresponding to the row (assuming we're in free for all)
             // (this system doesn't technically work for team matches)
             for (int i = 0; i < players.Count; i++)
             {
-                if (players[i].playerID == secondPlaceRank)
+                if (players[i].playerID == secondPlaceRowID)
                 {
                     players[i].awards.Add(MatchAward.CloseSecond);
                     
@@ -4549,19 +4549,19 @@ public class GameManager : Singleton<GameManager>
         // Tied totals share the rank of the first in the tie, and the next distinct total skips
         // ahead. Example: totals 5, 5, 3 give ranks 1, 1, 3. Starting oldPoints at 0 means a
         // leading total of 0 would get rank 0.
-        foreach (KeyValuePair<int, MatchScore> key in matchScores.OrderByDescending(key => key.Value.Total))
+        foreach (KeyValuePair<int, MatchScore> row in matchScores.OrderByDescending(row => row.Value.Total))
         {
-            if (key.Value.Total == oldPoints)
+            if (row.Value.Total == oldPoints)
             {
-                key.Value.Rank = oldRank; //used for cases with a tie
+                row.Value.Rank = oldRank; //used for cases with a tie
             }
             else
             {
-                key.Value.Rank = rank;
+                row.Value.Rank = rank;
             }
             
-            oldPoints = key.Value.Total;
-            oldRank = key.Value.Rank;
+            oldPoints = row.Value.Total;
+            oldRank = row.Value.Rank;
             rank++;
         }
     }
@@ -4589,16 +4589,16 @@ public class GameManager : Singleton<GameManager>
         // populate all of the standings
         List<int> winningPlayers = new List<int>(6);
         int compareScore = 0;
-        foreach (KeyValuePair<int, MatchScore> key in matchScores)
+        foreach (KeyValuePair<int, MatchScore> row in matchScores)
         {
-            if (matchScores[key.Key].Total > compareScore)
+            if (matchScores[row.Key].Total > compareScore)
             {
                 winningPlayers.Clear();
-                compareScore = matchScores[key.Key].Total;
+                compareScore = matchScores[row.Key].Total;
             }
-            if (matchScores[key.Key].Total >= compareScore)
+            if (matchScores[row.Key].Total >= compareScore)
             {
-                winningPlayers.Add(key.Key);
+                winningPlayers.Add(row.Key);
             }
         }
 
@@ -4621,9 +4621,9 @@ public class GameManager : Singleton<GameManager>
 
     void UpdateMatchScoreTotals()
     {
-        foreach (KeyValuePair<int, MatchScore> key in matchScores)
+        foreach (KeyValuePair<int, MatchScore> row in matchScores)
         {
-            matchScores[key.Key].Total = matchScores[key.Key].Points - matchScores[key.Key].Suicides - matchScores[key.Key].TeamKills;
+            matchScores[row.Key].Total = matchScores[row.Key].Points - matchScores[row.Key].Suicides - matchScores[row.Key].TeamKills;
         }
     }
 
@@ -4647,11 +4647,11 @@ public class GameManager : Singleton<GameManager>
         
         // get highest score in room
         int highestScore = 0;
-        foreach (KeyValuePair<int, MatchScore> key in matchScores)
+        foreach (KeyValuePair<int, MatchScore> row in matchScores)
         {
-            if (matchScores[key.Key].Total > highestScore)
+            if (matchScores[row.Key].Total > highestScore)
             {
-                highestScore = matchScores[key.Key].Total;
+                highestScore = matchScores[row.Key].Total;
             }
         }
 
@@ -4681,11 +4681,11 @@ public class GameManager : Singleton<GameManager>
         
         // get highest score in room
         int highestScore = 0;
-        foreach (KeyValuePair<int, MatchScore> key in matchScores)
+        foreach (KeyValuePair<int, MatchScore> row in matchScores)
         {
-            if (matchScores[key.Key].Total > highestScore)
+            if (matchScores[row.Key].Total > highestScore)
             {
-                highestScore = matchScores[key.Key].Total;
+                highestScore = matchScores[row.Key].Total;
             }
         }
 
