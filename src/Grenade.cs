@@ -82,17 +82,17 @@ public class Grenade : MonoBehaviour
     void Explode()
     {
         // This is the radius passed to the disc's own explosion.
-        float colliderRadius = 1.75f;
+        float explosionRadius = 1.75f;
 
         if (parentDisc != null)
         {
-            Explosion explosiondeez;
+            Explosion explosion;
 
             // When a disc has both powerups, slime is checked first and wins.
             if (EnumExt.HasPowerup(parentDisc.discPowerup, PowerupType.SlimeDisc))
             {
                 // The -1 z offset places the explosion in front of the disc.
-                explosiondeez = Singleton<GameManager>.Instance.explosionFreezePrefab.Spawn(transform.position + new Vector3(0, 0, -1), Quaternion.identity);
+                explosion = Singleton<GameManager>.Instance.explosionFreezePrefab.Spawn(transform.position + new Vector3(0, 0, -1), Quaternion.identity);
 
                 if (parentDisc.isMiniDisc) Singleton<ParticleManager>.Instance.PlayPFX(PFXType.ExplosionFreezeMini, transform.position);
                 else Singleton<ParticleManager>.Instance.PlayPFX(PFXType.ExplosionFreeze, transform.position);
@@ -100,7 +100,7 @@ public class Grenade : MonoBehaviour
             }
             else if (EnumExt.HasPowerup(parentDisc.discPowerup, PowerupType.FireDisc))
             {
-                explosiondeez = Singleton<GameManager>.Instance.explosionFirePrefab.Spawn(transform.position + new Vector3(0, 0, -1), Quaternion.identity);
+                explosion = Singleton<GameManager>.Instance.explosionFirePrefab.Spawn(transform.position + new Vector3(0, 0, -1), Quaternion.identity);
 
                 if (parentDisc.isMiniDisc) Singleton<ParticleManager>.Instance.PlayPFX(PFXType.ExplosionMini, transform.position);
                 else
@@ -112,7 +112,7 @@ public class Grenade : MonoBehaviour
             }
             else
             {
-                explosiondeez = Singleton<GameManager>.Instance.explosionPrefab.Spawn(transform.position + new Vector3(0, 0, -1), Quaternion.identity);
+                explosion = Singleton<GameManager>.Instance.explosionPrefab.Spawn(transform.position + new Vector3(0, 0, -1), Quaternion.identity);
 
                 if (parentDisc.isMiniDisc) Singleton<ParticleManager>.Instance.PlayPFX(PFXType.ExplosionMini, transform.position);
                 else
@@ -123,12 +123,12 @@ public class Grenade : MonoBehaviour
             }
 
             // Owner and size are set after spawning, so Init sees the mini-disc flag.
-            Singleton<GameManager>.Instance.activeExplosives.Add(explosiondeez.gameObject);
-            explosiondeez.owner = discOwner;
-            explosiondeez.Init(parentDisc.isMiniDisc);
+            Singleton<GameManager>.Instance.activeExplosives.Add(explosion.gameObject);
+            explosion.owner = discOwner;
+            explosion.Init(parentDisc.isMiniDisc);
         }
 
-        if (parentDisc != null) parentDisc.Explode(colliderRadius);
+        if (parentDisc != null) parentDisc.Explode(explosionRadius);
         gameObject.SetActive(false);
 
     }
