@@ -94,7 +94,7 @@ public class DecoyAI : AI
     {
         Vector2 directionToTarget = targetPosition - transform.position;
         Vector2 dashDirection = transform.up;
-        float nonAttackPercent = 10f;
+        float dashChance = 10f;
 
         if (decoy.IsDashing)
             return false;
@@ -106,7 +106,7 @@ public class DecoyAI : AI
 
         // Only about 10% of the checks with a hazard ahead actually dash, so decoys cross hazards
         // only now and then.
-        if (Chance.PercentageTrue(100f - nonAttackPercent))
+        if (Chance.PercentageTrue(100f - dashChance))
             return false;
 
         if (directionToTarget.magnitude <= 5f)
