@@ -225,7 +225,6 @@ public class Decoy : Actor
     protected override float GetMoveSpeed()
     {
         float speed = walkSpeed;
-        speed = walkSpeed;
 
         if (EnumExt.HasPowerup(activePowerup, PowerupType.MoveFaster))
             speed *= 1.4f;
@@ -545,9 +544,9 @@ public class Decoy : Actor
         pfxHsb.b -= 0.2f;
         Color pfxColor = HSBColor.ToColor(pfxHsb);
 
-        //Positional offset for discard grip
-        Transform setParent = (HasDiscs == 1) ? character.leftDisc.transform : character.rightDisc.transform;
-        Singleton<ParticleManager>.Instance.PlayPFX(PFXType.DiscSpawn, setParent.position, pfxColor, setParent);
+        //Positional offset for disc grip
+        Transform discGrip = (HasDiscs == 1) ? character.leftDisc.transform : character.rightDisc.transform;
+        Singleton<ParticleManager>.Instance.PlayPFX(PFXType.DiscSpawn, discGrip.position, pfxColor, discGrip);
 
         // Carrying is capped at two discs, though the spawn effect above still plays at the cap.
         if (HasDiscs < 2)
@@ -680,8 +679,8 @@ public class Decoy : Actor
 
         ((character as CharacterPlayer)).SetTeam(this.team);
 
-        var main = dashTrail.main;
-        main.startColor = targetColor;
+        var dashTrailMain = dashTrail.main;
+        dashTrailMain.startColor = targetColor;
 
         HSBColor hsb = HSBColor.FromColor(targetColor);
         hsb.b = 1;
