@@ -86,9 +86,9 @@ public class Powerup : MonoBehaviour
 
             // Checked after moving so the new position is tested; no floor collider under the
             // centre means the item has slid off the arena.
-            var collider = Physics2D.OverlapCircle(transform.position, colliderRadius,
+            var floor = Physics2D.OverlapCircle(transform.position, colliderRadius,
                 Singleton<LevelManager>.Instance.floorLayers);
-            if (collider == null)
+            if (floor == null)
             {
                 FallInHazard();
             }
@@ -113,9 +113,7 @@ public class Powerup : MonoBehaviour
 
     Vector2 CheckForCollisions(Vector2 vel)
     {
-        var move = CollideWithObstacles(vel);
-
-        return move;
+        return CollideWithObstacles(vel);
     }
 
     Vector2 CollideWithObstacles(Vector2 vel)
