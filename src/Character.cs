@@ -663,13 +663,13 @@ public class Character : MonoBehaviour
 
 		// The V offset is flipped because UV origin is bottom-left. Row 0 maps to 0.75 and row 3
 		// maps to 0.
-		Vector2 tileCenter = new Vector2((tileX / tileSize), (((tileSize - 1) / tileSize) - (tileY / tileSize)) );
+		Vector2 tileOffset = new Vector2((tileX / tileSize), (((tileSize - 1) / tileSize) - (tileY / tileSize)) );
 
 		if (faceplatePropertyBlock == null)
 		{
 			faceplatePropertyBlock = new MaterialPropertyBlock();
 		}
-		faceplatePropertyBlock.SetVector("_MainTex_ST", new Vector4(1 / tileSize, 1 / tileSize, tileCenter.x, tileCenter.y));
+		faceplatePropertyBlock.SetVector("_MainTex_ST", new Vector4(1 / tileSize, 1 / tileSize, tileOffset.x, tileOffset.y));
 		faceplate.SetPropertyBlock(faceplatePropertyBlock);
 	}
 
