@@ -4,12 +4,12 @@ using System.Collections.Generic;
 [System.Serializable]
 public class Hat
 {
+    /// <summary>
+    /// Where the hat is placed on the character.
+    /// </summary>
     public enum HatAttachment
     {
         HatJoint,
-        /// <summary>
-        /// Where the hat is placed on the character.
-        /// </summary>
         Faceplate
     }
 
