@@ -105,7 +105,6 @@ public class Player : Actor
     public float disguiseTimer;
     [SerializeField]
     private bool _isDisguised;
-    private const float illuminationRadius = 12f;
     private bool _isInTheShadows;
     private float timeImmuneTimer;
     private const float timeImmuneDuration = 1.5f;
