@@ -2346,7 +2346,7 @@ public class GameManager : Singleton<GameManager>
                 player.character.SetFacialExpression(FacialExpression.happy, 0.7f);
             }
             if (player.alertBar.currentAlert != AlertBar.AlertType.None) {
-                if (powerupBars[playerIndex].GetNumIcons(player.activePowerup) > 0 || player.IsPlayerElligibleForAutobalanceShield()) {
+                if (powerupBars[playerIndex].GetNumIcons(player.activePowerup) > 0 || player.IsPlayerEligibleForAutobalanceShield()) {
                     yield return new WaitForSeconds(Singleton<SettingsManager>.Instance.numPlayers + Singleton<SettingsManager>.Instance.numBots > 4 ? 0.4f : 0.5f);
                     player.alertBar.HideAlert();
                 }
@@ -2365,7 +2365,7 @@ public class GameManager : Singleton<GameManager>
 
         powerupBars[playerIndex].gameObject.SetActive(true);
         powerupBars[playerIndex].transform.position = playerPos;
-        powerupBars[playerIndex].Init(player, player.IsPlayerElligibleForAutobalanceShield());
+        powerupBars[playerIndex].Init(player, player.IsPlayerEligibleForAutobalanceShield());
 
         // Waits 0.1s per powerup icon shown so the bar can animate before the next spawn.
         yield return new WaitForSeconds(powerupBars[playerIndex].iconsShowing * 0.1f);

@@ -110,7 +110,7 @@ public class Player : Actor
     private const float timeImmuneDuration = 1.5f;
     private float extinguishAmount;
     public ParticleSystem moveFasterPFX;
-    private float timeSinceLastSkullPFX;
+    private float timeOfLastSkullPFX;
     public float lastTeleportTimestamp;
     public int seekAttemptsRemaining;
     public float timeInCurrentDisguise;
@@ -772,7 +772,7 @@ public class Player : Actor
         {
             IsShielded = true;
         }
-        else if (IsPlayerElligibleForAutobalanceShield())
+        else if (IsPlayerEligibleForAutobalanceShield())
         {
             StartShield(false);
         }
@@ -846,7 +846,7 @@ public class Player : Actor
         }
     }
 
-    public bool IsPlayerElligibleForAutobalanceShield()
+    public bool IsPlayerEligibleForAutobalanceShield()
     {
         if (EnumExt.HasPowerup(activePowerup, PowerupType.Shield))
         {
@@ -2723,7 +2723,7 @@ public class Player : Actor
     public void EmitSkullParticle()
     {
         // Limits skull effects to one per skullPFXDelay (0.3s).
-        if (Singleton<TimeKeeper>.Instance.TimeSince(timeSinceLastSkullPFX) < skullPFXDelay)
+        if (Singleton<TimeKeeper>.Instance.TimeSince(timeOfLastSkullPFX) < skullPFXDelay)
         {
             return;
         }
@@ -2734,7 +2734,7 @@ public class Player : Actor
             ParticleSystem.MainModule skullMain = skullPFX.main;
             skullMain.startColor = character.Color;
             skullPFX.Emit(1);
-            timeSinceLastSkullPFX = Singleton<TimeKeeper>.Instance.CurrentTime;
+            timeOfLastSkullPFX = Singleton<TimeKeeper>.Instance.CurrentTime;
         }
     }
 
@@ -3684,7 +3684,7 @@ public class Player : Actor
                 }
             }
         }
-        timeSinceLastSkullPFX = Singleton<TimeKeeper>.Instance.CurrentTime;
+        timeOfLastSkullPFX = Singleton<TimeKeeper>.Instance.CurrentTime;
         if (deathType == Actor.DeathType.disc || deathType == Actor.DeathType.melee || deathType == Actor.DeathType.explosion || deathType == Actor.DeathType.teamkill)
         {
             Singleton<TimeKeeper>.Instance.FreezeFrame(0.1f);
