@@ -722,7 +722,7 @@ public class Player : Actor
         Vector2 adjustedMove = moveAmount;
         if (edgeAssist >= 0.95f && Singleton<LevelManager>.Instance.IsPointOnHazard(checkPosition))
         {
-            adjustedMove += hazardNormal * GetMoveSpeed() * Time.fixedDeltaTime * slideFactorMin;
+            adjustedMove += hazardNormal * GetMoveSpeed() * Time.fixedDeltaTime * 0.5f;
         }
         float assistAmount = edgeAssist;
         // Partial assist grows with how many hazard samples are hit, clamped to 1..5. For example,
@@ -1048,7 +1048,7 @@ public class Player : Actor
             metadata.TimeOnFire += Time.deltaTime;
             if (gameManager.gameState == GameManager.GameState.Playing)
             {
-                playerInput.StartVibration(burnTimer / burnDuration * 0.5f + slideFactorMin, 0f);
+                playerInput.StartVibration(burnTimer / burnDuration * 0.5f + 0.5f, 0f);
             }
             if (extinguishAmount >= 1f || IsOnWetFloor)
             {
@@ -1269,7 +1269,7 @@ public class Player : Actor
             {
                 // Holding the golden disc starts the dash part-way through, giving it a shorter
                 // remaining time.
-                dashTimer = dashDuration * slideFactorMin;
+                dashTimer = dashDuration * 0.5f;
             }
             if (EnumExt.HasPowerup(activePowerup, PowerupType.DashThroughWalls))
             {
@@ -1373,7 +1373,7 @@ public class Player : Actor
                     Vector3 dropDirection = -(collider.transform.position - transform.position).normalized;
                     if (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || HasGoldenDisc == HoldingGoldenDisc.IsHolding)
                     {
-                        Singleton<TimeKeeper>.Instance.SlowMoEffect(slideFactorMin, 0.1f, 0.2f, false);
+                        Singleton<TimeKeeper>.Instance.SlowMoEffect(0.5f, 0.1f, 0.2f, false);
                     }
                     DropDisc(dropDirection * 2f, false);
                     metadata.DisarmedByPlayers++;
@@ -1666,9 +1666,9 @@ public class Player : Actor
             RaycastHit2D hit = Physics2D.CircleCast(transform.position - dropDirection.normalized * 0.1f, discPrefab.GetComponent<CircleCollider2D>().radius * discPrefab.transform.lossyScale.x, dropDirection.normalized, discSpawnDistance, discPrefab.GetComponent<Disc>().obstacleLayer);
             if (hit)
             {
-                // Against a wall the drop distance is pulled back by slideFactorMin so the disc
+                // Against a wall the drop distance is pulled back by 0.5 so the disc
                 // lands on the player's side.
-                dropDistance = (hit.centroid - (Vector2)transform.position).magnitude - slideFactorMin;
+                dropDistance = (hit.centroid - (Vector2)transform.position).magnitude - 0.5f;
             }
             Disc disc = ObjectPoolExtensions.Spawn<Disc>(Singleton<GameManager>.Instance.discPrefab, transform.position + new Vector3(0f, 0f, -0.75f) + dropDirection.normalized * dropDistance, Quaternion.Euler(dropDirection.normalized));
             disc.DiscOwner = this;
@@ -1898,7 +1898,7 @@ public class Player : Actor
         }
         else
         {
-            targetDisc.Explode(slideFactorMin);
+            targetDisc.Explode(0.5f);
             if (targetDisc.isMiniDisc && pendingDiscs > 0)
             {
                 // respawnDiscRoutine is assumed non-null here because pendingDiscs > 0 means it
@@ -2149,7 +2149,7 @@ public class Player : Actor
         {
             if (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || HasGoldenDisc == HoldingGoldenDisc.IsHolding)
             {
-                Singleton<TimeKeeper>.Instance.SlowMoEffect(slideFactorMin, 0.1f, 0.2f, false);
+                Singleton<TimeKeeper>.Instance.SlowMoEffect(0.5f, 0.1f, 0.2f, false);
             }
         }
         if (HasWeapon() && !IsFrozen)
@@ -2381,7 +2381,7 @@ public class Player : Actor
                 float timeFactor = Mathf.Max(1f / timeScaler * projectile.timeScaler, 1f / projectile.timeScaler * timeScaler);
                 if (disc != null && disc.aimPower >= 1f)
                 {
-                    Singleton<Camera3D>.Instance.Shake(slideFactorMin, slideFactorMin);
+                    Singleton<Camera3D>.Instance.Shake(0.5f, 0.5f);
                     // A fully charged disc (aimPower 1 or more) gives a strong stun pushback.
                     // Weaker ones only nudge.
                     velocity = Vector2.Reflect(velocityStored, toCollider.normalized) * bounciness;
@@ -2390,7 +2390,7 @@ public class Player : Actor
                     playerInput.StartVibration(0.4f, 0.15f);
                     if (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || HasGoldenDisc == HoldingGoldenDisc.IsHolding)
                     {
-                        Singleton<TimeKeeper>.Instance.SlowMoEffect(slideFactorMin, 0.1f, 0.2f, false);
+                        Singleton<TimeKeeper>.Instance.SlowMoEffect(0.5f, 0.1f, 0.2f, false);
                     }
                 }
                 else
@@ -2883,7 +2883,7 @@ public class Player : Actor
         PowerupType collectedType = powerup.GetCollected(this);
         Singleton<AudioManager>.Instance.PlayOneShotAttached("event:/powerups/collect_power", gameObject);
         StartPowerup(collectedType);
-        playerInput.StartVibration(0.5f, slideFactorMin);
+        playerInput.StartVibration(0.5f, 0.5f);
         metadata.PowerupsCollected++;
     }
 
@@ -3874,8 +3874,8 @@ public class Player : Actor
         }
         playerType = PlayerType.Human;
         Singleton<ParticleManager>.Instance.PlayPFX(PFXType.GroundSlam, transform.position, character.Color, transform);
-        playerInput.StartVibration(0.5f, slideFactorMin);
-        Singleton<TimeKeeper>.Instance.SlowMoEffect(slideFactorMin, 0.1f, 0.2f, false);
+        playerInput.StartVibration(0.5f, 0.5f);
+        Singleton<TimeKeeper>.Instance.SlowMoEffect(0.5f, 0.1f, 0.2f, false);
         Singleton<CameraFX>.Instance.UpdateVignette(0.75f);
         if (Singleton<SettingsManager>.Instance.GameOptions.xinput)
         {
