@@ -788,7 +788,7 @@ public class Player : Actor
                 StartPowerup(PowerupType.Disguise);
             }
         }
-        if (Singleton<SettingsManager>.Instance.debugMode && Singleton<SettingsManager>.Instance.currentPlatform != default && Singleton<SettingsManager>.Instance.MatchSettings.availablePowerups != Powerup.AllPowerups())
+        if (Singleton<SettingsManager>.Instance.debugMode && Singleton<SettingsManager>.Instance.currentPlatform != SettingsManager.Platform.PC && Singleton<SettingsManager>.Instance.MatchSettings.availablePowerups != Powerup.AllPowerups())
         {
             foreach (PowerupType powerup in Singleton<LevelManager>.Instance.possiblePowerups)
             {
@@ -1654,7 +1654,7 @@ public class Player : Actor
         }
         // Drops one disc by default. With dropAllDiscs and two discs, the first is angled -15° and
         // each next one +30°, giving a fan of ±15°.
-        float discsToDrop = 1f;
+        int discsToDrop = 1;
         if (dropAllDiscs && HasDiscs > 1)
         {
             dropDirection = VectorExt.RotatePointAroundPivot(dropDirection, Vector3.zero, new Vector3(0f, 0f, -15f));
@@ -2522,22 +2522,22 @@ public class Player : Actor
         }
     }
 
-    public void OnPickupColliderStay(Collider2D hit)
+    public void OnPickupColliderStay(Collider2D collider)
     {
-        if (hit.CompareTag("Powerup"))
+        if (collider.CompareTag("Powerup"))
         {
             if (actorState != Actor.ActorState.Dead)
             {
-                Powerup powerup = hit.GetComponent<Powerup>();
+                Powerup powerup = collider.GetComponent<Powerup>();
                 if (powerup.powerupState != Powerup.PowerupState.Collected)
                 {
                     CollectPowerup(powerup);
                 }
             }
         }
-        else if (hit.CompareTag("Disc"))
+        else if (collider.CompareTag("Disc"))
         {
-            OnPickupColliderTriggered(hit);
+            OnPickupColliderTriggered(collider);
         }
     }
 
@@ -2640,9 +2640,9 @@ public class Player : Actor
         playerInput.StartVibration(0.7f, 0.1f);
     }
 
-    public void PickUpMiniDisc(Collider2D disc)
+    public void PickUpMiniDisc(Collider2D collider)
     {
-        if (!disc.GetComponent<Disc>().canBePickedUp)
+        if (!collider.GetComponent<Disc>().canBePickedUp)
         {
             return;
         }
@@ -2656,7 +2656,7 @@ public class Player : Actor
         if (miniDiscsCollected == miniDiscsRequired - 1)
         {
             miniDiscsCollected = 0;
-            PickUpDisc(disc);
+            PickUpDisc(collider);
             Transform discTransform = HasDiscs == 2 ? character.leftDisc.transform : character.rightDisc.transform;
             HSBColor hsb = HSBColor.FromColor(character.Color);
             hsb.b -= 0.2f;
@@ -2668,7 +2668,7 @@ public class Player : Actor
         {
             character.SetMiniDiscs(_hasDiscs + 1);
             miniDiscsCollected++;
-            disc.GetComponent<Disc>().GetPickedUp(false);
+            collider.GetComponent<Disc>().GetPickedUp(false);
             playerInput.StartVibration(0.1f, 0.1f);
             Singleton<AudioManager>.Instance.PlayOneShotAt("event:/combat/catch", transform.position);
         }
