@@ -105,13 +105,12 @@ public class Player : Actor
     public float disguiseTimer;
     [SerializeField]
     private bool _isDisguised;
-    private const float illuminationRadius = 12f;
     private bool _isInTheShadows;
     private float timeImmuneTimer;
     private const float timeImmuneDuration = 1.5f;
     private float extinguishAmount;
     public ParticleSystem moveFasterPFX;
-    private float timeSinceLastSkullPFX;
+    private float timeOfLastSkullPFX;
     public float lastTeleportTimestamp;
     public int seekAttemptsRemaining;
     public float timeInCurrentDisguise;
@@ -723,7 +722,7 @@ public class Player : Actor
         Vector2 adjustedMove = moveAmount;
         if (edgeAssist >= 0.95f && Singleton<LevelManager>.Instance.IsPointOnHazard(checkPosition))
         {
-            adjustedMove += hazardNormal * GetMoveSpeed() * Time.fixedDeltaTime * slideFactorMin;
+            adjustedMove += hazardNormal * GetMoveSpeed() * Time.fixedDeltaTime * 0.5f;
         }
         float assistAmount = edgeAssist;
         // Partial assist grows with how many hazard samples are hit, clamped to 1..5. For example,
@@ -773,7 +772,7 @@ public class Player : Actor
         {
             IsShielded = true;
         }
-        else if (IsPlayerElligibleForAutobalanceShield())
+        else if (IsPlayerEligibleForAutobalanceShield())
         {
             StartShield(false);
         }
@@ -789,7 +788,7 @@ public class Player : Actor
                 StartPowerup(PowerupType.Disguise);
             }
         }
-        if (Singleton<SettingsManager>.Instance.debugMode && Singleton<SettingsManager>.Instance.currentPlatform != default && Singleton<SettingsManager>.Instance.MatchSettings.availablePowerups != Powerup.AllPowerups())
+        if (Singleton<SettingsManager>.Instance.debugMode && Singleton<SettingsManager>.Instance.currentPlatform != SettingsManager.Platform.PC && Singleton<SettingsManager>.Instance.MatchSettings.availablePowerups != Powerup.AllPowerups())
         {
             foreach (PowerupType powerup in Singleton<LevelManager>.Instance.possiblePowerups)
             {
@@ -847,7 +846,7 @@ public class Player : Actor
         }
     }
 
-    public bool IsPlayerElligibleForAutobalanceShield()
+    public bool IsPlayerEligibleForAutobalanceShield()
     {
         if (EnumExt.HasPowerup(activePowerup, PowerupType.Shield))
         {
@@ -1049,7 +1048,7 @@ public class Player : Actor
             metadata.TimeOnFire += Time.deltaTime;
             if (gameManager.gameState == GameManager.GameState.Playing)
             {
-                playerInput.StartVibration(burnTimer / burnDuration * 0.5f + slideFactorMin, 0f);
+                playerInput.StartVibration(burnTimer / burnDuration * 0.5f + 0.5f, 0f);
             }
             if (extinguishAmount >= 1f || IsOnWetFloor)
             {
@@ -1270,7 +1269,7 @@ public class Player : Actor
             {
                 // Holding the golden disc starts the dash part-way through, giving it a shorter
                 // remaining time.
-                dashTimer = dashDuration * slideFactorMin;
+                dashTimer = dashDuration * 0.5f;
             }
             if (EnumExt.HasPowerup(activePowerup, PowerupType.DashThroughWalls))
             {
@@ -1374,7 +1373,7 @@ public class Player : Actor
                     Vector3 dropDirection = -(collider.transform.position - transform.position).normalized;
                     if (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || HasGoldenDisc == HoldingGoldenDisc.IsHolding)
                     {
-                        Singleton<TimeKeeper>.Instance.SlowMoEffect(slideFactorMin, 0.1f, 0.2f, false);
+                        Singleton<TimeKeeper>.Instance.SlowMoEffect(0.5f, 0.1f, 0.2f, false);
                     }
                     DropDisc(dropDirection * 2f, false);
                     metadata.DisarmedByPlayers++;
@@ -1655,7 +1654,7 @@ public class Player : Actor
         }
         // Drops one disc by default. With dropAllDiscs and two discs, the first is angled -15° and
         // each next one +30°, giving a fan of ±15°.
-        float discsToDrop = 1f;
+        int discsToDrop = 1;
         if (dropAllDiscs && HasDiscs > 1)
         {
             dropDirection = VectorExt.RotatePointAroundPivot(dropDirection, Vector3.zero, new Vector3(0f, 0f, -15f));
@@ -1667,9 +1666,9 @@ public class Player : Actor
             RaycastHit2D hit = Physics2D.CircleCast(transform.position - dropDirection.normalized * 0.1f, discPrefab.GetComponent<CircleCollider2D>().radius * discPrefab.transform.lossyScale.x, dropDirection.normalized, discSpawnDistance, discPrefab.GetComponent<Disc>().obstacleLayer);
             if (hit)
             {
-                // Against a wall the drop distance is pulled back by slideFactorMin so the disc
+                // Against a wall the drop distance is pulled back by 0.5 so the disc
                 // lands on the player's side.
-                dropDistance = (hit.centroid - (Vector2)transform.position).magnitude - slideFactorMin;
+                dropDistance = (hit.centroid - (Vector2)transform.position).magnitude - 0.5f;
             }
             Disc disc = ObjectPoolExtensions.Spawn<Disc>(Singleton<GameManager>.Instance.discPrefab, transform.position + new Vector3(0f, 0f, -0.75f) + dropDirection.normalized * dropDistance, Quaternion.Euler(dropDirection.normalized));
             disc.DiscOwner = this;
@@ -1899,7 +1898,7 @@ public class Player : Actor
         }
         else
         {
-            targetDisc.Explode(slideFactorMin);
+            targetDisc.Explode(0.5f);
             if (targetDisc.isMiniDisc && pendingDiscs > 0)
             {
                 // respawnDiscRoutine is assumed non-null here because pendingDiscs > 0 means it
@@ -2150,7 +2149,7 @@ public class Player : Actor
         {
             if (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || HasGoldenDisc == HoldingGoldenDisc.IsHolding)
             {
-                Singleton<TimeKeeper>.Instance.SlowMoEffect(slideFactorMin, 0.1f, 0.2f, false);
+                Singleton<TimeKeeper>.Instance.SlowMoEffect(0.5f, 0.1f, 0.2f, false);
             }
         }
         if (HasWeapon() && !IsFrozen)
@@ -2382,7 +2381,7 @@ public class Player : Actor
                 float timeFactor = Mathf.Max(1f / timeScaler * projectile.timeScaler, 1f / projectile.timeScaler * timeScaler);
                 if (disc != null && disc.aimPower >= 1f)
                 {
-                    Singleton<Camera3D>.Instance.Shake(slideFactorMin, slideFactorMin);
+                    Singleton<Camera3D>.Instance.Shake(0.5f, 0.5f);
                     // A fully charged disc (aimPower 1 or more) gives a strong stun pushback.
                     // Weaker ones only nudge.
                     velocity = Vector2.Reflect(velocityStored, toCollider.normalized) * bounciness;
@@ -2391,7 +2390,7 @@ public class Player : Actor
                     playerInput.StartVibration(0.4f, 0.15f);
                     if (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || HasGoldenDisc == HoldingGoldenDisc.IsHolding)
                     {
-                        Singleton<TimeKeeper>.Instance.SlowMoEffect(slideFactorMin, 0.1f, 0.2f, false);
+                        Singleton<TimeKeeper>.Instance.SlowMoEffect(0.5f, 0.1f, 0.2f, false);
                     }
                 }
                 else
@@ -2523,22 +2522,22 @@ public class Player : Actor
         }
     }
 
-    public void OnPickupColliderStay(Collider2D hit)
+    public void OnPickupColliderStay(Collider2D collider)
     {
-        if (hit.CompareTag("Powerup"))
+        if (collider.CompareTag("Powerup"))
         {
             if (actorState != Actor.ActorState.Dead)
             {
-                Powerup powerup = hit.GetComponent<Powerup>();
+                Powerup powerup = collider.GetComponent<Powerup>();
                 if (powerup.powerupState != Powerup.PowerupState.Collected)
                 {
                     CollectPowerup(powerup);
                 }
             }
         }
-        else if (hit.CompareTag("Disc"))
+        else if (collider.CompareTag("Disc"))
         {
-            OnPickupColliderTriggered(hit);
+            OnPickupColliderTriggered(collider);
         }
     }
 
@@ -2641,9 +2640,9 @@ public class Player : Actor
         playerInput.StartVibration(0.7f, 0.1f);
     }
 
-    public void PickUpMiniDisc(Collider2D disc)
+    public void PickUpMiniDisc(Collider2D collider)
     {
-        if (!disc.GetComponent<Disc>().canBePickedUp)
+        if (!collider.GetComponent<Disc>().canBePickedUp)
         {
             return;
         }
@@ -2657,7 +2656,7 @@ public class Player : Actor
         if (miniDiscsCollected == miniDiscsRequired - 1)
         {
             miniDiscsCollected = 0;
-            PickUpDisc(disc);
+            PickUpDisc(collider);
             Transform discTransform = HasDiscs == 2 ? character.leftDisc.transform : character.rightDisc.transform;
             HSBColor hsb = HSBColor.FromColor(character.Color);
             hsb.b -= 0.2f;
@@ -2669,7 +2668,7 @@ public class Player : Actor
         {
             character.SetMiniDiscs(_hasDiscs + 1);
             miniDiscsCollected++;
-            disc.GetComponent<Disc>().GetPickedUp(false);
+            collider.GetComponent<Disc>().GetPickedUp(false);
             playerInput.StartVibration(0.1f, 0.1f);
             Singleton<AudioManager>.Instance.PlayOneShotAt("event:/combat/catch", transform.position);
         }
@@ -2724,7 +2723,7 @@ public class Player : Actor
     public void EmitSkullParticle()
     {
         // Limits skull effects to one per skullPFXDelay (0.3s).
-        if (Singleton<TimeKeeper>.Instance.TimeSince(timeSinceLastSkullPFX) < skullPFXDelay)
+        if (Singleton<TimeKeeper>.Instance.TimeSince(timeOfLastSkullPFX) < skullPFXDelay)
         {
             return;
         }
@@ -2735,7 +2734,7 @@ public class Player : Actor
             ParticleSystem.MainModule skullMain = skullPFX.main;
             skullMain.startColor = character.Color;
             skullPFX.Emit(1);
-            timeSinceLastSkullPFX = Singleton<TimeKeeper>.Instance.CurrentTime;
+            timeOfLastSkullPFX = Singleton<TimeKeeper>.Instance.CurrentTime;
         }
     }
 
@@ -2884,7 +2883,7 @@ public class Player : Actor
         PowerupType collectedType = powerup.GetCollected(this);
         Singleton<AudioManager>.Instance.PlayOneShotAttached("event:/powerups/collect_power", gameObject);
         StartPowerup(collectedType);
-        playerInput.StartVibration(0.5f, slideFactorMin);
+        playerInput.StartVibration(0.5f, 0.5f);
         metadata.PowerupsCollected++;
     }
 
@@ -3685,7 +3684,7 @@ public class Player : Actor
                 }
             }
         }
-        timeSinceLastSkullPFX = Singleton<TimeKeeper>.Instance.CurrentTime;
+        timeOfLastSkullPFX = Singleton<TimeKeeper>.Instance.CurrentTime;
         if (deathType == Actor.DeathType.disc || deathType == Actor.DeathType.melee || deathType == Actor.DeathType.explosion || deathType == Actor.DeathType.teamkill)
         {
             Singleton<TimeKeeper>.Instance.FreezeFrame(0.1f);
@@ -3875,8 +3874,8 @@ public class Player : Actor
         }
         playerType = PlayerType.Human;
         Singleton<ParticleManager>.Instance.PlayPFX(PFXType.GroundSlam, transform.position, character.Color, transform);
-        playerInput.StartVibration(0.5f, slideFactorMin);
-        Singleton<TimeKeeper>.Instance.SlowMoEffect(slideFactorMin, 0.1f, 0.2f, false);
+        playerInput.StartVibration(0.5f, 0.5f);
+        Singleton<TimeKeeper>.Instance.SlowMoEffect(0.5f, 0.1f, 0.2f, false);
         Singleton<CameraFX>.Instance.UpdateVignette(0.75f);
         if (Singleton<SettingsManager>.Instance.GameOptions.xinput)
         {
