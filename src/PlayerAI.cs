@@ -2512,7 +2512,7 @@ public class PlayerAI : AI {
 		Vector2 toTarget = this.targetPosition - base.transform.position;
 		Vector2 dashDirection = base.transform.up;
 
-		// Expand search toTarget for dash so bot can cross overlapping hazards
+		// Expand search vector for dash so bot can cross overlapping hazards
 
 		float dashChance = 10f;
 
